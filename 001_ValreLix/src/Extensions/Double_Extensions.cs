@@ -1,0 +1,17 @@
+using System;
+
+namespace TELSAZO.Pack.Extensions
+{
+    public static class Double
+    {
+        public static double Round(this double value, int roundTo)
+        {
+            return (int)(Math.Round(value / roundTo) * roundTo);
+        }
+
+        public static double RoundDown(this double value, int roundTo)
+        {
+            return Math.Floor(value / roundTo) * roundTo;
+        }
+    }
+}

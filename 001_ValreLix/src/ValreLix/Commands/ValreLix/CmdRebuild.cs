@@ -1,0 +1,76 @@
+using System;
+
+using Rhino;
+using Rhino.Commands;
+using Rhino.Display;
+using Rhino.Geometry;
+using Rhino.Input;
+using Rhino.Input.Custom;
+
+using TELSAZO.Pack.Extensions;
+using TELSAZO.Pack.UI;
+using TELSAZO.Pack.Language;
+
+using TELSAZO.Core.Domain.Enums;
+using Rhino.Runtime;
+
+namespace TELSAZO.Pack.Commands
+{
+    [CommandStyle(Style.ScriptRunner)]
+    public class CmdRebuild : Command
+    {
+        static CmdRebuild _instance;
+        public CmdRebuild()
+        {
+            _instance = this;
+        }
+
+        ///<summary>The only instance of the CmdDLPKRebuild command.</summary>
+        public static CmdRebuild Instance => _instance;
+
+        public override string EnglishName => "DLPKRebuild";
+
+        protected override Result RunCommand(RhinoDoc doc, RunMode mode)
+        {
+            try
+            {
+                return CommandLogic(doc, mode);
+            } catch (Exception e)
+            {
+                EtoSupport.Show(doc, e);
+                return Result.Failure;
+            }
+        }
+
+        // Title block definitions removed & replaced with the latest from the template.
+        protected Result CommandLogic(RhinoDoc doc, RunMode mode)
+        {
+            if (ValreLixPlugIn.Instance.TemplateFileCache == null)
+            {
+                RhinoApp.WriteLine(Strings.InvalidTemplate);
+                return Result.Cancel;
+            }
+
+            // Remove old definitions.
+            Rhino.DocObjects.InstanceDefinition[] titleBlockDefinition = doc.InstanceDefinitions.FindTemplateObjectCategory(TemplateObjectCategory.TELSAZOTitleBlock);
+            foreach (Rhino.DocObjects.InstanceDefinition instanceDefinition in titleBlockDefinition) { doc.InstanceDefinitions.Delete(instanceDefinition.Index, true, true); }
+
+            // Insert new definitions
+            RhinoPageView[] pageViews = doc.Views.GetPageViews();
+
+            foreach (RhinoPageView pageView in pageViews)
+            {
+                if (pageView.GetTitleBlockInstanceDefinition() != null)
+                {
+                    pageView.UpdateTitleBlockInstanceDefinition();
+                }
+            }
+
+            doc.Views.Redraw();
+
+            RhinoApp.WriteLine($"{Strings.Scalebar}: {titleBlockDefinition.Length} rebuilt across {pageViews.Length} layouts.");
+
+            return Result.Success;
+        }
+    }
+}
