@@ -1,4 +1,4 @@
-using TELSAZO.Pack.Loaders;
+using Rhino.Collections;
 using TELSAZO.Pack.Language;
 using Rhino;
 using Rhino.Display;

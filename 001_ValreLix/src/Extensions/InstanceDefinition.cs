@@ -142,7 +142,7 @@ namespace TELSAZO.Pack.Extensions
         textStyleOverrides: textStyles,
         targetScaleForPresets: null,
         dimensionStyleName: reportDimStyle.Name,
-        externalAttributesProvider: null,
+        externalAttributesProvider: attributesProvider,
         layerOptions: layerOptions);
 
       RhinoTableRenderResult renderResult = RhinoTable.Render(spec, rows, runtime);

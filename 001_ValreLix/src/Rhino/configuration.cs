@@ -12,17 +12,12 @@ using Rhino.Input.Custom;
 using System.IO;
 using System.Collections.Generic;
 using TELSAZO.Pack.Data;
+using AssemblyResource = TELSAZO.Pack.Resources.ResourceManager;
 using System.ComponentModel.Design.Serialization;
 using Rhino.Commands;
 using TELSAZO.Pack.Language;
-using Rhino.UI.Forms;
-using TELSAZO.Pack.Serialisation;
-using TELSAZO.Pack.Analysis;
 using TELSAZO.Pack.Extensions;
 using TELSAZO.Pack.UI;
-using TELSAZO.Pack.Geometry;
-using Rhino.UI.Gumball;
-using TELSAZO.Pack.Input;
 
 namespace TELSAZO.Pack.Views
 {
@@ -95,12 +90,12 @@ namespace TELSAZO.Pack.Views
         if (modified_template_file_path == null)
         {
           lbTemplateFilePath.Text = Strings.ProjectTemplateNotSet;
-          btnChooseTemplateFile.Text = Strings.SetProjectTemplate;
+          btnChooseTemplateFile.Text = Strings.TemplateActions;
         }
         else
         {
           lbTemplateFilePath.Text = modified_template_file_path;
-          btnChooseTemplateFile.Text = Strings.SetProjectTemplate;
+          btnChooseTemplateFile.Text = Strings.TemplateActions;
         }
       }
 
@@ -213,7 +208,7 @@ namespace TELSAZO.Pack.Views
         {
           var dialog = new Eto.Forms.OpenFileDialog
           {
-            Title = Strings.AssociateExistingTemplate,
+            Title = Strings.ChooseTemplateToBind,
           };
 
           dialog.Filters.Add(new FileFilter(Strings.ValreLix + " " + Strings.Template, ".3dm"));

@@ -7,6 +7,7 @@ using Rhino;
 using Rhino.UI;
 using Rhino.UI.Controls;
 using TELSAZO.Pack.Data;
+using AssemblyResource = TELSAZO.Pack.Resources.ResourceManager;
 using TELSAZO.Pack.Extensions;
 using Newtonsoft.Json.Linq;
 using System.IO;

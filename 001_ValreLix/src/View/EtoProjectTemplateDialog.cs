@@ -3,6 +3,7 @@ using Eto.Drawing;
 using Eto.Forms;
 using Rhino.UI;
 using TELSAZO.Pack.Data;
+using AssemblyResource = TELSAZO.Pack.Resources.ResourceManager;
 using TELSAZO.Pack.Language;
 using Rhino.Render;
 
@@ -19,12 +20,12 @@ namespace TELSAZO.Pack.Views
         {
             btnLinkExisting = new Button()
             {
-                Text = Strings.LinkExisting,
+                Text = Strings.LinkToExistingTemplate,
                 Width = 110
             };
             btnLinkNew = new Button()
             {
-                Text = Strings.LinkNew,
+                Text = Strings.CreateProjectTemplate,
                 Width = 110
             };
 
@@ -49,7 +50,7 @@ namespace TELSAZO.Pack.Views
                 Spacing = new Size(10, 10),
                 Height = 125
             };
-            Title = Strings.SetProjectTemplate;
+            Title = Strings.TemplateActions;
 
             layout.BeginVertical();
             layout.AddSeparateRow(new Control[] {new Label() { Text = Strings.ProjectTemplateDialogTip } });

@@ -4,6 +4,7 @@ using Eto.Forms;
 using Rhino;
 using Rhino.UI;
 using TELSAZO.Pack.Data;
+using AssemblyResource = TELSAZO.Pack.Resources.ResourceManager;
 using TELSAZO.Pack.Language;
 using Serilog;
 using TELSAZO.Pack.Properties;

@@ -281,13 +281,6 @@ namespace Rhino.DocObjects.Tables
     public RhinoView[] GetStandardRhinoViews() => _standard.ToArray();
     public RhinoView[] GetViewList(bool includeStandardViews, bool includePageViews) =>
       (includeStandardViews ? _standard : Enumerable.Empty<RhinoView>()).Concat(includePageViews ? Pages : Enumerable.Empty<RhinoView>()).ToArray();
-    /// <summary>Orders the layouts by name (numbers inside names compare by value).</summary>
-    public void SortPageViewsByName()
-    {
-      var sorted = Pages.OrderBy(p => System.Text.RegularExpressions.Regex.Replace(p.PageName ?? "", @"\d+", m => m.Value.PadLeft(12, '0')), StringComparer.OrdinalIgnoreCase).ToList();
-      Pages.Clear(); Pages.AddRange(sorted);
-    }
-
     /// <summary>Removes the view; a layout takes its page objects and details with it.</summary>
     internal bool Close(RhinoView view)
     {

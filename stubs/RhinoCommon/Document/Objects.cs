@@ -119,7 +119,6 @@ namespace Rhino.DocObjects
     None = 0, Point = 1, PointSet = 2, Curve = 4, Surface = 8, Brep = 0x10, Mesh = 0x20, Light = 0x100, Annotation = 0x200,
     InstanceDefinition = 0x800, InstanceReference = 0x1000, TextDot = 0x2000, Grip = 0x4000, Detail = 0x8000,
     /// <summary>Same as <see cref="Detail"/>.</summary>
-    DetailView = Detail,
     Hatch = 0x10000, MorphControl = 0x20000, SubD = 0x40000, ClipPlane = 0x20000000, Extrusion = 0x40000000, AnyObject = 0xFFFFFFFF,
   }
 

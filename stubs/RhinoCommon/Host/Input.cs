@@ -80,9 +80,13 @@ namespace Rhino.Input.Custom
 				if (!literal && (word.Length == 0 || word.Equals("Enter", StringComparison.OrdinalIgnoreCase))) return Empty();
 				if (!literal && TryOption(word)) return GetResult.Option;
 				if (stringsOnly || literal || acceptString) { stringResult = token; return GetResult.String; }
-				RhinoApp.WriteLine($"Unknown command option \"{token}\". {prompt}");
+				RhinoApp.WriteLine($"Unknown command option \"{token}\". {prompt} ( {string.Join(" ", options.Select(Describe))} )");
 			}
 		}
+
+		static string Describe(CommandLineOption o) =>
+			o.Toggle != null ? $"{o.EnglishName}={(o.Toggle.CurrentValue ? o.Toggle.OnValue : o.Toggle.OffValue)}"
+			: o.ListValues != null ? $"{o.EnglishName}={o.ListValues.ElementAtOrDefault(o.CurrentListOptionIndex)}" : o.EnglishName;
 
 		bool TryOption(string word)
 		{

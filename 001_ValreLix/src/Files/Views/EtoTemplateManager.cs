@@ -5,6 +5,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Text.RegularExpressions;
 using TELSAZO.Common.RhinoTables;
+using TELSAZO.Core.Domain.Enums;
 using TELSAZO.Pack.Data;
 using TELSAZO.Pack.Extensions;
 using Eto.Forms;
@@ -575,9 +576,9 @@ public class EtoTemplateManager : Dialog
     // initialize
     _doc = doc;
     _advanced = advanced;
-    Icon = Data.AssemblyResource.appicon_eto;
+    Icon = Resources.ResourceManager.appicon_eto;
     ClientSize = new Eto.Drawing.Size(950, 600);
-    Title = Properties.Settings.Default.InformalApplicationName + " " + Language.Strings.TemplateManager;
+    Title = TELSAZO.Pack.Properties.Settings.Default.InformalApplicationName + " " + Language.Strings.TemplateManager;
 
     // build
     var rootLayout = new DynamicLayout

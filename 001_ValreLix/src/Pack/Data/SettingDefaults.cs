@@ -2,11 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
-using TELSAZO.Language;
-using TELSAZO.Utils.Infrastructure;
 using Rhino;
 using Rhino.Collections;
-using ValreLix.Language;
 
 namespace TELSAZO.Pack.Data;
 #pragma warning disable S125

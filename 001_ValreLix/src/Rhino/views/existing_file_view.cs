@@ -1,4 +1,5 @@
 using TELSAZO.Pack.Data;
+using AssemblyResource = TELSAZO.Pack.Resources.ResourceManager;
 using TELSAZO.Pack.Language;
 using Eto.Drawing;
 using Eto.Forms;

@@ -1,14 +1,13 @@
-using TELSAZO.Core.Domain;
 using TELSAZO.Core.Domain.Enums;
-using TELSAZO.Core.Domain.Interfaces;
 using TELSAZO.Common.RhinoTables;
 using TELSAZO.Common.UI.Dialogs;
-using TELSAZO.Pack.Constants;
 using TELSAZO.Pack.Data;
 using TELSAZO.Pack.Extensions;
 using TELSAZO.Pack.Language;
 using Eto.Drawing;
 using Eto.Forms;
+using TableRow = Eto.Forms.TableRow;
+using TableCell = Eto.Forms.TableCell;
 using Rhino;
 using Rhino.DocObjects;
 using Rhino.UI;
@@ -540,7 +539,7 @@ namespace TELSAZO.Pack.UI
 
                 _viewModel.ApplyInstanceDefinitionChanges(
                     selectedInstanceDefinition,
-                    templateObjectCategory: eddTemplateObjectCategory.SelectedValue,
+                    category: eddTemplateObjectCategory.SelectedValue,
                     width: (double)nudWidth.Value,
                     height: (double)nudHeight.Value,
                     scale: nsScale.Value,
@@ -608,8 +607,8 @@ namespace TELSAZO.Pack.UI
             var selectedDefaultLabelInstanceDefinition = (InstanceDefinition)cbxDefaultLabel.SelectedValue;
 
             _viewModel.SaveTemplateSettings(
-                templateDescription: taDescription.Text,
-                numberOfRevisionRowsToTranspose: (int)nudRevisionRowCount.Value,
+                notes: taDescription.Text,
+                revisionRowCount: (int)nudRevisionRowCount.Value,
                 layoutCustom1Show: cbxLayoutCustom1Show.Checked ?? false,
                 layoutCustom1Label: tbxLayoutCustom1Label.Text.Trim(),
                 layoutCustom2Show: cbxLayoutCustom2Show.Checked ?? false,
@@ -622,11 +621,11 @@ namespace TELSAZO.Pack.UI
                 projectCustom2Label: tbxProjectCustom2Label.Text.Trim(),
                 projectCustom3Show: cbxProjectCustom3Show.Checked ?? false,
                 projectCustom3Label: tbxProjectCustom3Label.Text.Trim(),
-                tocAnnotationStyleId: selectedDimStyle?.Id,
-                defaultStampId: selectedDefaultStamp?.Id,
+                tocDimensionStyleId: selectedDimStyle?.Id,
+                defaultStampInstanceDefinitionId: selectedDefaultStamp?.Id,
                 defaultRevisionCode: _viewModel.SanitizeRevisionCode(tbxDefaultRevisionCode.Text, tbxDefaultRevisionCode.MaxLength),
                 initialLayoutName: tbxInitialLayoutName.Text.Trim(),
-                titleblockLayerId: selectedTitleblockLayer?.Id,
+                titleBlockLayerId: selectedTitleblockLayer?.Id,
                 keyplanOutlineLayerId: selectedKeyplanOutlineLayer?.Id,
                 keyplanMatchlineLayerId: selectedKeyplanMatchlineLayer?.Id,
                 keyplanLabelLayerId: selectedKeyplanLabelLayer?.Id,

@@ -1,24 +1,19 @@
-using TELSAZO.Logging;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using TELSAZO.Objects;
 using Rhino;
 using Rhino.Commands;
 using Rhino.DocObjects;
 using Rhino.UI;
 using Eto.Forms;
 using Eto.Drawing;
-using TELSAZO.Extensions;
 using Rhino.Display;
 using System.Text.RegularExpressions;
-using TELSAZO.Pack.UI.Settings;
 using TELSAZO.Licensing;
 using TELSAZO.Pack.Extensions;
 using TELSAZO.Pack.Data;
 using TELSAZO.Pack.Scalebar;
 using TELSAZO.Pack.Language;
-using TELSAZO.Common.UI;
 using TELSAZO.Pack.Utilities;
 using Rhino.Geometry;
 
@@ -294,7 +289,7 @@ namespace TELSAZO.Pack.UI
 
             foreach (var obj in selected_objects)
             {
-                if (obj.ObjectType == ObjectType.DetailView)
+                if (obj.ObjectType == ObjectType.Detail)
                 {
                     DetailViewObject dvo = (DetailViewObject)obj;
                     if (selected_ids.Add(dvo.Id))

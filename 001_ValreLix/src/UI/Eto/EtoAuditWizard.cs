@@ -4,7 +4,7 @@ using Eto.Drawing;
 using Eto.Forms;
 using Rhino;
 using System;
-using Dialog = Eto.Forms.Dialog;
+using TELSAZO.Pack.Extensions;
 using Extensions = TELSAZO.Pack.Extensions;
 namespace TELSAZO.Pack.UI
 {

@@ -1,8 +1,4 @@
 using TELSAZO.Core.Domain.Enums;
-using TELSAZO.Pack.Enums;
-using TELSAZO.Pack.Extensions.Objects;
-using TELSAZO.Pack.Geometry;
-using TELSAZO.Pack.RhinoObject;
 using TELSAZO.Pack.RhinoTables;
 using Rhino;
 using Rhino.Display;
@@ -112,7 +108,7 @@ namespace TELSAZO.Pack.Extensions
             return instance_definitions.ToArray();
         }
 
-        public static (List<GeometryBase>, List<ObjectAttributes>) ImportInstanceDefinitionGeometryRecursive(this File3dm archive, RhinoPageView rhino_page_view, File3dmObject[] archive_instance_objects)
+        public static (List<GeometryBase> geometry, List<ObjectAttributes> attributes) ImportInstanceDefinitionGeometryRecursive(this File3dm archive, RhinoPageView rhino_page_view, File3dmObject[] archive_instance_objects)
         {
             var geometry = new List<GeometryBase>();
             var attributes = new List<ObjectAttributes>();
@@ -352,7 +348,7 @@ namespace TELSAZO.Pack.Extensions
             return (geometry, attributes);
         }
 
-        public static (List<GeometryBase>, List<ObjectAttributes>) ImportInstanceDefinitionGeometryRecursive(this File3dm archive, RhinoDoc doc, File3dmObject[] archive_instance_objects)
+        public static (List<GeometryBase> geometry, List<ObjectAttributes> attributes) ImportInstanceDefinitionGeometryRecursive(this File3dm archive, RhinoDoc doc, File3dmObject[] archive_instance_objects)
         {
             var geometry = new List<GeometryBase>();
             var attributes = new List<ObjectAttributes>();

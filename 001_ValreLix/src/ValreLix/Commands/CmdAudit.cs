@@ -5,7 +5,6 @@ namespace TELSAZO.Pack.Commands
     using Rhino.DocObjects;
     using Rhino.Input;
     using Rhino.UI;
-    using TELSAZO.Pack.Check;
     using TELSAZO.Pack.Extensions;
     using TELSAZO.Pack.Language;
     using TELSAZO.Pack.Licensing;

@@ -12,7 +12,6 @@ namespace TELSAZO.Pack.Commands
     using TELSAZO.Pack.Extensions;
     using TELSAZO.Pack.Language;
     using TELSAZO.Pack.UI;
-    using TELSAZO.Pack.Check;
     using TELSAZO.Pack.Licensing;
 
     [Rhino.Commands.CommandStyle(Rhino.Commands.Style.Hidden)]

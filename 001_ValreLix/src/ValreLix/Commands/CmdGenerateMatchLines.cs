@@ -11,7 +11,6 @@ namespace TELSAZO.Pack.Commands
     using TELSAZO.Pack.Extensions;
     using TELSAZO.Pack.Language;
     using TELSAZO.Pack.UI;
-    using TELSAZO.Pack.Check;
 
     public class CmdGenerateMatchLines : Rhino.Commands.Command
     {

@@ -6,6 +6,7 @@ namespace TELSAZO.Pack.Commands
     using Rhino.DocObjects;
     using Rhino.Input;
     using Rhino.UI;
+    using TELSAZO.Pack.UI;
 
     [Rhino.Commands.CommandStyle(Rhino.Commands.Style.Hidden)]
     public class CmdLockAllDetailViews : Rhino.Commands.Command

@@ -1336,7 +1336,7 @@ namespace TELSAZO.Pack.Extensions
             dict.SetEnumValue(Data.SettingKeys.TEMPLATE_UNIT_SYSTEM_KEY, value);
         }
 
-        internal static (double widthMM, double heightMM) GetPaperSize(this ArchivableDictionary dict)
+        internal static (double width, double height) GetPaperSize(this ArchivableDictionary dict)
         {
             if (!dict.TryGetDouble(Data.SettingKeys.TEMPLATE_PAPER_SIZE_WIDTH_KEY, out double width))
             {

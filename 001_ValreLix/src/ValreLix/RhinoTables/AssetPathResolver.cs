@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.IO;
-using TELSAZO.Common.Commands;
 using TELSAZO.Pack.Data;
 using Rhino;
 using Rhino.Commands;
@@ -10,7 +9,6 @@ using DRectangle = Eto.Drawing.Rectangle;
 using SDGraphics = System.Drawing.Graphics;
 using TELSAZO.Common.RhinoTables;
 using TELSAZO.Common.RhinoTables.Graphics;
-using TELSAZO.Core.Domain.Geometry;
 
 namespace TELSAZO.Pack.RhinoTables
 {

@@ -2,7 +2,6 @@ using Rhino;
 using Rhino.DocObjects;
 using TELSAZO.Common.RhinoTables;
 using TELSAZO.Common.RhinoTables.Graphics;
-using TELSAZO.Core.Domain.Geometry;
 using DRectangle = Eto.Drawing.Rectangle;
 
 

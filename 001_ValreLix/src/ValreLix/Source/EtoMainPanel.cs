@@ -61,7 +61,7 @@ public class EtoMainPanel : Panel, IPanel
     readonly BannerWithOverlay banner = new BannerWithOverlay(new BannerOptions
     {
         BannerImage = ResourceManager.panel_banner,
-        HelpUrl = Properties.Settings.Default.HelpURL,
+        HelpUrl = TELSAZO.Pack.Properties.Settings.Default.HelpURL,
         LogoImage = ResourceManager.icons_54x54_panel_logo,
         LogoSize = 54,
         LogoMargin = 20
@@ -1123,7 +1123,7 @@ public class EtoMainPanel : Panel, IPanel
         }
         else
         {
-            banner.SetLicenseLinkText($"{Properties.Settings.Default.InformalApplicationName} v{ValreLixPlugIn.Instance.AssemblyInformationalVersion} ({Language.Strings.Unlicensed})");
+            banner.SetLicenseLinkText($"{TELSAZO.Pack.Properties.Settings.Default.InformalApplicationName} v{ValreLixPlugIn.Instance.AssemblyInformationalVersion} ({Language.Strings.Unlicensed})");
             banner.SetLicenseLinkTextColour(SettingDefaults.COLOUR_WARNING);
             btnExport.Enabled = false;
             btnDuplicate.Enabled = false;

@@ -7,8 +7,6 @@ using Eto.Drawing;
 
 using TELSAZO.Pack.Language;
 using TELSAZO.Pack.Resources;
-using TELSAZO.Pack.Rhino.Commands;
-using TELSAZO.Common;
 
 using Serilog;
 

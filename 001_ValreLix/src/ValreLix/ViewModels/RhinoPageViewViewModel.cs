@@ -2,7 +2,7 @@ using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using Rhino.Display;
 using Rhino.DocObjects;
-using TELSAZO.Pack.Data.ObjectQueueAction;
+using static TELSAZO.Pack.Data.ObjectQueueAction;
 using TELSAZO.Pack.Extensions;
 
 namespace TELSAZO.Pack.ViewModels

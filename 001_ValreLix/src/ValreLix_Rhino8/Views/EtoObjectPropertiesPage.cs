@@ -5,6 +5,7 @@ using Rhino.UI;
 using System.Drawing;
 using Rhino.DocObjects.Tables;
 using TELSAZO.Pack.Extensions;
+using TELSAZO.Pack.UI;
 
 namespace TELSAZO.Pack.Views
 {
@@ -35,7 +36,7 @@ namespace TELSAZO.Pack.Views
         //sizeInPixels is 16 and 32
         public override Icon PageIcon(Size sizeInPixels)
         {
-            return TELSAZO.Pack.Data.AssemblyResource.appicon_detail;
+            return TELSAZO.Pack.Resources.ResourceManager.appicon_detail;
         }
 
         public override object PageControl

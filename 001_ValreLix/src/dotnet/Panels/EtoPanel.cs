@@ -15,15 +15,16 @@ using Rhino.Geometry;
 using Rhino.UI;
 
 using TELSAZO.Pack.Data;
+using AssemblyResource = TELSAZO.Pack.Resources.ResourceManager;
 using TELSAZO.Pack.ViewModels;
 using TELSAZO.Pack.Language;
 using TELSAZO.Pack.Extensions;
-using TELSAZO.Pack.UI.Forms;
+using TELSAZO.Pack.UI;
 using TELSAZO.Pack.Utilities;
 using TELSAZO.Pack.Licensing;
-using TELSAZO.Pack.UI.Controls;
+using TELSAZO.Common.UI.Controls;
 using TELSAZO.Licensing;
-using TELSAZO.Pack.Settings;
+using Font = Eto.Drawing.Font;
 
 namespace TELSAZO.Pack.Views
 {
@@ -195,7 +196,7 @@ namespace TELSAZO.Pack.Views
 
             switch (e.Column)
             {
-                case (int)MainPanelViewModel.Columns.Print:
+                case 3:
                     {
                         bool newPrint = !item!.Print;
                         item.Print = newPrint;
@@ -212,7 +213,7 @@ namespace TELSAZO.Pack.Views
                         break;
                     }
 
-                case (int)MainPanelViewModel.Columns.ShowNorth:
+                case 4:
                     {
                         bool nowShowing = !item!.ShowNorth;
                         item.ShowNorth = nowShowing;
@@ -309,7 +310,7 @@ namespace TELSAZO.Pack.Views
                 // Prompt for new Rhino3dm file
                 OpenFileDialog ofd = new()
                 {
-                    Title = Strings.AssociateExistingTemplate,
+                    Title = Strings.ChooseTemplateToBind,
                 };
 
                 // Filter: Rhino file type ASCII (.3dm)
@@ -431,7 +432,7 @@ namespace TELSAZO.Pack.Views
                 return;
             }
 
-            doc.GenerateDetailViewMatchLines(clear: true);
+            doc.GenerateDetailViewMatchLines(overwrite_objects: true);
         }
 
         private void BtnSort_Click(object? sender, EventArgs e)
@@ -1066,7 +1067,7 @@ namespace TELSAZO.Pack.Views
             }
             else
             {
-                banner.SetLicenseLinkText($"{Properties.Settings.Default.InformalApplicationName} v{ValreLixPlugIn.Instance.AssemblyInformationalVersion} ({Strings.Unlicensed})");
+                banner.SetLicenseLinkText($"{TELSAZO.Pack.Properties.Settings.Default.InformalApplicationName} v{ValreLixPlugIn.Instance.AssemblyInformationalVersion} ({Strings.Unlicensed})");
                 banner.SetLicenseLinkTextColour(SettingDefaults.COLOUR_WARNING);
 
                 btnExport.Enabled = false;

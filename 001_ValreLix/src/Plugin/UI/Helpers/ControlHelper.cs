@@ -8,7 +8,7 @@ namespace TELSAZO.Pack.Utilities
 {
     public static class ControlHelper
     {
-        public static void SetDropDownVaries<T>(DropDown dropDown, string placeholderText) where T : new()
+        public static void SetDropDownVaries<T>(this DropDown dropDown, string placeholderText) where T : new()
         {
             if (placeholderText == null)
             {
@@ -45,7 +45,7 @@ namespace TELSAZO.Pack.Utilities
         }
 
 
-        public static void SetComboBoxVaries(ComboBox comboBox, string placeholderText)
+        public static void SetComboBoxVaries(this ComboBox comboBox, string placeholderText)
         {
             // If none specified, replicate the same default logic as the DropDown
             if (string.IsNullOrEmpty(placeholderText))

@@ -1,4 +1,3 @@
-using TELSAZO.Pack.Common.Settings.Domain.Enums;
 
 using Rhino.Geometry;
 

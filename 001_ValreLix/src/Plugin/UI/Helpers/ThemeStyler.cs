@@ -72,12 +72,12 @@ namespace TELSAZO.Pack.Utilities
             btn.Font = ThemeManager.DefaultFont;
         }
         
-        public static void ApplyLinkButton(LinkButton lb, bool isActive = true)
+        public static void ApplyLinkButton(this LinkButton lb, bool currentlyUnassigned = true)
         {
             // Eto LinkButtons don't respond well to any editing of their colors.
             // The only way to do anything close to what we want is to use their custom Active/Inactive flag
             // to edit TextColor.
-            if (isActive)
+            if (currentlyUnassigned)
             {
                 // Highlight color for a link-style button
                 lb.TextColor = SD.Colors.DeepSkyBlue;

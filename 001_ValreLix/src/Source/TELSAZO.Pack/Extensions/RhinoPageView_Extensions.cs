@@ -917,7 +917,7 @@ namespace TELSAZO.Pack.Extensions
         }
 
         /// <summary>Returns the paper size of the given titleblock instance definition.</summary>
-        public static (double Width, double Height) GetTitleblockPaperSize(this RhinoPageView rpv)
+        public static (double width, double height) GetTitleblockPaperSize(this RhinoPageView rpv)
         {
             return rpv.GetTitleblockArchiveInstanceDefinition().UserDictionary.GetPaperSize();
         }

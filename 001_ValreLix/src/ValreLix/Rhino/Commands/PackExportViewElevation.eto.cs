@@ -1,6 +1,5 @@
 using System;
 
-using TELSAZO.Common;
 using TELSAZO.Pack.Language;
 using TELSAZO.Pack.Resources;
 

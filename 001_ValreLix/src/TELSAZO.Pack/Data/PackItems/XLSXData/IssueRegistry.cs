@@ -1,4 +1,3 @@
-using TELSAZO.Pack.UI.GraphicsUtility;
 using Rhino.Display;
 using System;
 using System.Collections.Generic;

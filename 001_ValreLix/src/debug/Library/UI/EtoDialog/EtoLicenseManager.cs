@@ -5,7 +5,6 @@ using Eto.Forms;
 using Rhino.UI;
 using Rhino;
 
-using TELSAZO.Pack.Key;
 using TELSAZO.Pack.Data;
 using TELSAZO.Pack.Licensing;
 using TELSAZO.Pack.Utilities;
@@ -58,7 +57,7 @@ namespace TELSAZO.Pack.UI
             btnDeactivate = new Button { Text = Language.Strings.Deactivate, Width = 100, Enabled = true };
 
             ClientSize = new Size(500, -1);
-            Title = Properties.Settings.Default.InformalApplicationName + " - " + Language.Strings.Licensing;
+            Title = TELSAZO.Pack.Properties.Settings.Default.InformalApplicationName + " - " + Language.Strings.Licensing;
             this.doc = doc;
 
 

@@ -1,11 +1,9 @@
 using TELSAZO.Common.RhinoTables;
 using TELSAZO.Core.Domain;
-using TELSAZO.Core.Services;
 using TELSAZO.Pack.Extensions;
 using Rhino;
 using Rhino.Collections;
 using Rhino.Display;
-using Rhino.UI.Dialogs;
 using System;
 using System.Collections.Generic;
 using System.Linq;

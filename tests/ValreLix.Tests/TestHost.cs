@@ -1,0 +1,43 @@
+using System.Reflection;
+using Eto.Forms;
+using Rhino;
+using Rhino.Commands;
+using Rhino.Hosting;
+using TELSAZO.Pack;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace ValreLix.Tests;
+
+/// <summary>The plug-in loaded once through the stand-in host, a fresh document per test, and the command logic
+/// that lies behind the licence gate.</summary>
+static class TestHost
+{
+	static ValreLixPlugIn plugIn;
+
+	public static ValreLixPlugIn PlugIn => plugIn ??= (ValreLixPlugIn)Host.LoadPlugIn(typeof(ValreLixPlugIn).Assembly);
+
+	public static RhinoDoc NewDocument(UnitSystem units = UnitSystem.Millimeters)
+	{
+		_ = PlugIn;
+		UserQueue.Clear();
+		Host.ClearInput();
+		var doc = RhinoDoc.Create();
+		doc.ModelUnitSystem = units;
+		doc.PageUnitSystem = units;
+		return doc;
+	}
+
+	/// <summary>Runs a command's own logic (its protected CommandLogic), as the command does once its checks pass.</summary>
+	public static Result RunLogic(string englishName, RhinoDoc doc, RunMode mode = RunMode.Interactive)
+	{
+		var command = Host.Commands[englishName];
+		var logic = command.GetType().GetMethod("CommandLogic", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+		return (Result)logic.Invoke(command, new object[] { doc, mode });
+	}
+
+	/// <summary>Calls a private or internal member by name.</summary>
+	public static object Call(object target, string method, params object[] args) =>
+		target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(target, args);
+}
