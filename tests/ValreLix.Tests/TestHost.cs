@@ -4,6 +4,7 @@ using Rhino;
 using Rhino.Commands;
 using Rhino.Hosting;
 using TELSAZO.Pack;
+using TELSAZO.Pack.UI;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -16,7 +17,25 @@ static class TestHost
 {
 	static ValreLixPlugIn plugIn;
 
-	public static ValreLixPlugIn PlugIn => plugIn ??= (ValreLixPlugIn)Host.LoadPlugIn(typeof(ValreLixPlugIn).Assembly);
+	public static ValreLixPlugIn PlugIn => plugIn ??= Load();
+
+	static ValreLixPlugIn Load()
+	{
+		// the plug-in's log, settings folder and default templates go to a folder of the test run
+		var home = Directory.CreateTempSubdirectory("valrelix-tests-").FullName;
+		Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(home, "config"));
+		Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(home, "data"));
+		var loaded = (ValreLixPlugIn)Host.LoadPlugIn(typeof(ValreLixPlugIn).Assembly);
+		Host.RaiseIdle();
+		return loaded;
+	}
+
+	/// <summary>What the user answers in the EULA dialog: ticks the statement, then agrees (or declines).</summary>
+	public static void AnswerEula(bool agree) => UserQueue.Enqueue((EtoEULA eula) =>
+	{
+		eula.Children.OfType<CheckBox>().First().Checked = agree;
+		(agree ? eula.Children.OfType<Button>().Last() : eula.Children.OfType<Button>().First()).PerformClick();
+	});
 
 	public static RhinoDoc NewDocument(UnitSystem units = UnitSystem.Millimeters)
 	{
