@@ -911,7 +911,7 @@ namespace TELSAZO.Pack.Extensions
                 return string.Empty;
 
             if (rpv.PaperName.Contains("("))
-                return rpv.PaperName.Substring(0, rpv.PaperName.LastIndexOf('('));
+                return rpv.PaperName.Substring(0, rpv.PaperName.LastIndexOf('(')).TrimEnd();
 
             return rpv.PaperName;
         }
