@@ -47,7 +47,7 @@ namespace TELSAZO.Pack.Extensions
             ArchivableDictionary page_view_dictionary =
                 ValreLixPlugIn.Instance.DocumentSettings.GetPageViewUserData();
 
-            page_view_dictionary.Set(view.ActiveViewportID.ToString(), value);
+            page_view_dictionary.Set(view.MainViewport.Id.ToString(), value);
             ValreLixPlugIn.Instance.DocumentSettings.SetPageViewUserData(page_view_dictionary);
         }
 
