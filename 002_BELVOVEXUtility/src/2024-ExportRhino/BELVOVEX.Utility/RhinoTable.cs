@@ -485,7 +485,7 @@ namespace BELVOVEX.Utility
             if (tableDimensions.TableWidth < min_table_width)
             {
                 double additional = min_table_width - tableDimensions.TableWidth;
-                for(int i = tableDimensions.ColumnWidthMax.Count; i > 1; i--)
+                for(int i = tableDimensions.ColumnWidthMax.Count; i > 0; i--)
                 {
                     if(tableDimensions.ColumnHeaderProperties[i].Width <= 0)
                     {
@@ -722,7 +722,7 @@ namespace BELVOVEX.Utility
                                 double imageHeight = metadata.Width / aspectRatio;
 
                                 copyRenderPlane.OriginX  += cellPadding.Horizontal;
-                                copyRenderPlane.OriginY  += cellPadding.Vertical;
+                                copyRenderPlane.OriginY  -= cellPadding.Vertical;
 
                                 double imgWidth = (metadata.Width * model_space_scale);
                                 double imgHeight = (metadata.Height * model_space_scale);
@@ -769,6 +769,8 @@ namespace BELVOVEX.Utility
                                 
 
                                 result.Add(surface, oa);
+                                copyRenderPlane.OriginX -= cellPadding.Horizontal;
+                                copyRenderPlane.OriginY += cellPadding.Vertical;
                             }
 
                             break;
@@ -784,6 +786,7 @@ namespace BELVOVEX.Utility
                 
                 switch (row_style)
                 {
+                    case TableRowUnderline.HeadingOnly:
                     case TableRowUnderline.HeadingAndLast:
                         if (currentRowType == RowType.COLUMN)
                         {
@@ -793,7 +796,7 @@ namespace BELVOVEX.Utility
                             LineCurve line = new LineCurve(lineStart, lineEnd);
                             result.Add(line, ObjectAttributesDefault);
                         }
-                        else if(tableRowIndex == table_data.Count - 1)
+                        else if(row_style == TableRowUnderline.HeadingAndLast && tableRowIndex == table_data.Count - 1)
                         {
                             Point3d lineStart = new Point3d(processingRenderPlane.OriginX, copyRenderPlane.OriginY, 0);
                             Point3d lineEnd = new Point3d(processingRenderPlane.OriginX + result.Dimensions.TableWidth, copyRenderPlane.OriginY, 0);
@@ -816,8 +819,8 @@ namespace BELVOVEX.Utility
             // Timestamp
 
             
-            copyRenderPlane.OriginX = result.Dimensions.TableWidth;
-            copyRenderPlane.OriginY = -(result.Dimensions.TableHeight + (2.8 * model_space_scale));
+            copyRenderPlane.OriginX = processingRenderPlane.OriginX + result.Dimensions.TableWidth;
+            copyRenderPlane.OriginY = processingRenderPlane.OriginY - (result.Dimensions.TableHeight + (2.8 * model_space_scale));
 
             TextEntity timeStampTextEntity = TextEntity.Create(
                 "GENERATED: %< UserText(\"block\", \"table.timestamp\", \"Auto generated. Do not edit!\", \"\") >%",

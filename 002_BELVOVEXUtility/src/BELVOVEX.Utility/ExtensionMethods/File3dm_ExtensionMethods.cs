@@ -43,7 +43,7 @@ namespace BELVOVEX.Utility.ExtensionMethods
                     // overwrite rather than add.
                     if (overwrite)
                     {
-                        doc.DimStyles.Add((DimensionStyle)source, false);
+                        doc.DimStyles.Modify((DimensionStyle)source, DocumentStyle.Index, true);
                     }
                     else 
                     {
