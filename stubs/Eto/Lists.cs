@@ -110,7 +110,7 @@ namespace Eto.Forms
 	{
 		string text;
 
-		// Free text; a new selection shows the selected item's text.
+		// Free text; a new selection shows the selected item's text, a cleared selection (a new data store) keeps the text.
 		public string Text
 		{
 			get => text ?? (SelectedValue is { } item ? TextOf(item) : "");
@@ -121,7 +121,7 @@ namespace Eto.Forms
 
 		protected override void OnSelectedIndexChanged(EventArgs e)
 		{
-			text = null;
+			if (SelectedIndex >= 0) text = null;
 			base.OnSelectedIndexChanged(e);
 		}
 	}

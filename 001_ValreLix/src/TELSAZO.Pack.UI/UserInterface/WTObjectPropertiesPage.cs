@@ -281,6 +281,7 @@ namespace TELSAZO.Pack.UI
 
         public void UpdatePage()
         {
+            doc = RhinoDoc.ActiveDoc;
             data.Clear();
             ResetAllOverrideFlags();
 
