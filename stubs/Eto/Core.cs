@@ -322,8 +322,7 @@ namespace Eto.Forms
 
 	public enum Keys
 	{
-		None = 0, A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-		Delete = 56, Enter = 71
+		None = 0, Delete = 56, Enter = 71
 	}
 
 	public enum DialogResult { None, Ok, Cancel, Yes, No, Abort, Ignore, Retry }

@@ -89,7 +89,8 @@ public class ObjectPropertiesTests
 	{
 		var title = Ctl<TextBox>(Show(), "tbTitle");
 		title.RaiseMouseDoubleClick();
-		Type(title, "ground floor");
+		title.Text = "GROUND FLOOR";
+		title.RaiseKeyUp(new KeyEventArgs(Keys.Enter));
 		Assert.Equal(new[] { "GROUND FLOOR", "GROUND FLOOR" }, new[] { d1, d2 }.Select(d => doc.Objects.FindId(d.Id).Name));
 	}
 

@@ -509,7 +509,7 @@ namespace TELSAZO.Pack.UI
 
         void TbDetailScale_KeyUp(object sender, KeyEventArgs e)
         {
-            if (e.Key == Keys.G)
+            if (e.Key == Keys.Enter)
             {
                 if (data.Count > 0)
                 {
@@ -540,7 +540,7 @@ namespace TELSAZO.Pack.UI
 
         void TbTitle_KeyUp(object sender, KeyEventArgs e)
         {
-            if (e.Key == Keys.G)
+            if (e.Key == Keys.Enter)
             {
                 if (data.Count > 0)
                 {
