@@ -190,7 +190,7 @@ namespace TELSAZO.Pack.Extensions
 
                                     var rawDetailScale = detailScales[viewportIndex];
                                     var detailScalePaperPerModel = rawDetailScale > 0.0 ? 1.0 / rawDetailScale : 1.0;
-                                    var modelPerPaper = rawDetailScale * RhinoMath.UnitScale(modelUnitSystem, pageUnitSystem);
+                                    var modelPerPaper = rawDetailScale;
 
                                     var scalebar_instance = InstanceDefinitionScalebar.FindScaleBar(
                                         doc.InstanceDefinitions,

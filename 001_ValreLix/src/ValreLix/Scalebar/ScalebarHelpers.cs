@@ -49,12 +49,12 @@ namespace TELSAZO.Pack.Scalebar
                 }
 
                 // Default ratio format
-                string textArch = FormatRatioText(ComputePaperToModelRatioFromModelToPaperScale(modelToPaperScale));
+                string textArch = FormatRatioText(ComputePaperToModelRatioFromModelToPaperScale(modelToPaperScale * RhinoMath.UnitScale(paperUnits, modelUnits)));
                 return hasPaperName ? $"1:{textArch} @ {paperSizeName}" : $"1:{textArch}";
             }
 
             // Standard metric/ratio display
-            string text = FormatRatioText(ComputePaperToModelRatioFromModelToPaperScale(modelToPaperScale));
+            string text = FormatRatioText(ComputePaperToModelRatioFromModelToPaperScale(modelToPaperScale * RhinoMath.UnitScale(paperUnits, modelUnits)));
             return hasPaperName ? $"1:{text} @ {paperSizeName}" : $"1:{text}";
         }
 
