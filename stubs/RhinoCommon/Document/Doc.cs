@@ -280,6 +280,8 @@ namespace Rhino
       if (scale && f != 1)
       {
         var xf = Transform.Scale(Point3d.Origin, f);
+        // definitions are scaled, so an instance keeps its own scale: only its placement scales
+        void Scale(GeometryBase g) { if (g is InstanceReferenceGeometry r) r.Xform = xf * r.Xform * Transform.Scale(Point3d.Origin, 1 / f); else g.Transform(xf); }
         foreach (var o in Objects.Items.Where(o => !o.IsDeleted))
         {
           if (o.Attributes.Space == ActiveSpace.PageSpace)
@@ -287,10 +289,10 @@ namespace Rhino
             if (o.Geometry is DetailView dv) { dv.PageToModelRatio /= f; dv.Viewport.Target = xf * dv.Viewport.Target; o.Snapshot(); }
             continue;
           }
-          o.Geometry.Transform(xf); o.Snapshot();
+          Scale(o.Geometry); o.Snapshot();
         }
         foreach (var d in InstanceDefinitions.Items)
-          foreach (var m in d.Members) { m.Geometry.Transform(xf); m.Snapshot(); }
+          foreach (var m in d.Members) { Scale(m.Geometry); m.Snapshot(); }
       }
       ModelUnitSystem = newUnitSystem;
     }

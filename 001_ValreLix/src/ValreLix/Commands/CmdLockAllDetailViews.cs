@@ -70,6 +70,7 @@ namespace TELSAZO.Pack.Commands
                         detailView.CommitChanges();
                         detailView.CommitViewportChanges();
                     }
+                    else previous += 1;
                 }
 
             Rhino.RhinoApp.WriteLine(String.Format(Strings.LockedDetailViews, count, previous));

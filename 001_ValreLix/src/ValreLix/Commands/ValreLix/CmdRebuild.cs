@@ -52,7 +52,7 @@ namespace TELSAZO.Pack.Commands
             }
 
             // Remove old definitions.
-            Rhino.DocObjects.InstanceDefinition[] titleBlockDefinition = doc.InstanceDefinitions.FindTemplateObjectCategory(TemplateObjectCategory.TELSAZOTitleBlock);
+            Rhino.DocObjects.InstanceDefinition[] titleBlockDefinition = doc.InstanceDefinitions.FindTemplateObjectCategory(TemplateObjectCategory.TitleBlock);
             foreach (Rhino.DocObjects.InstanceDefinition instanceDefinition in titleBlockDefinition) { doc.InstanceDefinitions.Delete(instanceDefinition.Index, true, true); }
 
             // Insert new definitions
@@ -62,6 +62,7 @@ namespace TELSAZO.Pack.Commands
             {
                 if (pageView.GetTitleBlockInstanceDefinition() != null)
                 {
+                    doc.Objects.AddInstanceObject(pageView.GetTitleBlockInstanceDefinition().Index, Transform.Identity, new Rhino.DocObjects.ObjectAttributes { ViewportId = pageView.ActiveViewportID, LayerIndex = doc.Layers.GetTitleBlockLayer().Index });
                     pageView.UpdateTitleBlockInstanceDefinition();
                 }
             }

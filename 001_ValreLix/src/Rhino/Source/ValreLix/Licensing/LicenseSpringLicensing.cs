@@ -76,7 +76,7 @@ namespace TELSAZO.Pack.Licensing
                                     @"-------------------------------------------";
                     return output; 
                 }
-                return "Invalid License. Get a license key from vendor.example then add it using the command : DPKManageLicense.";
+                return "Invalid License. Get a license key from vendor.example then add it using the command : DLPKLicenseManager.";
             }
         }
 
