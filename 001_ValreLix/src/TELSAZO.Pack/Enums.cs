@@ -45,8 +45,8 @@ namespace TELSAZO.Pack
         Clear,
         Edit,
         Switch,
-        ChooseOpen,
-        Open,
+        ChooseOpen = Switch,
+        Open = Switch,
         LinkExisting,
         LinkNew,
         Associate

@@ -39,8 +39,9 @@ namespace Rhino.Collections
     bool SetItem(string key, object value)
     {
       if (key == null) throw new ArgumentNullException(nameof(key));
-      if (value != null && value.GetType().IsEnum) value = value.ToString();
-      if (value == null || !Supported(value)) throw new ArgumentException($"Unsupported value type for key '{key}'");
+      if (value == null) return false; // as Rhino: a null value is not set, the key keeps what it had
+      if (value.GetType().IsEnum) value = value.ToString();
+      if (!Supported(value)) throw new ArgumentException($"Unsupported value type for key '{key}'");
       _items[key] = value;
       return true;
     }

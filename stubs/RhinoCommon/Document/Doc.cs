@@ -178,26 +178,43 @@ namespace Rhino
     public static RhinoDoc[] OpenDocuments() => _open.ToArray();
     public static RhinoDoc[] OpenDocuments(bool includeHeadless) => OpenDocuments();
 
-    /// <summary>Makes a new document (from a template file when given), raises NewDocument and makes it the active document.</summary>
+    /// <summary>Makes a new document, raises NewDocument and makes it the active document; from a template file, then reads
+    /// that file as Rhino opens it (BeginOpenDocument, the file and plug-in data, EndOpenDocument).</summary>
     public static RhinoDoc Create(string modelTemplateFileName = null)
     {
-      var doc = new RhinoDoc();
-      _open.Add(doc);
+      var doc = New(null);
       if (!string.IsNullOrEmpty(modelTemplateFileName))
       {
         doc.TemplateFileUsed = modelTemplateFileName;
-        var file = File3dm.Read(modelTemplateFileName);
-        doc.IsOpening = true;
-        try
-        {
-          doc.ReadFile3dm(file);
-          ReadDocumentData?.Invoke(null, new DocumentFileEventArgs(doc, file, null, new FileReadOptions { NewMode = true, UseDefaultTemplate = true }));
-        }
-        finally { doc.IsOpening = false; }
+        doc.ReadOpened(System.IO.Path.GetFullPath(modelTemplateFileName), new FileReadOptions { NewMode = true, UseDefaultTemplate = true });
       }
+      return doc;
+    }
+
+    static RhinoDoc New(string path)
+    {
+      var doc = new RhinoDoc { Path = path };
+      _open.Add(doc);
       NewDocument?.Invoke(null, new DocumentEventArgs(doc));
       ActiveDoc = doc;
       return doc;
+    }
+
+    /// <summary>Rhino's order in opening a file: BeginOpenDocument, the file read with the plug-ins' data, EndOpenDocument.</summary>
+    void ReadOpened(string full, FileReadOptions options)
+    {
+      IsOpening = true;
+      try
+      {
+        BeginOpenDocument?.Invoke(null, new DocumentOpenEventArgs(this, full, false, false));
+        var file = File3dm.Read(full);
+        ReadFile3dm(file);
+        ReadDocumentData?.Invoke(null, new DocumentFileEventArgs(this, file, null, options));
+      }
+      finally { IsOpening = false; }
+      var e = new DocumentOpenEventArgs(this, full, false, false);
+      EndOpenDocument?.Invoke(null, e);
+      EndOpenDocumentInitialViewUpdate?.Invoke(null, e);
     }
     public static RhinoDoc CreateHeadless(string file3dmTemplatePath) => Create(file3dmTemplatePath);
 
@@ -209,21 +226,8 @@ namespace Rhino
       wasAlreadyOpen = open != null;
       if (open != null) { ActiveDoc = open; return open; }
       if (!File.Exists(full)) return null;
-      var doc = new RhinoDoc { Path = full };
-      _open.Add(doc);
-      doc.IsOpening = true;
-      try
-      {
-        BeginOpenDocument?.Invoke(null, new DocumentOpenEventArgs(doc, full, false, false));
-        var file = File3dm.Read(full);
-        doc.ReadFile3dm(file);
-        ReadDocumentData?.Invoke(null, new DocumentFileEventArgs(doc, file, null, new FileReadOptions { OpenMode = true }));
-      }
-      finally { doc.IsOpening = false; }
-      ActiveDoc = doc;
-      var e = new DocumentOpenEventArgs(doc, full, false, false);
-      EndOpenDocument?.Invoke(null, e);
-      EndOpenDocumentInitialViewUpdate?.Invoke(null, e);
+      var doc = New(full);
+      doc.ReadOpened(full, new FileReadOptions { OpenMode = true });
       return doc;
     }
     public static RhinoDoc Open(string filePath) => Open(filePath, out _);
