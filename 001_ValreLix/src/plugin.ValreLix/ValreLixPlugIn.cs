@@ -86,7 +86,11 @@ namespace TELSAZO.Pack
 			
 
 			if (TemplateIsAttached)
+			{
+				var template_file_path = DocumentSettings.GetTemplateFilePath();
 				DisassociateTemplate();
+				DocumentSettings.SetTemplateFilePath(template_file_path);
+			}
 
 			if (TemplateFileCache == null)
 			{

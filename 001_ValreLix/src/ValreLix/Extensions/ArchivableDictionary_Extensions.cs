@@ -496,6 +496,7 @@ namespace TELSAZO.Pack.Extensions
 
         public static void SetTemplateFilePath(this ArchivableDictionary dict, string value)
         {
+            if (value == null) { dict.Remove(Data.SettingKeys.TEMPLATE_FILE_PATH_KEY); return; }
             dict.Set(Data.SettingKeys.TEMPLATE_FILE_PATH_KEY, value);
         }
         public static File3dm? GetTemplateFile(this ArchivableDictionary dict)
