@@ -173,4 +173,207 @@ public class TemplateTests
 		Assert.Equal("PX", P.DocumentSettings.GetInstanceDefinitionNamePrefix());
 		Assert.NotNull(P.TemplateFileCache.AllLinetypes.FindName("Fine Dash"));
 	}
+
+	static (OptionsDialogPage page, List<FilePicker> pickers) OptionsPage()
+	{
+		var page = Host.OptionsPages().OfType<EtoPlugInOptions>().Single();
+		var pickers = ((Container)page.PageControl).Children.OfType<FilePicker>().ToList();
+		page.OnActivate(true);
+		return (page, pickers);
+	}
+
+	[Fact]
+	public void Options_page_stores_the_default_templates_and_language_the_loader_then_uses_and_resets_them()
+	{
+		var metric = Template("options-metric", f => f.AllLinetypes.Add(new Linetype { Name = "Options Metric" }));
+		var imperial = Template("options-imperial", f => f.Settings.PageUnitSystem = UnitSystem.Inches);
+		TestHost.NewDocument();
+		var (page, pickers) = OptionsPage();
+		pickers[0].FilePath = metric;
+		pickers[1].FilePath = imperial;
+		var language = ((Container)page.PageControl).Children.OfType<DropDown>().Single();
+		language.SelectedIndex = language.Items.IndexOf(language.Items.First(i => i.Key == "en"));
+		Assert.True(page.OnApply());
+		Assert.Equal((metric, imperial, "en"), (P.Settings.GetMetricTemplateFilePath(), P.Settings.GetImperialTemplateFilePath(), P.Settings.GetLanguageOverride()));
+
+		var doc = TestHost.NewDocument();
+		TestHost.RunLogic("DLPKLoadTemplate", doc);
+		Assert.NotNull(P.TemplateFileCache.AllLinetypes.FindName("Options Metric"));
+
+		(page, pickers) = OptionsPage();
+		foreach (var reset in ((Container)page.PageControl).Children.OfType<Button>().Where(b => b.Text == S.Reset))
+		{
+			UserQueue.Enqueue(DialogResult.Yes);
+			reset.PerformClick();
+		}
+		page.OnApply();
+		Assert.Equal(SettingDefaults.METRIC_TEMPLATE_FILE_PATH, P.Settings.GetMetricTemplateFilePath());
+		Assert.Equal(SettingDefaults.IMPERIAL_TEMPLATE_FILE_PATH, P.Settings.GetImperialTemplateFilePath());
+	}
+
+	[Fact]
+	public void Options_pickers_refuse_foreign_and_wrong_unit_templates_and_ask_before_switching_page_units()
+	{
+		var foreign = Path.Combine(dir, "foreign-options.3dm");
+		new File3dm().Write(foreign, 8);
+		var inches = Template("options-inches", f => f.Settings.PageUnitSystem = UnitSystem.Inches);
+		var metric = Template("options-mm");
+		var centimetres = Template("options-cm", f => f.Settings.PageUnitSystem = UnitSystem.Centimeters);
+		var doc = TestHost.NewDocument();
+		var (_, pickers) = OptionsPage();
+		var before = pickers[0].FilePath;
+
+		foreach (var path in new[] { foreign, inches, centimetres })
+		{
+			pickers[0].FilePath = path;
+			Assert.Equal(before, pickers[0].FilePath);
+		}
+		Assert.True(Shown(S.InvalidTemplate) && Shown(S.InvalidTemplateFileSelected) && Shown(S.TemplateImportAborted));
+		pickers[1].FilePath = metric;
+		Assert.NotEqual(metric, pickers[1].FilePath);
+		Assert.Equal(UnitSystem.Millimeters, doc.PageUnitSystem);
+
+		UserQueue.Enqueue(DialogResult.Yes);
+		pickers[0].FilePath = centimetres;
+		Assert.Equal(centimetres, pickers[0].FilePath);
+		Assert.Equal(UnitSystem.Centimeters, doc.PageUnitSystem);
+	}
+
+	/// <summary>A document with the template at <paramref name="path"/> attached, and its Document Properties page.</summary>
+	static (RhinoDoc doc, OptionsDialogPage page, Container control) DocumentPage(string path)
+	{
+		var doc = TestHost.NewDocument();
+		P.DocumentSettings.SetTemplateFilePath(path);
+		TestHost.RunLogic("DLPKLoadTemplate", doc);
+		var page = Host.DocumentPropertiesPages(doc).OfType<EtoDocumentProperties>().Single();
+		page.OnActivate(true);
+		return (doc, page, (Container)page.PageControl);
+	}
+
+	static string Marked(string name) => Template(name, f => f.AllLinetypes.Add(new Linetype { Name = name }));
+
+	[Fact]
+	public void Document_page_chooses_another_template_and_stores_identification_mode_and_block_prefix()
+	{
+		var (_, page, control) = DocumentPage(Marked("doc-first"));
+		var second = Marked("doc-second");
+		ClickInDialog(S.Switch);
+		UserQueue.Enqueue(second);
+		control.Children.OfType<Button>().Single().PerformClick();
+		control.Children.OfType<TextBox>().Single().Text = "PRJ";
+		control.Children.OfType<EnumDropDown<TELSAZO.Pack.DrawingIdentificationMode>>().Single().SelectedValue = TELSAZO.Pack.DrawingIdentificationMode.AECStandard;
+		Assert.True(page.OnApply());
+
+		Assert.Equal(second, P.DocumentSettings.GetTemplateFilePath());
+		Assert.NotNull(P.TemplateFileCache.AllLinetypes.FindName("doc-second"));
+		Assert.Equal("PRJ", P.DocumentSettings.GetInstanceDefinitionNamePrefix());
+		Assert.Equal(TELSAZO.Pack.DrawingIdentificationMode.AECStandard, P.DocumentSettings.GetDrawingIdentificationMode());
+	}
+
+	[Fact]
+	public void Document_page_reloads_at_once_clears_on_apply_and_refuses_to_edit_the_default_in_place()
+	{
+		var path = Marked("doc-reload");
+		var (_, page, control) = DocumentPage(path);
+		var button = control.Children.OfType<Button>().Single();
+		Template("doc-reload", f => f.AllLinetypes.Add(new Linetype { Name = "Edited" }));
+		ClickInDialog(S.Reload);
+		button.PerformClick();
+		Assert.NotNull(P.TemplateFileCache.AllLinetypes.FindName("Edited"));
+
+		ClickInDialog(S.Clear);
+		button.PerformClick();
+		Assert.Equal(path, P.DocumentSettings.GetTemplateFilePath());
+		page.OnApply();
+		Assert.Null(P.DocumentSettings.GetTemplateFilePath());
+
+		P.Settings.ApplyDefaultSettings(TELSAZO.Pack.MeasurementSystem.Metric, false); // as at start-up with a metric document
+		(_, page, control) = DocumentPage(P.Settings.GetTemplateFilePath());
+		ClickInDialog(S.LinkEdit);
+		UserQueue.Enqueue(DialogResult.Ok);
+		UserQueue.Enqueue(P.Settings.GetTemplateFilePath());
+		control.Children.OfType<Button>().Single().PerformClick();
+		Assert.True(Shown(S.DefaultTemplateCannotBeEdited) && Shown(S.CannotSaveTemplateToDefaultPath));
+		page.OnApply();
+		Assert.Equal(SettingDefaults.METRIC_TEMPLATE_FILE_PATH, P.Settings.GetTemplateFilePath());
+	}
+
+	/// <summary>A document with the template at <paramref name="path"/> attached, and the panel's template link.</summary>
+	static (RhinoDoc doc, EtoMainPanel panel, LinkButton link) PanelLink(string path)
+	{
+		var doc = TestHost.NewDocument();
+		P.DocumentSettings.SetTemplateFilePath(path);
+		TestHost.RunLogic("DLPKLoadTemplate", doc);
+		Host.RaiseIdle();
+		var panel = Panels.GetPanel<EtoMainPanel>(doc);
+		return (doc, panel, panel.Children.OfType<LinkButton>().Single(l => l.Text.StartsWith(S.Template + ":")));
+	}
+
+	[Fact]
+	public void Panel_template_link_attaches_another_chosen_template()
+	{
+		var (_, _, link) = PanelLink(Marked("panel-first"));
+		var second = Marked("panel-second");
+		ClickInDialog(S.Switch);
+		UserQueue.Enqueue(second);
+		link.PerformClick();
+
+		Assert.Equal(second, P.DocumentSettings.GetTemplateFilePath());
+		Assert.NotNull(P.TemplateFileCache.AllLinetypes.FindName("panel-second"));
+		Assert.Equal(File.GetLastWriteTimeUtc(second), P.DocumentSettings.GetTemplateLastSeenWriteTimeUtc());
+		Assert.EndsWith("panel-second.3dm", link.Text);
+	}
+
+	[Fact]
+	public void Panel_template_link_clears_with_or_without_a_saved_copy_reloads_and_is_blocked_in_a_template_document()
+	{
+		var path = Marked("panel-clear");
+		var (_, _, link) = PanelLink(path);
+		var copy = Path.Combine(dir, "panel-copy.3dm");
+		ClickInDialog(S.Clear);
+		UserQueue.Enqueue(DialogResult.Yes);
+		UserQueue.Enqueue(copy);
+		link.PerformClick();
+		Assert.False(P.TemplateIsAttached);
+		Assert.Null(P.DocumentSettings.GetTemplateFilePath());
+		Assert.True(File3dm.Read(copy).GetIsValidValreLixTemplate(out _));
+		Assert.NotNull(File3dm.Read(copy).AllLinetypes.FindName("panel-clear"));
+
+		(_, _, link) = PanelLink(path);
+		ClickInDialog(S.Clear);
+		UserQueue.Enqueue(DialogResult.No);
+		link.PerformClick();
+		Assert.False(P.TemplateIsAttached);
+
+		P.DocumentSettings.SetTemplateFilePath(path);
+		ClickInDialog(S.Reload);
+		link.PerformClick();
+		Assert.NotNull(P.TemplateFileCache.AllLinetypes.FindName("panel-clear"));
+
+		P.DocumentSettings.SetIsTELSAZOTemplate(true);
+		UserQueue.Clear();
+		link.PerformClick();
+		Assert.Equal(new[] { $"MessageBox: {S.CannotAttachTemplateToTemplateDocument}" }, UserQueue.Shown);
+	}
+
+	[Fact]
+	public void Template_watch_stops_at_the_licence_and_behind_it_a_changed_file_prompts_a_reload()
+	{
+		var path = Marked("watched");
+		var (_, panel, _) = PanelLink(path);
+		var settings = P.DocumentSettings;
+		TestHost.Call(panel, "TemplateWatchTick", new object[] { null });
+		Assert.Null(settings.GetTemplateLastSeenWriteTimeUtc());
+		Assert.Empty(UserQueue.Shown);
+
+		typeof(EtoMainPanel).GetMethod("StampTemplateWatchBaseline", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, [settings]);
+		Template("watched", f => f.AllLinetypes.Add(new Linetype { Name = "Changed" }));
+		File.SetLastWriteTimeUtc(path, DateTime.UtcNow.AddMinutes(1));
+		Assert.True(File.GetLastWriteTimeUtc(path) > settings.GetTemplateLastSeenWriteTimeUtc());
+		UserQueue.Enqueue(DialogResult.Yes);
+		TestHost.Call(panel, "ShowTemplateEditedPrompt", settings, path);
+		Assert.True(Shown(S.TemplateEditedReloadPrompt));
+		Assert.NotNull(P.TemplateFileCache.AllLinetypes.FindName("Changed"));
+		Assert.Equal(File.GetLastWriteTimeUtc(path), settings.GetTemplateLastSeenWriteTimeUtc());
+	}
 }
