@@ -118,6 +118,8 @@ namespace TELSAZO.Pack.Extensions
         RoleLayerPaths = new Dictionary<RhinoTableGraphicRole, string>
         {
           [RhinoTableGraphicRole.Header] = lightestColor,
+          [RhinoTableGraphicRole.ColumnHeadingText] = lightestColor,
+          [RhinoTableGraphicRole.RowCellText] = lightestColor,
           [RhinoTableGraphicRole.HeaderDivider] = lightestColor,
           [RhinoTableGraphicRole.RowDivider] = lightestColor,
           [RhinoTableGraphicRole.CellDivider] = lightestColor,

@@ -26,13 +26,13 @@ namespace TELSAZO.Pack.Extensions
     public static bool IsValreLixLabel(this InstanceObject iobj)
     {
       var documentType = iobj.InstanceDefinition.GetTemplateObjectCategory();
-      return (documentType == TemplateObjectCategory.Label);
+      return (documentType == TemplateObjectCategory.ReportLabel);
     }
 
     public static bool IsValreLixTitleBlock(this InstanceObject iobj)
     {
       var documentType = iobj.InstanceDefinition.GetTemplateObjectCategory();
-      return (documentType == TemplateObjectCategory.Titleblock);
+      return (documentType == TemplateObjectCategory.TitleBlock);
     }
 
     public static bool GetIsAssociatedWithDetailView(this InstanceObject iobj)

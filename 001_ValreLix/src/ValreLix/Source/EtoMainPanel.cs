@@ -314,9 +314,9 @@ public class EtoMainPanel : Panel, IPanel
         { 
             if (grdLayout.SelectedItems.Count() > 0)
             { 
-                foreach (var item in grdLayout.SelectedItems)
+                foreach (RhinoPageViewViewModel item in grdLayout.SelectedItems)
                 {
-                    ValreLixPlugIn.Instance.EnqueueUnique(item, Data.ObjectQueueAction.QueueAction.Update);                    
+                    ValreLixPlugIn.Instance.EnqueueUnique(item.RhinoPageView, Data.ObjectQueueAction.QueueAction.Update);                    
                 }
             }
             else

@@ -160,9 +160,9 @@ namespace TELSAZO.Pack.Views
             {
                 if (grdLayout.SelectedItems.Count() > 0)
                 {
-                    foreach (object item in grdLayout.SelectedItems)
+                    foreach (RhinoPageViewViewModel item in grdLayout.SelectedItems)
                     {
-                        ValreLixPlugIn.Instance.EnqueueUnique(item, Data.ObjectQueueAction.QueueAction.Update);
+                        ValreLixPlugIn.Instance.EnqueueUnique(item.RhinoPageView, Data.ObjectQueueAction.QueueAction.Update);
                     }
 
                     return;
