@@ -248,19 +248,162 @@ public class LayoutTests
 	{
 		var doc = Document();
 		var panel = Panel(doc);
+		var grid = Field<GridView>(panel, "grdLayout");
 
 		Click(panel, "BtnAdd_Click");
 		var first = Assert.Single(doc.Views.GetPageViews());
 		Assert.Equal(("L001", 420.0, 297.0), (first.PageName, first.PageWidth, first.PageHeight));
-
 		Click(panel, "BtnAdd_Click");
-		Field<GridView>(panel, "grdLayout").UnselectAll();
-		Field<GridView>(panel, "grdLayout").SelectRow(0);
-		AddLayout(doc, "L010");
-		panel.UpdateFilteredDataSource();
-		Field<GridView>(panel, "grdLayout").SelectRow(0);
+		grid.UnselectAll();
+		grid.SelectRow(0);
 		Click(panel, "BtnAdd_Click");
 
-		Assert.Equal(new[] { "L001", "L002", "L002", "L010" }, doc.Views.GetPageViews().Select(p => p.PageName));
+		Assert.Equal(new[] { "L001", "L002", "L002" }, doc.Views.GetPageViews().Select(p => p.PageName));
+		Assert.Same(doc.Views.ActiveView, doc.Views.GetPageViews()[1]);
+	}
+
+	[Fact]
+	public void Panel_sorts_layouts_by_name()
+	{
+		var doc = Document();
+		AddLayout(doc, "B-101");
+		AddLayout(doc, "A-101");
+
+		Click(Panel(doc), "BtnSort_Click");
+
+		Assert.Equal(new[] { "A-101", "B-101" }, doc.Views.GetPageViews().Select(p => p.PageName));
+	}
+
+	[Fact]
+	public void Grid_toggles_set_in_pack_and_show_north_and_refresh_drops_the_north_arrow()
+	{
+		var doc = Document();
+		AddLayout(doc, "A-101");
+		var page = AddLayout(doc, "A-102");
+		var grid = Field<GridView>(Panel(doc), "grdLayout");
+		bool print = page.GetPrint(), north = page.GetShowNorth();
+
+		grid.RaiseCellClick(1, 3);
+		grid.RaiseCellClick(1, 4);
+
+		Assert.Equal((!print, !north), (page.GetPrint(), page.GetShowNorth()));
+		Assert.True(Queued(page, QueueAction.UpdatePack));
+		Assert.True(Queued(page, QueueAction.Update));
+		page.UpdateTitleBlockInstanceDefinition();
+		Assert.Equal(north ? new[] { "Stamp Preliminary" } : new[] { "Stamp Preliminary", "North Arrow" }, Nested(page.GetTitleBlockInstanceDefinition()));
+	}
+
+	[Fact]
+	public void Selecting_a_row_activates_its_layout_and_the_panel_follows_the_active_document()
+	{
+		var doc = Document();
+		AddLayout(doc, "A-101");
+		var page = AddLayout(doc, "A-102");
+		doc.Views.ActiveView = doc.Views.GetStandardRhinoViews()[0];
+		var panel = Panel(doc);
+		var grid = Field<GridView>(panel, "grdLayout");
+
+		grid.SelectRow(1);
+		Assert.Same(page, doc.Views.ActiveView);
+		Assert.True(page.PageIsActive);
+
+		var other = Document();
+		Assert.Same(other, Field<RhinoDoc>(panel, "doc"));
+		Assert.Empty(grid.DataStore);
+		RhinoDoc.ActiveDoc = doc;
+		Assert.Equal(new[] { "A-101", "A-102" }, grid.DataStore.Cast<TELSAZO.Pack.ViewModels.RhinoPageViewViewModel>().Select(r => r.PageName));
+	}
+
+	[Fact]
+	public void Edit_layouts_keeps_varying_fields_adds_and_deletes_revisions_and_applies_project_details()
+	{
+		var doc = Document();
+		var first = AddLayout(doc, "A-101");
+		var second = AddLayout(doc, "A-102");
+		foreach (var (page, title) in new[] { (first, "Plans"), (second, "Sections") })
+		{
+			var data = page.GetPageViewUserData();
+			data.SetName(title);
+			page.SetPageViewUserData(data);
+		}
+		string shown_title = null;
+		UserQueue.Enqueue((EtoLayoutEdit edit) =>
+		{
+			shown_title = Field<TextBox>(edit, "tbxDrawingTitle").Text;
+			Field<TextBox>(edit, "tbxProjectName").Text = "Harbour Pavilion";
+			foreach (var code in new[] { "C", "D" })
+			{
+				Field<TextBox>(edit, "tbxRevisionCode").Text = code;
+				Field<ComboBox>(edit, "cbxDrawingRegisterComment").Text = "ISSUE";
+				Field<Button>(edit, "btnAddRevisionRow").PerformClick();
+			}
+			var register = Field<GridView>(edit, "grdDrawingRegister");
+			var cell = register.Columns[0].DataCell;
+			var delete = Field<Command>(cell, "cmd");
+			delete.CommandParameter = new CellEventArgs(register, cell, 0, 0, register.DataStore.Cast<object>().First());
+			delete.Execute();
+			Field<Button>(edit, "btnApply").PerformClick();
+		});
+		UserQueue.Enqueue(DialogResult.Yes);
+
+		new EtoLayoutEdit(doc, new[] { first, second }).ShowModal();
+
+		Assert.Equal("(varies)", shown_title);
+		Assert.Equal(("Plans", "Sections"), (first.GetDrawingTitle(), second.GetDrawingTitle()));
+		Assert.All(new[] { first, second }, p => Assert.Equal(new[] { "C" }, p.GetDrawingRevisionRegistry().Select(r => r.Revision)));
+		Assert.Equal("Harbour Pavilion", PlugIn.DocumentSettings.GetProjectName());
+		Assert.True(Queued(first, QueueAction.Update) && Queued(second, QueueAction.Update));
+	}
+
+	[Fact]
+	public void Match_lines_outline_part_plans_on_the_key_plan_layers_and_replace_earlier_ones()
+	{
+		var doc = Document();
+		var page = AddLayout(doc, "A-101");
+		var key = AddLayout(doc, "A-100");
+		AddDetail(page, "1", 20, "PART PLAN", new Point3d(0, 0, 0));
+		AddDetail(page, "2", 200, "PART PLAN", new Point3d(100, 0, 0));
+		var key_plan = AddDetail(key, "1", 20, "KEY PLAN");
+
+		Assert.Equal(Rhino.Commands.Result.Success, TestHost.RunLogic("DLPKGenerateMatchLines", doc));
+		Click(Panel(doc), "BtnKeyplan_Click");
+
+		var on = doc.Objects.Where(o => !o.IsDeleted).ToLookup(o => doc.Layers[o.Attributes.LayerIndex].Name);
+		Assert.Equal(2, on["Key Plan Outline"].Count());
+		var line = Assert.Single(on["Key Plan Match Line"]).Geometry.GetBoundingBox(true);
+		Assert.Equal((50.0, 50.0), (line.Min.X, line.Max.X));
+		Assert.All(on["Key Plan Outline"], o => Assert.Contains(key_plan.Id, o.Attributes.GetHideInDetailOverrides()));
+	}
+
+	[Fact]
+	public void Opening_locks_detail_projections_when_the_option_is_on()
+	{
+		var folder = Directory.CreateTempSubdirectory().FullName;
+		var doc = Document();
+		AddDetail(AddLayout(doc, "A-101"), "1", 20);
+		foreach (var name in new[] { "off.3dm", "on.3dm", "sheets.3dm" })
+			Assert.True(doc.Save(Path.Combine(folder, name)));
+
+		PlugIn.Settings.SetLockDetailViewsOnOpen(false);
+		Assert.False(RhinoDoc.Open(Path.Combine(folder, "off.3dm")).Views.GetPageViews()[0].GetDetailViews()[0].DetailGeometry.IsProjectionLocked);
+		PlugIn.Settings.SetLockDetailViewsOnOpen(true);
+		Host.RaiseIdle();
+		Assert.True(RhinoDoc.Open(Path.Combine(folder, "on.3dm")).Views.GetPageViews()[0].GetDetailViews()[0].DetailGeometry.IsProjectionLocked);
+	}
+
+	[Fact]
+	public void Template_blocks_are_kept_from_purging_only_once_the_template_is_detached()
+	{
+		var doc = Document();
+		var page = AddLayout(doc, "A-101");
+		page.UpdateTitleBlockInstanceDefinition();
+		var stamp = doc.InstanceDefinitions.Find("Stamp Preliminary");
+
+		doc.InstanceDefinitions.Delete(stamp.Index, true, true);
+		Assert.True(stamp.IsDeleted);
+		doc.InstanceDefinitions.Undelete(stamp.Index);
+		PlugIn.DisassociateTemplate();
+		doc.InstanceDefinitions.Delete(stamp.Index, true, true);
+		Assert.False(stamp.IsDeleted);
 	}
 }

@@ -40,7 +40,8 @@ namespace Rhino.Collections
     {
       if (key == null) throw new ArgumentNullException(nameof(key));
       if (value != null && value.GetType().IsEnum) value = value.ToString();
-      if (value == null || !Supported(value)) throw new ArgumentException($"Unsupported value type for key '{key}'");
+      if (value == null) return false;
+      if (!Supported(value)) throw new ArgumentException($"Unsupported value type for key '{key}'");
       _items[key] = value;
       return true;
     }
