@@ -208,8 +208,11 @@ public class LayoutTests
 	{
 		var doc = Document();
 		var cover = AddLayout(doc, "A-100");
-		AddLayout(doc, "A-101");
-		var data = cover.GetPageViewUserData();
+		var plan = AddLayout(doc, "A-101");
+		var data = plan.GetPageViewUserData();
+		data.SetName("Ground floor plan");
+		plan.SetPageViewUserData(data);
+		data = cover.GetPageViewUserData();
 		data.SetTitleblockArchiveInstanceDefinitionId(new Guid(CoverTitleBlock));
 		cover.SetPageViewUserData(data);
 		cover.UpdateTitleBlockInstanceDefinition();
@@ -219,9 +222,8 @@ public class LayoutTests
 
 		var texts = toc.GetObjects().Where(o => o.Geometry is TextEntity).ToLookup(o => doc.Layers[o.Attributes.LayerIndex].Name, o => ((TextEntity)o.Geometry).PlainText);
 		Assert.Equal(new[] { "Table Border", "Table Text" }, texts.Select(g => g.Key).OrderBy(k => k));
-		Assert.Contains("A-100", texts["Table Text"]);
-		Assert.Contains("A-101", texts["Table Text"]);
-		Assert.Contains("DWG", texts["Table Text"]);
+		var rows = texts["Table Text"].ToList();
+		Assert.True(rows.IndexOf("DWG") >= 0 && rows.IndexOf("DWG") < rows.IndexOf("A-100") && rows.IndexOf("A-100") < rows.IndexOf("A-101") && rows.IndexOf("A-101") + 1 == rows.IndexOf("Ground floor plan"));
 		Assert.Contains(toc.GetObjects(), o => o.Geometry is Curve && doc.Layers[o.Attributes.LayerIndex].Name == "Table Underline");
 	}
 

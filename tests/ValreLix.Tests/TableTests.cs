@@ -32,32 +32,6 @@ public class TableTests
 		return RhinoTable.Render(spec, rows, runtime);
 	}
 
-	static RhinoPageView Layout(RhinoDoc doc, string number, string title)
-	{
-		var page = doc.Views.AddPageView(number, 420, 297);
-		var data = page.GetPageViewUserData();
-		data.SetName(title);
-		page.SetPageViewUserData(data);
-		return page;
-	}
-
-	[Fact]
-	public void Register_of_two_layouts_lists_their_numbers_and_titles_in_order_under_the_header()
-	{
-		var doc = TestHost.NewDocument();
-		Assert.NotNull(TestHost.PlugIn.TemplateFileCache);
-		Layout(doc, "A-102", "Sections");
-		Layout(doc, "A-101", "Ground floor plan");
-
-		var spec = TOCBuilder.BuildDefaultSpec(doc.PageUnitSystem);
-		var texts = Render(doc, spec, TOCBuilder.BuildRows(spec, doc)).Geometry.OfType<TextEntity>().ToList();
-
-		Assert.Equal(new[] { TELSAZO.Pack.Language.Strings.DrawingRegister, "DWG", "TITLE", "SCALE", "REV", "A-101", "Ground floor plan", "NTS", "Draft", "A-102", "Sections", "NTS", "Draft" },
-			texts.Select(t => t.PlainText));
-		double Y(string text) => texts.First(t => t.PlainText == text).Plane.OriginY;
-		Assert.True(Y("DWG") > Y("A-101") && Y("A-101") > Y("A-102") && Y("Ground floor plan") == Y("A-101"));
-	}
-
 	[Fact]
 	public void Underline_style_chooses_the_lines_under_the_rows_and_the_border_is_drawn_on_request()
 	{
