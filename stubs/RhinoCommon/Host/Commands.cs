@@ -8,23 +8,20 @@ namespace Rhino.Commands
 	public enum RunMode { Interactive = 0, Scripted = 1 }
 
 	[Flags]
-	public enum Style { None = 0, Hidden = 1, ScriptRunner = 2, Transparent = 4, DoNotRepeat = 8 }
+	public enum Style { Hidden = 1, ScriptRunner = 2 }
 
 	[AttributeUsage(AttributeTargets.Class)]
 	public sealed class CommandStyleAttribute : Attribute
 	{
-		public CommandStyleAttribute(Style styles) { Styles = styles; }
-		public Style Styles { get; }
+		public CommandStyleAttribute(Style styles) { }
 	}
 
 	/// <summary>A command; Rhino makes one of each public subclass when it loads the plug-in that holds it.</summary>
 	public abstract class Command
 	{
 		public abstract string EnglishName { get; }
-		public virtual string LocalName => EnglishName;
 		/// <summary>The loaded plug-in whose assembly holds this command.</summary>
 		public PlugIn PlugIn => PlugIn.Loaded.FirstOrDefault(p => p.Assembly == GetType().Assembly);
-		public Guid Id => GetType().GUID;
 
 		/// <summary>Called by the host; derived commands override it as <c>protected</c>.</summary>
 		protected internal abstract Result RunCommand(RhinoDoc doc, RunMode mode);

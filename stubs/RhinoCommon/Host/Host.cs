@@ -1,20 +1,21 @@
 // Stand-in for RhinoCommon (Rhino is the host; not served here): the host mechanics Rhino itself would perform.
 //
 // Rhino.Hosting.Host - used by the example host program and by tests:
-//   PlugIn LoadPlugIn(string assemblyPath) / LoadPlugIn(Assembly assembly)
-//       creates the assembly's PlugIn subclass, then one object of each public Command class (registered by EnglishName),
-//       then calls OnLoad; a failed load prints its message and returns null.
+//   PlugIn LoadPlugIn(Assembly assembly)  creates the assembly's PlugIn subclass, then one object of each public Command class
+//       (registered by EnglishName), then calls OnLoad; a failed load prints its message and returns null.
 //   Result RunCommand(string commandLine)  runs a registered command (or a built-in) with RhinoDoc.ActiveDoc; the words after
 //       its name answer its prompts. "_" prefixes are ignored, a "-" prefix runs it scripted (RunMode.Scripted);
 //       an unknown name prints "Unknown command: X" and returns Result.UnknownCommand.
 //   RhinoApp.RunScript(string script, bool echo) runs a command-line script: each token is a command or an answer to a prompt
 //       (a line of Rhino's command line is such a script).
-//   void EnqueueInput(params string[] answers) answers for later command-line prompts (see Rhino.Input.Custom), in order.
+//   void EnqueueInput(params string[] answers) answers for later command-line prompts (see Rhino.Input.Custom), in order;
+//       ClearInput() drops those not used.
+//   PlugIns, Commands                   the loaded plug-ins and the registered commands by English name.
 //   void RaiseIdle()                    raises RhinoApp.Idle, as Rhino does when it has nothing to do.
-//   object CreatePanel(Guid panelId, RhinoDoc doc = null)  the registered panel's object for the document, made on demand.
-//   List<OptionsDialogPage> OptionsPages(), DocumentPropertiesPages(RhinoDoc doc), ObjectPropertiesPages()
-//       the pages the loaded plug-ins give Rhino's Options, Document Properties and Properties panel.
-//   List<ObjectPropertiesPage> ShowObjectProperties(RhinoDoc doc)  the property pages that show for the current selection, updated.
+//   List<OptionsDialogPage> OptionsPages(), DocumentPropertiesPages(RhinoDoc doc)
+//       the pages the loaded plug-ins give Rhino's Options and Document Properties.
+//   List<ObjectPropertiesPage> ShowObjectProperties(RhinoDoc doc)  the plug-ins' Properties panel pages that show for the
+//       current selection, updated.
 //   Saving (RhinoDoc.Save/WriteFile) calls each loaded plug-in's ShouldCallWriteDocument/WriteDocument, opening (RhinoDoc.Open/Create
 //       from a template) its ReadDocument: the data travel in the file's plug-in data table, keyed by plug-in id.
 //   void Shutdown()                     closes the panels, calls each plug-in's OnShutdown and forgets plug-ins and commands.
@@ -53,8 +54,6 @@ namespace Rhino.Hosting
 			input.RemoveFirst();
 			return token;
 		}
-
-		public static PlugIn LoadPlugIn(string assemblyPath) => LoadPlugIn(Assembly.LoadFrom(Path.GetFullPath(assemblyPath)));
 
 		public static PlugIn LoadPlugIn(Assembly assembly)
 		{
@@ -133,9 +132,6 @@ namespace Rhino.Hosting
 
 		public static void RaiseIdle() => RhinoApp.OnIdle();
 
-		public static object CreatePanel(Guid panelId, RhinoDoc doc = null) =>
-			Panels.Registered.TryGetValue(panelId, out var r) ? Panels.GetOrCreate(r, doc ?? RhinoDoc.ActiveDoc) : null;
-
 		public static List<OptionsDialogPage> OptionsPages()
 		{
 			var pages = new List<OptionsDialogPage>();
@@ -151,7 +147,7 @@ namespace Rhino.Hosting
 		}
 
 		/// <summary>Rhino asks each plug-in for its property pages once and keeps them.</summary>
-		public static List<ObjectPropertiesPage> ObjectPropertiesPages()
+		static List<ObjectPropertiesPage> ObjectPropertiesPages()
 		{
 			foreach (var p in PlugIn.Loaded.Where(p => !propertyPages.ContainsKey(p)))
 				p.ObjectPropertiesPages(propertyPages[p] = new ObjectPropertiesPageCollection());
@@ -163,7 +159,7 @@ namespace Rhino.Hosting
 			var shown = new List<ObjectPropertiesPage>();
 			foreach (var page in ObjectPropertiesPages())
 			{
-				var e = new ObjectPropertiesPageEventArgs(page, doc);
+				var e = new ObjectPropertiesPageEventArgs(doc);
 				if (!page.ShouldDisplay(e)) continue;
 				_ = page.PageControl;
 				page.UpdatePage(e);
@@ -191,8 +187,7 @@ namespace Rhino.Hosting
 		public static void Shutdown()
 		{
 			foreach (var r in Panels.Registered.Values)
-				foreach (var (sn, panel) in r.Instances)
-					(panel as IPanel)?.PanelClosing(sn != 0 ? sn : RhinoDoc.ActiveDoc?.RuntimeSerialNumber ?? 0, false);
+				(r.Panel as IPanel)?.PanelClosing(RhinoDoc.ActiveDoc?.RuntimeSerialNumber ?? 0, false);
 			foreach (var p in PlugIn.Loaded) p.OnShutdown();
 			Panels.Registered.Clear();
 			PlugIn.Loaded.Clear();

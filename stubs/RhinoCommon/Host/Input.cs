@@ -6,7 +6,7 @@ using Rhino.Hosting;
 
 namespace Rhino.Input
 {
-	public enum GetResult { NoResult = 0, Cancel = 1, Nothing = 2, Option = 3, Number = 4, Color = 5, String = 12, Object = 13 }
+	public enum GetResult { Cancel = 1, Nothing = 2, Option = 3, String = 12 }
 }
 
 namespace Rhino.Input.Custom

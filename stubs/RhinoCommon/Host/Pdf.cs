@@ -14,12 +14,10 @@ namespace Rhino.Display
 			var inches = RhinoMath.UnitScale(sourcePageView.Document.PageUnitSystem, UnitSystem.Inches);
 			WidthInPoints = sourcePageView.PageWidth * inches * 72.0;
 			HeightInPoints = sourcePageView.PageHeight * inches * 72.0;
-			Resolution = dpi;
 		}
 
 		internal double WidthInPoints { get; }
 		internal double HeightInPoints { get; }
-		public int Resolution { get; set; }
 		public bool DrawBackgroundBitmap { get; set; }
 		public bool DrawLockedObjects { get; set; } = true;
 	}

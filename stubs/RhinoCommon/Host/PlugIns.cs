@@ -6,9 +6,9 @@ using Rhino.UI;
 
 namespace Rhino.PlugIns
 {
-	public enum LoadReturnCode { Success = 0, ErrorShowDialog = 1, ErrorNoDialog = 2 }
+	public enum LoadReturnCode { Success = 0 }
 
-	public enum PlugInLoadTime { Disabled = 0, AtStartup = 1, WhenNeeded = 2, WhenNeededOrOptionsDialog = 3 }
+	public enum PlugInLoadTime { AtStartup = 1, WhenNeeded = 2 }
 
 	/// <summary>One per plug-in assembly. The protected hooks are <c>protected internal</c> here so that the host can call them;
 	/// derived classes in other assemblies still override them as <c>protected</c>.</summary>
