@@ -6,13 +6,7 @@ using System.Reflection;
 
 namespace Eto.Forms
 {
-	public enum DualBindingMode { OneWay, TwoWay, OneWayToSource, OneTime, Manual }
-
-	public interface IIndirectBinding<T>
-	{
-		T GetValue(object dataItem);
-		void SetValue(object dataItem, T value);
-	}
+	public enum DualBindingMode { TwoWay }
 
 	public abstract class Binding
 	{
@@ -21,11 +15,10 @@ namespace Eto.Forms
 		{
 			var path = PropertyPath(propertyExpression.Body, propertyExpression.Parameters[0]);
 			if (path != null) return new PropertyBinding<TValue>(path, false);
-			return new DelegateBinding<T, TValue>(propertyExpression.Compile(), null);
+			return new DelegateBinding<T, TValue>(propertyExpression.Compile());
 		}
 
-		public static IndirectBinding<TValue> Delegate<T, TValue>(Func<T, TValue> getValue, Action<T, TValue> setValue = null) =>
-			new DelegateBinding<T, TValue>(getValue, setValue);
+		public static IndirectBinding<TValue> Delegate<T, TValue>(Func<T, TValue> getValue) => new DelegateBinding<T, TValue>(getValue);
 
 		internal static string PropertyPath(Expression body, ParameterExpression parameter)
 		{
@@ -64,7 +57,7 @@ namespace Eto.Forms
 		}
 	}
 
-	public abstract class IndirectBinding<T> : Binding, IIndirectBinding<T>
+	public abstract class IndirectBinding<T> : Binding
 	{
 		public T GetValue(object dataItem) => InternalGetValue(dataItem);
 		public void SetValue(object dataItem, T value) => InternalSetValue(dataItem, value);
@@ -106,23 +99,19 @@ namespace Eto.Forms
 		}
 	}
 
+	// Read-only: a value written back is dropped.
 	internal sealed class DelegateBinding<T, TValue> : IndirectBinding<TValue>
 	{
 		readonly Func<T, TValue> getValue;
-		readonly Action<T, TValue> setValue;
 
-		public DelegateBinding(Func<T, TValue> getValue, Action<T, TValue> setValue) { this.getValue = getValue; this.setValue = setValue; }
+		public DelegateBinding(Func<T, TValue> getValue) { this.getValue = getValue; }
 
 		protected override TValue InternalGetValue(object dataItem) => dataItem is T item ? getValue(item) : default;
-
-		protected override void InternalSetValue(object dataItem, TValue value)
-		{
-			if (dataItem is T item) setValue?.Invoke(item, value);
-		}
+		protected override void InternalSetValue(object dataItem, TValue value) { }
 	}
 
-	// Links a control property with a source: the source pushes its value on attach and on PropertyChanged,
-	// the control writes back on its '<Property>Changed' event (two-way and one-way-to-source).
+	// Links a control property with a source (two-way): the source pushes its value on attach and on PropertyChanged,
+	// the control writes back on its '<Property>Changed' event.
 	public sealed class DualBinding<T>
 	{
 		readonly object control;
@@ -135,7 +124,7 @@ namespace Eto.Forms
 		bool updating;
 
 		internal DualBinding(object control, PropertyInfo property, Func<object> source, Func<object, object> read, Action<object, object> write,
-			DualBindingMode mode, object defaultControlValue, object defaultContextValue, IBindable contextOwner)
+			object defaultControlValue, object defaultContextValue, IBindable contextOwner)
 		{
 			this.control = control;
 			this.property = property ?? throw new ArgumentException("The control has no such property.");
@@ -144,27 +133,21 @@ namespace Eto.Forms
 			this.write = write;
 			this.defaultControlValue = defaultControlValue;
 			this.defaultContextValue = defaultContextValue;
-			Mode = mode;
-			if (mode is DualBindingMode.TwoWay or DualBindingMode.OneWayToSource)
-				control.GetType().GetEvent(property.Name + "Changed")?.AddEventHandler(control, new EventHandler<EventArgs>((s, e) => UpdateSource()));
+			control.GetType().GetEvent(property.Name + "Changed")?.AddEventHandler(control, new EventHandler<EventArgs>((s, e) => UpdateSource()));
 			if (contextOwner != null) contextOwner.DataContextChanged += (s, e) => Attach();
 			Attach();
 		}
 
-		public DualBindingMode Mode { get; }
-
 		void Attach()
 		{
 			var src = source();
-			if (Mode is DualBindingMode.OneWay or DualBindingMode.TwoWay && !ReferenceEquals(src, watched))
+			if (!ReferenceEquals(src, watched))
 			{
 				if (watched != null) watched.PropertyChanged -= SourceChanged;
 				watched = src as INotifyPropertyChanged;
 				if (watched != null) watched.PropertyChanged += SourceChanged;
 			}
-			if (src == null || Mode == DualBindingMode.Manual) return;
-			if (Mode == DualBindingMode.OneWayToSource) UpdateSource();
-			else UpdateControl();
+			UpdateControl();
 		}
 
 		void SourceChanged(object sender, PropertyChangedEventArgs e) => UpdateControl();
@@ -191,30 +174,28 @@ namespace Eto.Forms
 	public static class BindableExtensions
 	{
 		public static DualBinding<TValue> BindDataContext<TWidget, TValue>(this TWidget control, Expression<Func<TWidget, TValue>> controlProperty,
-			IndirectBinding<TValue> sourceBinding, DualBindingMode mode = DualBindingMode.TwoWay, TValue defaultControlValue = default,
-			TValue defaultContextValue = default) where TWidget : IBindable
+			IndirectBinding<TValue> sourceBinding, DualBindingMode mode = DualBindingMode.TwoWay, TValue defaultControlValue = default) where TWidget : IBindable
 		{
 			var name = Binding.PropertyPath(controlProperty.Body, controlProperty.Parameters[0]);
 			return new DualBinding<TValue>(control, name == null ? null : Binding.FindProperty(control.GetType(), name, false),
 				() => control.DataContext, item => sourceBinding.GetValue(item),
-				(item, value) => sourceBinding.SetValue(item, Binding.Coerce(value, typeof(TValue)) is TValue v ? v : defaultContextValue),
-				mode, defaultControlValue, defaultContextValue, control);
+				(item, value) => sourceBinding.SetValue(item, Binding.Coerce(value, typeof(TValue)) is TValue v ? v : default),
+				defaultControlValue, default(TValue), control);
 		}
 
 		public static DualBinding<T> BindDataContext<T>(this IBindable bindable, string controlPropertyName, string dataContextPropertyName,
 			DualBindingMode mode = DualBindingMode.TwoWay, T defaultControlValue = default, T defaultContextValue = default) =>
-			Link<T>(bindable, controlPropertyName, () => bindable.DataContext, dataContextPropertyName, mode, defaultControlValue, defaultContextValue, bindable);
+			Link<T>(bindable, controlPropertyName, () => bindable.DataContext, dataContextPropertyName, defaultControlValue, defaultContextValue, bindable);
 
-		public static DualBinding<T> Bind<T>(this IBindable bindable, string propertyName, object source, string sourcePropertyName,
-			DualBindingMode mode = DualBindingMode.TwoWay) =>
-			Link<T>(bindable, propertyName, () => source, sourcePropertyName, mode, default(T), default(T), null);
+		public static DualBinding<T> Bind<T>(this IBindable bindable, string propertyName, object source, string sourcePropertyName) =>
+			Link<T>(bindable, propertyName, () => source, sourcePropertyName, default(T), default(T), null);
 
 		static DualBinding<T> Link<T>(IBindable bindable, string controlPropertyName, Func<object> source, string sourcePropertyName,
-			DualBindingMode mode, T defaultControlValue, T defaultContextValue, IBindable contextOwner)
+			T defaultControlValue, T defaultContextValue, IBindable contextOwner)
 		{
 			var path = new PropertyBinding<object>(sourcePropertyName, false);
 			return new DualBinding<T>(bindable, Binding.FindProperty(bindable.GetType(), controlPropertyName, false), source,
-				item => path.GetValue(item), (item, value) => path.SetValue(item, value), mode, defaultControlValue, defaultContextValue, contextOwner);
+				item => path.GetValue(item), (item, value) => path.SetValue(item, value), defaultControlValue, defaultContextValue, contextOwner);
 		}
 	}
 }

@@ -2,7 +2,6 @@
 using System.ComponentModel;
 using System.Globalization;
 using System.Text;
-using System.Windows.Input;
 using Eto.Drawing;
 
 namespace Eto.Forms
@@ -47,36 +46,29 @@ namespace Eto.Forms
 		public Image Image { get; set; }
 		public Image DisabledImage { get; set; }
 		public event EventHandler<EventArgs> Click;
-		public void PerformClick() => Click?.Invoke(this, EventArgs.Empty);
 	}
 
 	public class LinkButton : TextControl
 	{
-		public ICommand Command { get; set; }
-		public object CommandParameter { get; set; }
+		public Command Command { get; set; }
 		public event EventHandler<EventArgs> Click;
 
 		// Raises Click, then executes the command.
 		public void PerformClick()
 		{
 			Click?.Invoke(this, EventArgs.Empty);
-			if (Command != null && Command.CanExecute(CommandParameter)) Command.Execute(CommandParameter);
+			Command?.Execute();
 		}
 	}
 
-	public class Command : ICommand
+	public class Command
 	{
-		public Command() { }
-		public Command(EventHandler<EventArgs> execute) { Executed += execute; }
+		readonly EventHandler<EventArgs> execute;
+
+		public Command(EventHandler<EventArgs> execute) { this.execute = execute; }
 
 		public object CommandParameter { get; set; }
-		public bool Enabled { get; set; } = true;
-		public event EventHandler<EventArgs> Executed;
-		public event EventHandler CanExecuteChanged;
-
-		public void Execute() => Executed?.Invoke(this, EventArgs.Empty);
-		bool ICommand.CanExecute(object parameter) => Enabled;
-		void ICommand.Execute(object parameter) => Execute();
+		public void Execute() => execute?.Invoke(this, EventArgs.Empty);
 	}
 
 	public class CheckBox : TextControl
@@ -108,11 +100,10 @@ namespace Eto.Forms
 		public static int Length(this Range<int> range) => range.End - range.Start + 1;
 	}
 
+	// Only user typing raises TextChanging; nothing types here.
 	public class TextChangingEventArgs : CancelEventArgs
 	{
-		public TextChangingEventArgs(string newText, string oldText) { NewText = newText; OldText = oldText; }
 		public string NewText { get; }
-		public string OldText { get; }
 	}
 
 	public class TextBox : TextControl
@@ -152,28 +143,10 @@ namespace Eto.Forms
 		}
 
 		public void SelectAll() => Selection = new Range<int>(0, Text.Length - 1);
-
-		// The user types: TextChanging sees the proposed text (cut to MaxLength) and may cancel it.
-		public bool TypeText(string newText)
-		{
-			if (ReadOnly) return false;
-			newText ??= "";
-			if (newText.Length > MaxLength) newText = newText.Substring(0, MaxLength);
-			var e = new TextChangingEventArgs(newText, Text);
-			TextChanging?.Invoke(this, e);
-			if (e.Cancel) return false;
-			Text = newText;
-			return true;
-		}
-	}
-
-	public interface IMaskedTextProvider
-	{
-		string Apply(string text);
 	}
 
 	// Mask characters as in .NET masked text: 0 9 # L ? A a C & are slots, > < | set the case, \ escapes, the rest are literals.
-	public class FixedMaskedTextProvider : IMaskedTextProvider
+	public class FixedMaskedTextProvider
 	{
 		public FixedMaskedTextProvider(string mask, CultureInfo culture = null, bool allowPromptAsInput = true, bool restrictToAscii = false)
 		{
@@ -225,7 +198,7 @@ namespace Eto.Forms
 
 	public class MaskedTextBox : TextBox
 	{
-		public IMaskedTextProvider Provider { get; set; }
+		public FixedMaskedTextProvider Provider { get; set; }
 		public bool ShowPlaceholderWhenEmpty { get; set; }
 
 		public override string Text
@@ -255,13 +228,7 @@ namespace Eto.Forms
 		public double Value
 		{
 			get => value;
-			set
-			{
-				var v = Math.Clamp(value, minValue, Math.Max(minValue, maxValue));
-				if (this.value == v) return;
-				this.value = v;
-				ValueChanged?.Invoke(this, EventArgs.Empty);
-			}
+			set => this.value = Math.Clamp(value, minValue, Math.Max(minValue, maxValue));
 		}
 
 		public double MinValue { get => minValue; set { minValue = value; Value = this.value; } }
@@ -270,7 +237,6 @@ namespace Eto.Forms
 		public int DecimalPlaces { get; set; }
 		public int MaximumDecimalPlaces { get; set; }
 		public bool ReadOnly { get; set; }
-		public event EventHandler<EventArgs> ValueChanged;
 	}
 
 	public class ProgressBar : Control

@@ -36,12 +36,7 @@ namespace Eto
 		protected virtual void Dispose(bool disposing) { IsDisposed = true; }
 	}
 
-	public abstract class WidgetHandler<TWidget> where TWidget : Widget
-	{
-		public TWidget Widget { get; set; }
-	}
-
-	public abstract class WidgetHandler<TControl, TWidget> : WidgetHandler<TWidget> where TWidget : Widget
+	public abstract class WidgetHandler<TControl, TWidget> where TWidget : Widget
 	{
 		public TControl Control { get; set; }
 	}
@@ -102,7 +97,7 @@ namespace Eto.Forms
 
 		public virtual bool Visible { get; set; } = true;
 		public virtual string ToolTip { get; set; }
-		public Color BackgroundColor { get; set; } = Colors.Transparent;
+		public Color BackgroundColor { get; set; }
 		public virtual bool AllowDrop { get; set; }
 
 		public Container Parent { get; private set; }
@@ -129,7 +124,6 @@ namespace Eto.Forms
 
 		public event EventHandler<EventArgs> EnabledChanged;
 		public event EventHandler<EventArgs> SizeChanged;
-		public event EventHandler<EventArgs> Load;
 		public event EventHandler<EventArgs> LoadComplete;
 		public event EventHandler<MouseEventArgs> MouseDoubleClick;
 		public event EventHandler<MouseEventArgs> MouseUp;
@@ -140,13 +134,10 @@ namespace Eto.Forms
 
 		protected virtual void OnSizeChanged(EventArgs e) => SizeChanged?.Invoke(this, e);
 		protected virtual void OnPreLoad(EventArgs e) { }
-		protected virtual void OnLoad(EventArgs e) => Load?.Invoke(this, e);
+		protected virtual void OnLoad(EventArgs e) { }
 		protected virtual void OnLoadComplete(EventArgs e) => LoadComplete?.Invoke(this, e);
 
 		// The load sequence (pre-load, load, load complete) as when the control is first shown.
-		public bool Loaded => loadStage == 3;
-		public void RaiseLoad() => LoadTo(3);
-
 		internal void LoadTo(int stage)
 		{
 			if (loadStage < 1 && stage >= 1) { loadStage = 1; OnPreLoad(EventArgs.Empty); }
@@ -157,11 +148,8 @@ namespace Eto.Forms
 		internal virtual void Unload() => loadStage = 0;
 
 		// Events that only user input raises; tests raise them here.
-		public void RaiseMouseDoubleClick(MouseEventArgs e = null) => MouseDoubleClick?.Invoke(this, e ?? new MouseEventArgs());
-		public void RaiseMouseUp(MouseEventArgs e = null) => MouseUp?.Invoke(this, e ?? new MouseEventArgs());
-		public void RaiseKeyDown(KeyEventArgs e) => KeyDown?.Invoke(this, e);
+		public void RaiseMouseDoubleClick() => MouseDoubleClick?.Invoke(this, new MouseEventArgs());
 		public void RaiseKeyUp(KeyEventArgs e) => KeyUp?.Invoke(this, e);
-		public void RaiseGotFocus() => GotFocus?.Invoke(this, EventArgs.Empty);
 		public void RaiseLostFocus() => LostFocus?.Invoke(this, EventArgs.Empty);
 	}
 
@@ -234,12 +222,8 @@ namespace Eto.Forms
 		public Icon Icon { get; set; }
 		public bool Resizable { get; set; } = true;
 		public bool AutoSize { get; set; }
-		public Window Owner { get; set; }
 
-		public event EventHandler<CancelEventArgs> Closing;
-		public event EventHandler<EventArgs> Closed;
-
-		// Closing may be cancelled; a window that was open is then unloaded and raises Closed.
+		// Closing may be cancelled; a window that was open is then unloaded.
 		public virtual void Close()
 		{
 			var e = new CancelEventArgs();
@@ -248,35 +232,28 @@ namespace Eto.Forms
 			if (!IsOpen) return;
 			IsOpen = false;
 			Unload();
-			OnClosed(EventArgs.Empty);
 		}
 
-		protected virtual void OnClosing(CancelEventArgs e) => Closing?.Invoke(this, e);
-		protected virtual void OnClosed(EventArgs e) => Closed?.Invoke(this, e);
+		protected virtual void OnClosing(CancelEventArgs e) { }
 
-		internal void Open(Control owner)
+		internal void Open()
 		{
-			Owner = owner?.ParentWindow;
 			IsOpen = true;
-			RaiseLoad();
+			LoadTo(3);
 		}
 	}
 
-	public class Form : Window
-	{
-		public void Show() => Open(null);
-	}
+	public class Form : Window { }
 
 	public class Dialog : Window
 	{
 		public Button AbortButton { get; set; }
-		public Button DefaultButton { get; set; }
 
 		// Does not block: runs the load sequence, lets the next answer of the user queue act on the dialog,
 		// then closes it if the answer left it open (as a user closing the window).
 		public void ShowModal(Control owner = null)
 		{
-			Open(owner);
+			Open();
 			var answer = UserQueue.Next("Dialog: " + Title);
 			if (answer is Action<Window> act) act(this);
 			else if (answer != null && !TakeAnswer(answer)) throw UserQueue.Misfit(answer, GetType().Name);
@@ -322,17 +299,17 @@ namespace Eto.Forms
 
 	public enum Keys
 	{
-		None = 0, Delete = 56, Enter = 71
+		Delete = 56, Enter = 71
 	}
 
-	public enum DialogResult { None, Ok, Cancel, Yes, No, Abort, Ignore, Retry }
-	public enum Orientation { Horizontal, Vertical }
-	public enum HorizontalAlignment { Left, Center, Right, Stretch }
-	public enum VerticalAlignment { Top, Center, Bottom, Stretch }
-	public enum TextAlignment { Left, Center, Right }
-	public enum WrapMode { None, Word, Character }
-	public enum DockPosition { Top, Left, Right, Bottom }
-	public enum FileAction { OpenFile, SaveFile, SelectFolder }
-	[Flags] public enum DateTimePickerMode { Date = 1, Time = 2, DateTime = 3 }
-	[Flags] public enum GridLines { None = 0, Horizontal = 1, Vertical = 2, Both = 3 }
+	public enum DialogResult { None, Ok, Cancel, Yes, No, Abort, Ignore }
+	public enum Orientation { Horizontal }
+	public enum HorizontalAlignment { Stretch }
+	public enum VerticalAlignment { Top, Stretch }
+	public enum TextAlignment { Left, Center }
+	public enum WrapMode { None, Word }
+	public enum DockPosition { Top }
+	public enum FileAction { SelectFolder }
+	[Flags] public enum DateTimePickerMode { Date = 1 }
+	[Flags] public enum GridLines { None = 0, Horizontal = 1 }
 }

@@ -6,7 +6,7 @@ namespace Eto.Forms
 {
 	// The user, for windows that would wait for one. Tests and the example fill this queue; each modal window
 	// shown (Dialog.ShowModal, MessageBox.Show, CommonDialog.ShowDialog) takes the next answer, in order:
-	// - an Action<Window> (or Action<TDialog>), for a dialog: it is called with the open dialog and may fill fields, click buttons and close it
+	// - an Action<TDialog>, for a dialog: it is called with the open dialog and may fill fields, click buttons and close it
 	//   (a dialog still open afterwards is closed, as by the window's close box);
 	// - a DialogResult: the answer of a message box or common dialog, or the Result of a Dialog<DialogResult>;
 	// - any other value of a Dialog<T>'s T: its Result (the dialog then closes);
@@ -20,13 +20,11 @@ namespace Eto.Forms
 		static readonly Queue<object> answers = new();
 		static readonly List<string> shown = new();
 
-		public static void Enqueue(Action<Window> userAction) => Add(userAction ?? throw new ArgumentNullException(nameof(userAction)));
-		public static void Enqueue<TDialog>(Action<TDialog> userAction) where TDialog : Window => Enqueue(w => userAction((TDialog)w));
+		public static void Enqueue<TDialog>(Action<TDialog> userAction) where TDialog : Window => Add(new Action<Window>(w => userAction((TDialog)w)));
 		public static void Enqueue(object answer) => Add(answer ?? throw new ArgumentNullException(nameof(answer)));
 
 		static void Add(object answer) { lock (answers) answers.Enqueue(answer); }
 
-		public static int Count { get { lock (answers) return answers.Count; } }
 		public static IReadOnlyList<string> Shown { get { lock (answers) return shown.ToList(); } }
 
 		public static void Clear()
@@ -49,7 +47,7 @@ namespace Eto.Forms
 
 	public enum MessageBoxButtons { OK, OKCancel, YesNo, YesNoCancel }
 	public enum MessageBoxType { Information, Warning, Error, Question }
-	public enum MessageBoxDefaultButton { Default = 0, OK = 1, Yes = 1, No = 2, Cancel = 3 }
+	public enum MessageBoxDefaultButton { Default = 0, OK = 1, No = 2 }
 
 	public static class MessageBox
 	{
@@ -109,10 +107,7 @@ namespace Eto.Forms
 
 	public class FileFilter
 	{
-		public FileFilter() { }
-		public FileFilter(string name, params string[] extensions) { Name = name; Extensions = extensions; }
-		public string Name { get; set; }
-		public string[] Extensions { get; set; }
+		public FileFilter(string name, params string[] extensions) { }
 	}
 
 	public abstract class FileDialog : CommonDialog
@@ -120,7 +115,6 @@ namespace Eto.Forms
 		public string Title { get; set; }
 		public string FileName { get; set; }
 		public Collection<FileFilter> Filters { get; } = new();
-		public FileFilter CurrentFilter { get; set; }
 		internal override string Caption => Title;
 		internal override bool Choose(string path) { FileName = path; return true; }
 	}

@@ -9,7 +9,7 @@ namespace Eto.Forms
 
 	public abstract class SingleValueCell<T> : Cell
 	{
-		public IIndirectBinding<T> Binding { get; set; }
+		public IndirectBinding<T> Binding { get; set; }
 	}
 
 	public class TextBoxCell : SingleValueCell<string> { }
@@ -18,43 +18,24 @@ namespace Eto.Forms
 
 	public class ProgressCell : SingleValueCell<float?> { }
 
+	// Nothing shows cells here, so no cell control is created.
 	public class CustomCell : Cell
 	{
 		protected virtual Control OnCreateCell(CellEventArgs args) => null;
 		protected virtual void OnConfigureCell(CellEventArgs args, Control control) { }
-
-		// The control of one cell: created, given its row item as data context, then configured.
-		internal Control Create(CellEventArgs args)
-		{
-			var control = OnCreateCell(args);
-			if (control == null) return null;
-			control.DataContext = args.Item;
-			OnConfigureCell(args, control);
-			return control;
-		}
 	}
 
 	public class CellEventArgs : EventArgs
 	{
-		public CellEventArgs(Grid grid, Cell cell, int row, int column, object item)
-		{
-			Grid = grid; Cell = cell; Row = row; Column = column; Item = item;
-		}
+		public CellEventArgs(Grid grid, Cell cell, int row, int column, object item) { Grid = grid; Item = item; }
 		public Grid Grid { get; }
-		public Cell Cell { get; }
-		public int Row { get; }
-		public int Column { get; }
 		public object Item { get; protected set; }
 	}
 
 	public class GridCellMouseEventArgs : MouseEventArgs
 	{
-		public GridCellMouseEventArgs(GridColumn gridColumn, int row, int column, object item)
-		{
-			GridColumn = gridColumn; Row = row; Column = column; Item = item;
-		}
+		public GridCellMouseEventArgs(GridColumn gridColumn, int column, object item) { GridColumn = gridColumn; Column = column; Item = item; }
 		public GridColumn GridColumn { get; }
-		public int Row { get; }
 		public int Column { get; }
 		public object Item { get; }
 	}
@@ -136,14 +117,12 @@ namespace Eto.Forms
 		protected virtual void OnSelectionChanged(EventArgs e) => SelectionChanged?.Invoke(this, e);
 
 		// A click on a cell, as user input raises it.
-		public void RaiseCellClick(GridCellMouseEventArgs e) => CellClick?.Invoke(this, e);
-
 		public GridCellMouseEventArgs RaiseCellClick(int row, int column)
 		{
 			var rows = RowItems();
-			var e = new GridCellMouseEventArgs(column >= 0 && column < Columns.Count ? Columns[column] : null, row, column,
+			var e = new GridCellMouseEventArgs(column >= 0 && column < Columns.Count ? Columns[column] : null, column,
 				row >= 0 && row < rows.Count ? rows[row] : null);
-			RaiseCellClick(e);
+			CellClick?.Invoke(this, e);
 			return e;
 		}
 	}
@@ -191,21 +170,6 @@ namespace Eto.Forms
 		}
 
 		public void ReloadData(IEnumerable<int> rows) { }
-
-		// What a cell shows: the binding's value, or for a custom cell the control it creates.
-		public object GetCellValue(int row, int column)
-		{
-			var item = RowItems()[row];
-			var cell = Columns[column].DataCell;
-			return cell switch
-			{
-				CustomCell custom => custom.Create(new CellEventArgs(this, custom, row, column, item)),
-				SingleValueCell<string> text => text.Binding?.GetValue(item),
-				SingleValueCell<bool?> check => check.Binding?.GetValue(item),
-				SingleValueCell<float?> progress => progress.Binding?.GetValue(item),
-				_ => null,
-			};
-		}
 	}
 
 	public class GridView<T> : GridView

@@ -4,7 +4,7 @@ using Eto.Drawing;
 
 namespace Eto.Forms
 {
-	// A collection that hands each added item to its owner (null items become empty ones) and tells it of removals.
+	// A collection that hands each added item to its owner (null rows and stack items become empty ones) and tells it of removals.
 	internal sealed class OwnedCollection<T> : Collection<T>
 	{
 		readonly Func<T, T> adding;
@@ -38,10 +38,8 @@ namespace Eto.Forms
 
 	public class TableCell
 	{
-		public TableCell() { }
-		public TableCell(Control control, bool scaleWidth = false) { Control = control; ScaleWidth = scaleWidth; }
+		public TableCell(Control control, bool scaleWidth = false) { Control = control; }
 		public Control Control { get; set; }
-		public bool ScaleWidth { get; set; }
 		public static implicit operator TableCell(Control control) => new TableCell(control);
 	}
 
@@ -51,7 +49,7 @@ namespace Eto.Forms
 
 		public TableRow()
 		{
-			Cells = new OwnedCollection<TableCell>(c => { c ??= new TableCell(); layout?.Adopt(c.Control); return c; }, c => layout?.Release(c.Control));
+			Cells = new OwnedCollection<TableCell>(c => { layout?.Adopt(c.Control); return c; }, c => layout?.Release(c.Control));
 		}
 
 		public TableRow(params TableCell[] cells) : this()
@@ -84,20 +82,17 @@ namespace Eto.Forms
 
 		public Collection<TableRow> Rows { get; }
 		public Size Spacing { get; set; }
-		public Padding Padding { get; set; }
 
 		public override IEnumerable<Control> Controls => Rows.SelectMany(r => r.Cells).Select(c => c.Control).Where(c => c != null);
 
-		public static TableLayout AutoSized(Control control, Padding? padding = null, bool centered = false) =>
-			new TableLayout { Padding = padding ?? Padding.Empty, Rows = { new TableRow(control) } };
+		public static TableLayout AutoSized(Control control) => new TableLayout { Rows = { new TableRow(control) } };
 	}
 
 	public class StackLayoutItem
 	{
 		public StackLayoutItem() { }
-		public StackLayoutItem(Control control, bool expand = false) { Control = control; Expand = expand; }
+		public StackLayoutItem(Control control, bool expand = false) { Control = control; }
 		public Control Control { get; set; }
-		public bool Expand { get; set; }
 		public static implicit operator StackLayoutItem(Control control) => new StackLayoutItem(control);
 	}
 
@@ -109,7 +104,7 @@ namespace Eto.Forms
 		}
 
 		public Collection<StackLayoutItem> Items { get; }
-		public Orientation Orientation { get; set; } = Orientation.Vertical;
+		public Orientation Orientation { get; set; }
 		public int Spacing { get; set; }
 		public HorizontalAlignment HorizontalContentAlignment { get; set; }
 		public VerticalAlignment VerticalContentAlignment { get; set; }
@@ -117,11 +112,7 @@ namespace Eto.Forms
 		public override IEnumerable<Control> Controls => Items.Select(i => i.Control).Where(c => c != null);
 	}
 
-	public abstract class DynamicItem
-	{
-		public bool? XScale { get; set; }
-		public bool? YScale { get; set; }
-	}
+	public abstract class DynamicItem { }
 
 	public class DynamicControl : DynamicItem
 	{
@@ -137,13 +128,10 @@ namespace Eto.Forms
 	{
 		internal DynamicTable Parent { get; set; }
 		public List<DynamicRow> Rows { get; } = new();
-		public Padding? Padding { get; set; }
-		public Size? Spacing { get; set; }
 	}
 
 	public class DynamicGroup : DynamicTable
 	{
-		public string Title { get; set; }
 		public GroupBox GroupBox { get; internal set; }
 	}
 
@@ -161,36 +149,31 @@ namespace Eto.Forms
 		public Size? DefaultSpacing { get; set; }
 
 		public DynamicTable BeginVertical(Padding? padding = null, Size? spacing = null, bool? xscale = null, bool? yscale = null) =>
-			Begin(new DynamicTable(), padding, spacing, xscale, yscale);
+			Begin(new DynamicTable());
 
 		public void EndVertical() => current = current.Parent ?? top;
 
-		public DynamicTable EndBeginVertical(Padding? padding = null, Size? spacing = null, bool? xscale = null, bool? yscale = null)
+		public DynamicTable EndBeginVertical()
 		{
 			EndVertical();
-			return BeginVertical(padding, spacing, xscale, yscale);
+			return BeginVertical();
 		}
 
-		public void BeginCentered(Padding? padding = null, Size? spacing = null, bool? xscale = null, bool? yscale = null) =>
-			BeginVertical(padding, spacing, xscale, yscale);
+		public void BeginCentered() => BeginVertical();
 
 		public void EndCentered() => EndVertical();
 
-		public DynamicGroup BeginGroup(string title, Padding? padding = null, Size? spacing = null, bool? xscale = null, bool? yscale = null)
+		public DynamicGroup BeginGroup(string title)
 		{
-			var group = new DynamicGroup { Title = title, GroupBox = new GroupBox { Text = title } };
+			var group = new DynamicGroup { GroupBox = new GroupBox() };
 			Adopt(group.GroupBox);
-			return (DynamicGroup)Begin(group, padding, spacing, xscale, yscale);
+			return (DynamicGroup)Begin(group);
 		}
 
 		public void EndGroup() => EndVertical();
 
-		DynamicTable Begin(DynamicTable table, Padding? padding, Size? spacing, bool? xscale, bool? yscale)
+		DynamicTable Begin(DynamicTable table)
 		{
-			table.Padding = padding;
-			table.Spacing = spacing;
-			table.XScale = xscale;
-			table.YScale = yscale;
 			table.Parent = current;
 			var row = new DynamicRow();
 			row.Items.Add(table);
@@ -221,7 +204,7 @@ namespace Eto.Forms
 
 		public DynamicControl Add(Control control, bool? xscale = null, bool? yscale = null)
 		{
-			var item = new DynamicControl { Control = control, XScale = xscale, YScale = yscale };
+			var item = new DynamicControl { Control = control };
 			var row = new DynamicRow();
 			row.Items.Add(item);
 			current.Rows.Add(row);
@@ -229,7 +212,7 @@ namespace Eto.Forms
 			return item;
 		}
 
-		public DynamicControl AddSpace(bool? xscale = null, bool? yscale = null) => Add(null, xscale, yscale);
+		public DynamicControl AddSpace() => Add(null);
 
 		public override IEnumerable<Control> Controls => Walk(top);
 
@@ -247,7 +230,6 @@ namespace Eto.Forms
 
 	public class GroupBox : Panel
 	{
-		public string Text { get; set; }
 		public Color TextColor { get; set; } = SystemColors.ControlText;
 	}
 

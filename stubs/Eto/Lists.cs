@@ -4,31 +4,23 @@ using Eto.Drawing;
 
 namespace Eto.Forms
 {
-	public interface IListItem
-	{
-		string Text { get; set; }
-		string Key { get; }
-	}
-
-	public class ListItem : IListItem
+	public class ListItem
 	{
 		string key;
 		public string Text { get; set; }
 		// Without a key of its own an item is keyed by its text.
 		public string Key { get => key ?? Text; set => key = value; }
-		public object Tag { get; set; }
-		public override string ToString() => Text;
 	}
 
-	public class ListItemCollection : ObservableCollection<IListItem> { }
+	public class ListItemCollection : ObservableCollection<ListItem> { }
 
 	public abstract class ListControl : CommonControl
 	{
 		internal IEnumerable<object> dataStore;
 		int selectedIndex = -1;
 
-		public IIndirectBinding<string> ItemTextBinding { get; set; }
-		public IIndirectBinding<string> ItemKeyBinding { get; set; }
+		public IndirectBinding<string> ItemTextBinding { get; set; }
+		public IndirectBinding<string> ItemKeyBinding { get; set; }
 		public Color TextColor { get; set; } = SystemColors.ControlText;
 		public event EventHandler<EventArgs> SelectedIndexChanged;
 		public event EventHandler<EventArgs> SelectedValueChanged;
@@ -94,9 +86,9 @@ namespace Eto.Forms
 
 		protected virtual void OnSelectedIndexChanged(EventArgs e) => SelectedIndexChanged?.Invoke(this, e);
 
-		// Without a binding: an IListItem's Key/Text, else a public Key/Text property, else the item as text.
-		internal string KeyOf(object item) => ItemKeyBinding != null ? ItemKeyBinding.GetValue(item) : item is IListItem li ? li.Key : Named(item, "Key");
-		internal string TextOf(object item) => ItemTextBinding != null ? ItemTextBinding.GetValue(item) : item is IListItem li ? li.Text : Named(item, "Text");
+		// Without a binding: a list item's Key/Text, else a public Key/Text property, else the item as text.
+		internal string KeyOf(object item) => ItemKeyBinding != null ? ItemKeyBinding.GetValue(item) : item is ListItem li ? li.Key : Named(item, "Key");
+		internal string TextOf(object item) => ItemTextBinding != null ? ItemTextBinding.GetValue(item) : item is ListItem li ? li.Text : Named(item, "Text");
 
 		static string Named(object item, string name) =>
 			item == null ? null : Convert.ToString(Binding.FindProperty(item.GetType(), name, false)?.GetValue(item) ?? item);

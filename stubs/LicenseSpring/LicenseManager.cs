@@ -5,14 +5,10 @@ public class Configuration
 {
     public Configuration(string apiKey, string sharedKey, string productCode, string appName, string appVersion, object extendedOptions = null)
     {
-        ApiKey = apiKey; SharedKey = sharedKey; ProductCode = productCode; AppName = appName; AppVersion = appVersion;
+        ProductCode = productCode;
     }
 
-    public string ApiKey { get; }
-    public string SharedKey { get; }
     public string ProductCode { get; }
-    public string AppName { get; }
-    public string AppVersion { get; }
 }
 
 public sealed class LicenseID
