@@ -15,7 +15,6 @@ namespace Rhino.Collections
     public string Name { get; set; }
     public int Count => _items.Count;
     public string[] Keys => _items.Keys.ToArray();
-    public object[] Values => _items.Values.ToArray();
     public bool ContainsKey(string key) => key != null && _items.ContainsKey(key);
     public bool Remove(string key) => key != null && _items.Remove(key);
     public void Clear() => _items.Clear();
@@ -48,32 +47,18 @@ namespace Rhino.Collections
 
     public bool Set(string key, bool val) => SetItem(key, val);
     public bool Set(string key, int val) => SetItem(key, val);
-    public bool Set(string key, long val) => SetItem(key, val);
-    public bool Set(string key, float val) => SetItem(key, val);
     public bool Set(string key, double val) => SetItem(key, val);
     public bool Set(string key, string val) => SetItem(key, val);
     public bool Set(string key, Guid val) => SetItem(key, val);
-    public bool Set(string key, Point3d val) => SetItem(key, val);
-    public bool Set(string key, Vector3d val) => SetItem(key, val);
-    public bool Set(string key, Color val) => SetItem(key, val);
     public bool Set(string key, ArchivableDictionary val) => SetItem(key, val);
-    public bool Set(string key, IEnumerable<byte> val) => SetItem(key, val?.ToArray());
-    public bool Set(string key, IEnumerable<string> val) => SetItem(key, val?.ToArray());
-    public bool Set(string key, IEnumerable<int> val) => SetItem(key, val?.ToArray());
-    public bool Set(string key, IEnumerable<double> val) => SetItem(key, val?.ToArray());
-    public bool Set(string key, IEnumerable<Guid> val) => SetItem(key, val?.ToArray());
-    public bool Set(string key, IEnumerable<bool> val) => SetItem(key, val?.ToArray());
-    public bool Set(string key, IEnumerable<Point3d> val) => SetItem(key, val?.ToArray());
 
     public bool SetEnumValue<T>(string key, T enumValue) where T : struct, IConvertible => SetItem(key, enumValue.ToString());
-    public bool SetEnumValue<T>(T enumValue) where T : struct, IConvertible => SetEnumValue(typeof(T).Name, enumValue);
 
     public T GetEnumValue<T>(string key) where T : struct, IConvertible
     {
       if (!TryGetEnumValue(key, out T v)) throw new KeyNotFoundException(key);
       return v;
     }
-    public T GetEnumValue<T>() where T : struct, IConvertible => GetEnumValue<T>(typeof(T).Name);
 
     public bool TryGetEnumValue<T>(string key, out T enumValue) where T : struct, IConvertible
     {
@@ -106,33 +91,18 @@ namespace Rhino.Collections
 
     public bool TryGetValue(string key, out object value) { value = null; return key != null && _items.TryGetValue(key, out value); }
     public bool TryGetBool(string key, out bool value) => TryGet(key, out value);
-    public bool TryGetInteger(string key, out int value) => TryGet(key, out value);
     public bool TryGetDouble(string key, out double value) => TryGet(key, out value);
-    public bool TryGetFloat(string key, out float value) => TryGet(key, out value);
     public bool TryGetString(string key, out string value) => TryGet(key, out value);
     public bool TryGetGuid(string key, out Guid value) => TryGet(key, out value);
-    public bool TryGetPoint3d(string key, out Point3d value) => TryGet(key, out value);
-    public bool TryGetVector3d(string key, out Vector3d value) => TryGet(key, out value);
-    public bool TryGetDictionary(string key, out ArchivableDictionary value) => TryGet(key, out value);
-    public bool TryGetBytes(string key, out byte[] value) => TryGet(key, out value);
 
-    public bool GetBool(string key) => Get<bool>(key);
     public bool GetBool(string key, bool defaultValue) => Get(key, defaultValue);
-    public int GetInteger(string key) => Get<int>(key);
     public int GetInteger(string key, int defaultValue) => Get(key, defaultValue);
     public int Getint(string key, int defaultValue) => Get(key, defaultValue);
-    public double GetDouble(string key) => Get<double>(key);
     public double GetDouble(string key, double defaultValue) => Get(key, defaultValue);
-    public float GetFloat(string key, float defaultValue) => Get(key, defaultValue);
     public string GetString(string key) => Get<string>(key);
     public string GetString(string key, string defaultValue) => Get(key, defaultValue);
     public Guid GetGuid(string key) => Get<Guid>(key);
     public Guid GetGuid(string key, Guid defaultValue) => Get(key, defaultValue);
-    public Point3d GetPoint3d(string key) => Get<Point3d>(key);
-    public Point3d GetPoint3d(string key, Point3d defaultValue) => Get(key, defaultValue);
-    public Vector3d GetVector3d(string key, Vector3d defaultValue) => Get(key, defaultValue);
-    public byte[] GetBytes(string key) => Get<byte[]>(key);
-    public ArchivableDictionary GetDictionary(string key) => Get<ArchivableDictionary>(key);
     public ArchivableDictionary GetDictionary(string key, ArchivableDictionary defaultValue) => Get(key, defaultValue);
 
     public ArchivableDictionary Clone()
@@ -160,21 +130,13 @@ namespace Rhino.Collections
 
   public class RhinoList<T> : List<T>
   {
-    public RhinoList() { }
-    public RhinoList(int capacity) : base(capacity) { }
     public RhinoList(IEnumerable<T> collection) : base(collection) { }
-    public T First => Count > 0 ? this[0] : default;
-    public T Last => Count > 0 ? this[Count - 1] : default;
   }
 
   public class Point3dList : RhinoList<Point3d>
   {
-    public Point3dList() { }
-    public Point3dList(int capacity) : base(capacity) { }
     public Point3dList(IEnumerable<Point3d> collection) : base(collection) { }
     public BoundingBox BoundingBox => new BoundingBox(this);
-    public void Add(double x, double y, double z) => Add(new Point3d(x, y, z));
-    public void Transform(Transform xform) { for (int i = 0; i < Count; i++) this[i] = xform * this[i]; }
   }
 }
 
@@ -188,7 +150,6 @@ namespace Rhino.Geometry.Collections
     public int Count => Points.Count;
     public Point3d this[int index] { get => Points[index]; set => Points[index] = value; }
     public double GetWeight(int index) => Weights[index];
-    public bool SetPoint(int index, Point3d point, double weight) { Points[index] = point; Weights[index] = weight; return true; }
     public IEnumerator<Point3d> GetEnumerator() => Points.GetEnumerator();
     IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
   }

@@ -42,8 +42,6 @@ namespace Rhino.Display
     public RhinoView ParentView => _parent();
     public ViewportType ViewportType => _detail != null ? ViewportType.DetailViewport : ParentView is RhinoPageView ? ViewportType.PageViewMainViewport : ViewportType.StandardModelingViewport;
     public bool IsParallelProjection => _detail?.DetailGeometry.IsParallelProjection ?? Data.IsParallelProjection;
-    public bool IsPerspectiveProjection => !IsParallelProjection;
-    public Point3d CameraTarget => Data.Target;
     public void SetCameraTarget(Point3d targetLocation, bool updateCameraLocation) => Data.Target = targetLocation;
     public string GetUserString(string key) => key != null && Data.UserStrings.TryGetValue(key, out var v) ? v : null;
     public bool SetUserString(string key, string value)
@@ -52,7 +50,6 @@ namespace Rhino.Display
       if (value == null) Data.UserStrings.Remove(key); else Data.UserStrings[key] = value;
       return true;
     }
-    public int UserStringCount => Data.UserStrings.Count;
 
     /// <summary>Half width and height of the visible model area (detail: its page size divided by the scale).</summary>
     (double w, double h) HalfSize()
@@ -74,7 +71,6 @@ namespace Rhino.Display
       var (w, h) = HalfSize(); var c = Center;
       return new[] { new Point3d(c.X - w, c.Y - h, c.Z), new Point3d(c.X + w, c.Y - h, c.Z), new Point3d(c.X - w, c.Y + h, c.Z), new Point3d(c.X + w, c.Y + h, c.Z) };
     }
-    public Point3d[] GetFarRect() => GetNearRect();
 
     /// <summary>Centres on the box; an unlocked detail also changes its scale so the box fits.</summary>
     public bool ZoomBoundingBox(BoundingBox box)
@@ -108,22 +104,17 @@ namespace Rhino.Display
     public RhinoViewport MainViewport { get; }
     public virtual RhinoViewport ActiveViewport => MainViewport;
     public Guid ActiveViewportID => ActiveViewport.Id;
-    public string Title => MainViewport.Name;
-    public bool IsOpen => Document.Views.Contains(this);
-    public int RedrawCount { get; private set; }
-    public void Redraw() { if (Document.Views.RedrawEnabled) RedrawCount++; }
+    public void Redraw() { }
     public bool Close() => Document.Views.Close(this);
 
     public static event EventHandler<ViewEventArgs> Create;
     public static event EventHandler<ViewEventArgs> Destroy;
     public static event EventHandler<ViewEventArgs> Modified;
     public static event EventHandler<ViewEventArgs> Rename;
-    public static event EventHandler<ViewEventArgs> SetActive;
     internal static void RaiseCreate(RhinoView v) => Create?.Invoke(v, new ViewEventArgs(v));
     internal static void RaiseDestroy(RhinoView v) => Destroy?.Invoke(v, new ViewEventArgs(v));
     internal static void RaiseModified(RhinoView v) => Modified?.Invoke(v, new ViewEventArgs(v));
     internal static void RaiseRename(RhinoView v) => Rename?.Invoke(v, new ViewEventArgs(v));
-    internal static void RaiseSetActive(RhinoView v) => SetActive?.Invoke(v, new ViewEventArgs(v));
   }
 
   /// <summary>A layout: a sheet of paper with page-space objects and details.</summary>
@@ -172,16 +163,6 @@ namespace Rhino.Display
     public override RhinoViewport ActiveViewport => GetDetailViews().FirstOrDefault(d => d.Id == _activeDetail)?.Viewport ?? MainViewport;
     public bool PageIsActive => ActiveViewport == MainViewport;
     public void SetPageAsActive() => _activeDetail = Guid.Empty;
-    public bool SetActiveDetail(Guid detailId)
-    {
-      if (!GetDetailViews().Any(d => d.Id == detailId)) return false;
-      _activeDetail = detailId; return true;
-    }
-    public bool SetActiveDetail(string detailName, bool compareCase)
-    {
-      var d = GetDetailViews().FirstOrDefault(x => string.Equals(x.Name, detailName, compareCase ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase));
-      return d != null && SetActiveDetail(d.Id);
-    }
 
     /// <summary>Adds a detail between two page corners, looking at the model from the given direction (scale 1:1).</summary>
     public DetailViewObject AddDetailView(string title, Point2d corner0, Point2d corner1, DefinedViewportProjection initialProjection)
@@ -240,18 +221,16 @@ namespace Rhino.DocObjects.Tables
       _active = _standard[3];
     }
     public RhinoDoc Document { get; }
-    public int Count => _standard.Count + Pages.Count;
     internal bool Contains(RhinoView v) => _standard.Contains(v) || (v is RhinoPageView p && Pages.Contains(p));
 
     public RhinoView ActiveView
     {
       get => _active;
-      set { if (value == null || !Contains(value) || value == _active) return; _active = value; RhinoView.RaiseSetActive(value); }
+      set { if (value == null || !Contains(value) || value == _active) return; _active = value; }
     }
     public bool ModelSpaceIsActive => _active is not RhinoPageView;
     public bool RedrawEnabled { get; set; } = true;
     public void Redraw() { if (RedrawEnabled) foreach (var v in this) v.Redraw(); }
-    public void EnableRedraw(bool enable, bool redrawDocument, bool redrawLayers) { RedrawEnabled = enable; if (enable && redrawDocument) Redraw(); }
 
     internal string UnusedPageName(string root)
     {
@@ -276,11 +255,8 @@ namespace Rhino.DocObjects.Tables
     public RhinoPageView AddPageView(string title) => AddPageView(title, 297, 210);
 
     public RhinoView Find(Guid mainViewportId) => this.FirstOrDefault(v => v.MainViewport.Id == mainViewportId && mainViewportId != Guid.Empty);
-    public RhinoView Find(string mainViewportName, bool compareCaptions) => this.FirstOrDefault(v => string.Equals(v.MainViewport.Name, mainViewportName, StringComparison.OrdinalIgnoreCase));
     public RhinoPageView[] GetPageViews() => Pages.ToArray();
     public RhinoView[] GetStandardRhinoViews() => _standard.ToArray();
-    public RhinoView[] GetViewList(bool includeStandardViews, bool includePageViews) =>
-      (includeStandardViews ? _standard : Enumerable.Empty<RhinoView>()).Concat(includePageViews ? Pages : Enumerable.Empty<RhinoView>()).ToArray();
     /// <summary>Removes the view; a layout takes its page objects and details with it.</summary>
     internal bool Close(RhinoView view)
     {

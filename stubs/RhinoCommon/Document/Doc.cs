@@ -18,13 +18,8 @@ namespace Rhino
   public static class RhinoMath
   {
     public const double UnsetValue = -1.23432101234321E+308;
-    public const double ZeroTolerance = 2.3283064365386963e-10;
-    public const double SqrtEpsilon = 1.490116119385000000e-8;
     public static bool IsValidDouble(double x) => x != UnsetValue && !double.IsNaN(x) && !double.IsInfinity(x);
     public static double ToRadians(double degrees) => degrees * Math.PI / 180.0;
-    public static double ToDegrees(double radians) => radians * 180.0 / Math.PI;
-    public static double Clamp(double value, double bound1, double bound2) => Math.Clamp(value, Math.Min(bound1, bound2), Math.Max(bound1, bound2));
-    public static bool EpsilonEquals(double x, double y, double epsilon) => Math.Abs(x - y) <= epsilon;
 
     /// <summary>Length of one unit in meters (0 for None/Unset/Custom).</summary>
     internal static double Meters(UnitSystem u) => u switch
@@ -64,8 +59,6 @@ namespace Rhino
   {
     public DocumentEventArgs(RhinoDoc document) { Document = document; }
     public RhinoDoc Document { get; }
-    public uint DocumentSerialNumber => Document?.RuntimeSerialNumber ?? 0;
-    public uint DocumentId => DocumentSerialNumber;
   }
 
   public class DocumentOpenEventArgs : DocumentEventArgs
@@ -78,8 +71,7 @@ namespace Rhino
 
   public class DocumentSaveEventArgs : DocumentEventArgs
   {
-    public DocumentSaveEventArgs(RhinoDoc document, string fileName, bool exportSelected) : base(document) { FileName = fileName; ExportSelected = exportSelected; }
-    public string FileName { get; }
+    public DocumentSaveEventArgs(RhinoDoc document, bool exportSelected) : base(document) { ExportSelected = exportSelected; }
     public bool ExportSelected { get; }
   }
 
@@ -97,13 +89,6 @@ namespace Rhino
   {
     /// <summary>Command-line output: printed to standard output.</summary>
     public static void WriteLine(string message) => Console.Out.WriteLine(message);
-    public static void WriteLine() => Console.Out.WriteLine();
-    public static void WriteLine(string format, object arg0) => WriteLine(string.Format(format, arg0));
-    public static void WriteLine(string format, object arg0, object arg1) => WriteLine(string.Format(format, arg0, arg1));
-    public static void WriteLine(string format, object arg0, object arg1, object arg2) => WriteLine(string.Format(format, arg0, arg1, arg2));
-    public static void WriteLine(string format, params object[] args) => WriteLine(string.Format(format, args));
-    public static void Write(string message) => Console.Out.Write(message);
-    public static void Write(string format, params object[] args) => Write(string.Format(format, args));
   }
 
   /// <summary>
@@ -128,28 +113,19 @@ namespace Rhino
       Linetypes = new LinetypeTable(this);
       Materials = new MaterialTable(this);
       Views = new ViewTable(this);
-      Strings = new StringTable(this);
+      Strings = new StringTable();
       Layers.Append(new Layer { Name = "Default" });
     }
 
     public uint RuntimeSerialNumber { get; }
-    public string Name => string.IsNullOrEmpty(Path) ? null : System.IO.Path.GetFileName(Path);
     public string Path { get; private set; }
-    public string Title => Name ?? "Untitled";
-    public string TemplateFileUsed { get; private set; }
     public string Notes { get; set; }
-    public bool Modified { get; set; }
     public bool IsOpening { get; private set; }
-    public bool IsClosing { get; private set; }
     public bool UndoActive { get; private set; }
     public bool RedoActive { get; private set; }
-    public bool UndoRecordingEnabled { get; set; } = true;
-    public bool IsCommandRunning { get; internal set; }
     public UnitSystem ModelUnitSystem { get; set; } = UnitSystem.Millimeters;
     public UnitSystem PageUnitSystem { get; set; } = UnitSystem.Millimeters;
     public double ModelAbsoluteTolerance { get; set; } = 0.001;
-    public double ModelAngleToleranceRadians { get; set; } = Math.PI / 180;
-    public double ModelAngleToleranceDegrees => RhinoMath.ToDegrees(ModelAngleToleranceRadians);
     public double PageAbsoluteTolerance { get; set; } = 0.001;
 
     public LayerTable Layers { get; }
@@ -175,18 +151,15 @@ namespace Rhino
       }
     }
     public static RhinoDoc FromRuntimeSerialNumber(uint serialNumber) => _open.FirstOrDefault(d => d.RuntimeSerialNumber == serialNumber);
-    public static RhinoDoc[] OpenDocuments() => _open.ToArray();
-    public static RhinoDoc[] OpenDocuments(bool includeHeadless) => OpenDocuments();
 
     /// <summary>Makes a new document, raises NewDocument and makes it the active document; from a template file, then reads
-    /// that file as Rhino opens it (BeginOpenDocument, the file and plug-in data, EndOpenDocument).</summary>
+    /// that file as Rhino opens it (the file and plug-in data, EndOpenDocument).</summary>
     public static RhinoDoc Create(string modelTemplateFileName = null)
     {
       var doc = New(null);
       if (!string.IsNullOrEmpty(modelTemplateFileName))
       {
-        doc.TemplateFileUsed = modelTemplateFileName;
-        doc.ReadOpened(System.IO.Path.GetFullPath(modelTemplateFileName), new FileReadOptions { NewMode = true, UseDefaultTemplate = true });
+        doc.ReadOpened(System.IO.Path.GetFullPath(modelTemplateFileName), new FileReadOptions());
       }
       return doc;
     }
@@ -200,13 +173,12 @@ namespace Rhino
       return doc;
     }
 
-    /// <summary>Rhino's order in opening a file: BeginOpenDocument, the file read with the plug-ins' data, EndOpenDocument.</summary>
+    /// <summary>Rhino's order in opening a file: the file read with the plug-ins' data, EndOpenDocument.</summary>
     void ReadOpened(string full, FileReadOptions options)
     {
       IsOpening = true;
       try
       {
-        BeginOpenDocument?.Invoke(null, new DocumentOpenEventArgs(this, full, false, false));
         var file = File3dm.Read(full);
         ReadFile3dm(file);
         ReadDocumentData?.Invoke(null, new DocumentFileEventArgs(this, file, null, options));
@@ -216,7 +188,6 @@ namespace Rhino
       EndOpenDocument?.Invoke(null, e);
       EndOpenDocumentInitialViewUpdate?.Invoke(null, e);
     }
-    public static RhinoDoc CreateHeadless(string file3dmTemplatePath) => Create(file3dmTemplatePath);
 
     /// <summary>Opens a file written by <see cref="Save(string)"/> (or <see cref="File3dm.Write(string, int)"/>); an already open one is returned as is.</summary>
     public static RhinoDoc Open(string filePath, out bool wasAlreadyOpen)
@@ -227,7 +198,7 @@ namespace Rhino
       if (open != null) { ActiveDoc = open; return open; }
       if (!File.Exists(full)) return null;
       var doc = New(full);
-      doc.ReadOpened(full, new FileReadOptions { OpenMode = true });
+      doc.ReadOpened(full, new FileReadOptions());
       return doc;
     }
     public static RhinoDoc Open(string filePath) => Open(filePath, out _);
@@ -236,28 +207,18 @@ namespace Rhino
     public bool Save(string path)
     {
       var full = System.IO.Path.GetFullPath(path);
-      BeginSaveDocument?.Invoke(null, new DocumentSaveEventArgs(this, full, false));
       var file = CreateFile3dm();
-      WriteDocumentData?.Invoke(null, new DocumentFileEventArgs(this, file, new FileWriteOptions { FileVersion = 8 }, null));
+      WriteDocumentData?.Invoke(null, new DocumentFileEventArgs(this, file, new FileWriteOptions(), null));
       bool ok = file.Write(full, 8);
-      if (ok) { Path = full; Modified = false; }
-      EndSaveDocument?.Invoke(null, new DocumentSaveEventArgs(this, full, false));
+      if (ok) Path = full;
+      EndSaveDocument?.Invoke(null, new DocumentSaveEventArgs(this, false));
       return ok;
-    }
-    public bool Save() => Path != null && Save(Path);
-    public bool SaveAs(string file3dmPath) => Save(file3dmPath);
-    public bool WriteFile(string path, FileWriteOptions options)
-    {
-      var file = CreateFile3dm();
-      WriteDocumentData?.Invoke(null, new DocumentFileEventArgs(this, file, options ?? new FileWriteOptions(), null));
-      return file.Write(path, options?.FileVersion ?? 8);
     }
 
     /// <summary>Closes the document: raises CloseDocument and drops it from the open documents.</summary>
     public void Close()
     {
       if (!_open.Contains(this)) return;
-      IsClosing = true;
       CloseDocument?.Invoke(null, new DocumentEventArgs(this));
       _open.Remove(this);
       if (_active == this) ActiveDoc = _open.LastOrDefault();
@@ -275,7 +236,6 @@ namespace Rhino
       if (undoRecordSerialNumber == 0 || undoRecordSerialNumber != _activeUndo) return false;
       _activeUndo = 0; return true;
     }
-    public uint CurrentUndoRecordSerialNumber => _activeUndo;
 
     /// <summary>Changes the model units; with <paramref name="scale"/> model-space geometry and definitions are scaled to keep their real size.</summary>
     public void AdjustModelUnitSystem(UnitSystem newUnitSystem, bool scale)
@@ -308,10 +268,8 @@ namespace Rhino
     public static event EventHandler<DocumentEventArgs> ActiveDocumentChanged;
     public static event EventHandler<DocumentEventArgs> NewDocument;
     public static event EventHandler<DocumentEventArgs> CloseDocument;
-    public static event EventHandler<DocumentOpenEventArgs> BeginOpenDocument;
     public static event EventHandler<DocumentOpenEventArgs> EndOpenDocument;
     public static event EventHandler<DocumentOpenEventArgs> EndOpenDocumentInitialViewUpdate;
-    public static event EventHandler<DocumentSaveEventArgs> BeginSaveDocument;
     public static event EventHandler<DocumentSaveEventArgs> EndSaveDocument;
     /// <summary>Host hook: raised while a document is written; handlers add plug-in data to <see cref="DocumentFileEventArgs.File"/>.</summary>
     public static event EventHandler<DocumentFileEventArgs> WriteDocumentData;
@@ -319,7 +277,6 @@ namespace Rhino
     public static event EventHandler<DocumentFileEventArgs> ReadDocumentData;
     public static event EventHandler<RhinoObjectEventArgs> AddRhinoObject;
     public static event EventHandler<RhinoObjectEventArgs> DeleteRhinoObject;
-    public static event EventHandler<RhinoObjectEventArgs> UndeleteRhinoObject;
     public static event EventHandler<RhinoReplaceObjectEventArgs> ReplaceRhinoObject;
     public static event EventHandler<RhinoModifyObjectAttributesEventArgs> ModifyObjectAttributes;
     public static event EventHandler<LayerTableEventArgs> LayerTableEvent;
@@ -327,7 +284,6 @@ namespace Rhino
 
     internal static void RaiseAddRhinoObject(RhinoObjectEventArgs e) => AddRhinoObject?.Invoke(e.Document, e);
     internal static void RaiseDeleteRhinoObject(RhinoObjectEventArgs e) => DeleteRhinoObject?.Invoke(e.Document, e);
-    internal static void RaiseUndeleteRhinoObject(RhinoObjectEventArgs e) => UndeleteRhinoObject?.Invoke(e.Document, e);
     internal static void RaiseReplaceRhinoObject(RhinoReplaceObjectEventArgs e) => ReplaceRhinoObject?.Invoke(e.Document, e);
     internal static void RaiseModifyObjectAttributes(RhinoModifyObjectAttributesEventArgs e) => ModifyObjectAttributes?.Invoke(e.Document, e);
     internal static void RaiseLayerTableEvent(LayerTableEventArgs e) => LayerTableEvent?.Invoke(e.Document, e);

@@ -83,26 +83,15 @@ namespace Rhino.FileIO
   {
     public bool ImportMode { get; set; }
     public bool ImportReferenceMode { get; set; }
-    public bool OpenMode { get; set; }
-    public bool NewMode { get; set; }
-    public bool InsertMode { get; set; }
-    public bool BatchMode { get; set; }
-    public bool UseDefaultTemplate { get; set; }
   }
 
   public class FileWriteOptions
   {
     public bool WriteGeometryOnly { get; set; }
     public bool WriteSelectedObjectsOnly { get; set; }
-    public bool SuppressAllInput { get; set; }
-    public bool IncludeRenderMeshes { get; set; } = true;
-    public bool IncludePreviewImage { get; set; } = true;
-    public bool WriteUserData { get; set; } = true;
-    public bool UpdateDocumentPath { get; set; } = true;
-    public int FileVersion { get; set; } = 8;
   }
 
-  enum ArchiveTag : byte { ChunkVersion = 1, Dictionary = 2, Bytes = 3, String = 4, Int = 5, Bool = 6, Double = 7, Guid = 8, Strings = 9 }
+  enum ArchiveTag : byte { ChunkVersion = 1, Dictionary = 2, Bytes = 3 }
 
   /// <summary>Writes tagged values to a stream (plug-in document data).</summary>
   public class BinaryArchiveWriter
@@ -113,13 +102,6 @@ namespace Rhino.FileIO
     public void Write3dmChunkVersion(int major, int minor) { Tag(ArchiveTag.ChunkVersion); _w.Write(major); _w.Write(minor); }
     public void WriteDictionary(ArchivableDictionary dictionary) { Tag(ArchiveTag.Dictionary); _w.Write(Json.Serialize(dictionary ?? new ArchivableDictionary())); }
     public void WriteByteArray(IEnumerable<byte> value) { var b = value?.ToArray() ?? Array.Empty<byte>(); Tag(ArchiveTag.Bytes); _w.Write(b.Length); _w.Write(b); }
-    public void WriteString(string value) { Tag(ArchiveTag.String); _w.Write(value != null); if (value != null) _w.Write(value); }
-    public void WriteStringArray(IEnumerable<string> value) { var a = value?.ToArray() ?? Array.Empty<string>(); Tag(ArchiveTag.Strings); _w.Write(a.Length); foreach (var s in a) _w.Write(s ?? ""); }
-    public void WriteInt(int value) { Tag(ArchiveTag.Int); _w.Write(value); }
-    public void WriteBool(bool value) { Tag(ArchiveTag.Bool); _w.Write(value); }
-    public void WriteDouble(double value) { Tag(ArchiveTag.Double); _w.Write(value); }
-    public void WriteGuid(Guid value) { Tag(ArchiveTag.Guid); _w.Write(value.ToByteArray()); }
-    public bool WriteErrorOccured { get; private set; }
     public void Flush() => _w.Flush();
   }
 
@@ -131,19 +113,11 @@ namespace Rhino.FileIO
     void Expect(ArchiveTag t)
     {
       var got = (ArchiveTag)_r.ReadByte();
-      if (got != t) { ReadErrorOccured = true; throw new IOException($"Archive holds {got} where {t} was read"); }
+      if (got != t) throw new IOException($"Archive holds {got} where {t} was read");
     }
-    public bool ReadErrorOccured { get; private set; }
-    public bool AtEnd => _r.BaseStream.Position >= _r.BaseStream.Length;
     public void Read3dmChunkVersion(out int major, out int minor) { Expect(ArchiveTag.ChunkVersion); major = _r.ReadInt32(); minor = _r.ReadInt32(); }
     public ArchivableDictionary ReadDictionary() { Expect(ArchiveTag.Dictionary); return Json.Deserialize<ArchivableDictionary>(_r.ReadString()); }
     public byte[] ReadByteArray() { Expect(ArchiveTag.Bytes); return _r.ReadBytes(_r.ReadInt32()); }
-    public string ReadString() { Expect(ArchiveTag.String); return _r.ReadBoolean() ? _r.ReadString() : null; }
-    public string[] ReadStringArray() { Expect(ArchiveTag.Strings); return Enumerable.Range(0, _r.ReadInt32()).Select(_ => _r.ReadString()).ToArray(); }
-    public int ReadInt() { Expect(ArchiveTag.Int); return _r.ReadInt32(); }
-    public bool ReadBool() { Expect(ArchiveTag.Bool); return _r.ReadBoolean(); }
-    public double ReadDouble() { Expect(ArchiveTag.Double); return _r.ReadDouble(); }
-    public Guid ReadGuid() { Expect(ArchiveTag.Guid); return new Guid(_r.ReadBytes(16)); }
   }
 
   public class File3dmCommonComponentTable<T> : CommonComponentTable<T> where T : ModelComponent
@@ -152,15 +126,11 @@ namespace Rhino.FileIO
     internal File3dm File { get; }
     /// <summary>Adds a copy of the component (its id is kept when free).</summary>
     public int Add(T item) => item == null ? -1 : Append(item.CloneAs<T>());
-    public bool Delete(Guid id) { var i = FindId(id); if (i == null) return false; i.IsDeleted = true; return true; }
   }
 
   public class File3dmLayerTable : File3dmCommonComponentTable<Layer>
   {
     internal File3dmLayerTable(File3dm f) : base(f) { }
-    public Layer FindName(string name, Guid parentId) => Items.FirstOrDefault(l => !l.IsDeleted && l.ParentLayerId == parentId && string.Equals(l.Name, name, StringComparison.OrdinalIgnoreCase));
-    public int AddLayer(string name, Color color) => AddLayer(name, color, Guid.Empty);
-    public int AddLayer(string name, Color color, Guid parentId) => Append(new Layer { Name = name, Color = color, ParentLayerId = parentId });
   }
   public class File3dmDimStyleTable : File3dmCommonComponentTable<DimensionStyle>
   {
@@ -180,7 +150,6 @@ namespace Rhino.FileIO
   public class File3dmMaterialTable : File3dmCommonComponentTable<Material>
   {
     internal File3dmMaterialTable(File3dm f) : base(f) { }
-    public Material FindName(string name) => FindNameCore(name);
   }
 
   public class File3dmInstanceDefinitionTable : File3dmCommonComponentTable<InstanceDefinitionGeometry>
@@ -205,7 +174,6 @@ namespace Rhino.FileIO
       }
       return d.ObjectIds.Count == 0 ? -1 : Append(d);
     }
-    public int Add(string name, string description, Point3d basePoint, IEnumerable<GeometryBase> geometry) => Add(name, description, basePoint, geometry, null);
   }
 
   public sealed class File3dmObject : ModelComponent
@@ -228,14 +196,6 @@ namespace Rhino.FileIO
       Append(o);
       return o.Id;
     }
-    public Guid Add(GeometryBase geometry, ObjectAttributes attributes) => AddRaw(geometry, attributes);
-    public Guid Add(GeometryBase geometry) => AddRaw(geometry, null);
-    public Guid AddLine(Point3d from, Point3d to, ObjectAttributes attributes = null) => AddRaw(new LineCurve(from, to), attributes, false);
-    public Guid AddPolyline(IEnumerable<Point3d> points, ObjectAttributes attributes = null) => AddRaw(new PolylineCurve(points), attributes, false);
-    public Guid AddText(TextEntity text, ObjectAttributes attributes = null) => AddRaw(text, attributes);
-    public Guid AddInstanceObject(Guid instanceDefinitionId, Transform instanceXform, ObjectAttributes attributes = null) =>
-      AddRaw(new InstanceReferenceGeometry(instanceDefinitionId, instanceXform), attributes, false);
-    public BoundingBox GetBoundingBox() { var b = BoundingBox.Empty; foreach (var o in Items.Where(o => !o.IsDeleted && !o.Attributes.IsInstanceDefinitionObject)) b.Union(o.Geometry.GetBoundingBox(true)); return b; }
   }
 
   public class File3dmPlugInData
@@ -251,9 +211,6 @@ namespace Rhino.FileIO
     internal readonly List<File3dmPlugInData> Items = new();
     internal File3dmPlugInDataTable(File3dm file) { File = file; }
     File3dm File { get; }
-    public int Count => Items.Count;
-    public File3dmPlugInData this[int index] => Items[index];
-    public void Clear() => Items.Clear();
     /// <summary>Hands a reader over the plug-in's data to <paramref name="dataReader"/>; false when it fails or throws.</summary>
     public bool TryRead(File3dmPlugInData pluginData, Func<File3dm, BinaryArchiveReader, bool> dataReader)
     {
@@ -282,19 +239,12 @@ namespace Rhino.FileIO
   public class File3dmStringTable
   {
     internal readonly List<KeyValuePair<string, string>> Items = new();
-    public int Count => Items.Count;
-    public string GetValue(string key) => Items.FirstOrDefault(i => i.Key == key).Value;
-    public string GetValue(string section, string entry) => GetValue(section + "\\" + entry);
-    public string GetKey(int i) => Items[i].Key;
-    public string GetValue(int i) => Items[i].Value;
     public void SetString(string key, string value)
     {
       int i = Items.FindIndex(x => x.Key == key);
       if (value == null) { if (i >= 0) Items.RemoveAt(i); }
       else if (i < 0) Items.Add(new(key, value)); else Items[i] = new(key, value);
     }
-    public void SetString(string section, string entry, string value) => SetString(section + "\\" + entry, value);
-    public void Delete(string key) => SetString(key, null);
   }
 
   public class File3dmSettings
@@ -303,8 +253,6 @@ namespace Rhino.FileIO
     public UnitSystem PageUnitSystem { get; set; } = UnitSystem.Millimeters;
     public double ModelAbsoluteTolerance { get; set; } = 0.001;
     public double PageAbsoluteTolerance { get; set; } = 0.001;
-    public double ModelAngleToleranceRadians { get; set; } = Math.PI / 180;
-    public Point3d ModelBasepoint { get; set; }
   }
 
   /// <summary>A layout as stored in the file.</summary>
@@ -313,7 +261,6 @@ namespace Rhino.FileIO
     public string Name { get; set; }
     public double Width { get; set; }
     public double Height { get; set; }
-    [JsonIgnore] public Guid MainViewportId { get => Viewport.Id; set => Viewport.Id = value; }
     [JsonInclude] internal ViewportData Viewport { get; set; } = new() { Id = Guid.NewGuid() };
   }
 
@@ -342,22 +289,14 @@ namespace Rhino.FileIO
     public string Notes { get; set; }
     public int CurrentLayerIndex { get; set; }
     public int ArchiveVersion { get; private set; }
-    public string ApplicationName { get; set; } = "Rhinoceros";
-    public DateTime Created { get; private set; } = DateTime.Now;
-    public DateTime LastEdited { get; private set; } = DateTime.Now;
-    public bool Disposed { get; private set; }
-    public void Dispose() => Disposed = true;
+    public void Dispose() { }
 
     internal IEnumerable<GeometryBase> InstanceDefinitionContent(Guid idefId) =>
       AllInstanceDefinitions.FindIdAny(idefId)?.ObjectIds.Select(id => Objects.FindIdAny(id)?.Geometry).Where(g => g != null);
 
     sealed class Model
     {
-      public string Format { get; set; } = "RhinoCommon stand-in 3dm";
       public int ArchiveVersion { get; set; }
-      public string ApplicationName { get; set; }
-      public DateTime Created { get; set; }
-      public DateTime LastEdited { get; set; }
       public File3dmSettings Settings { get; set; }
       public string Notes { get; set; }
       public int CurrentLayerIndex { get; set; }
@@ -380,7 +319,7 @@ namespace Rhino.FileIO
 
     string ToJson(int version) => JsonSerializer.Serialize(new Model
     {
-      ArchiveVersion = NormalizeVersion(version), ApplicationName = ApplicationName, Created = Created, LastEdited = DateTime.Now,
+      ArchiveVersion = NormalizeVersion(version),
       Settings = Settings, Notes = Notes, CurrentLayerIndex = CurrentLayerIndex,
       Layers = AllLayers.Items, Linetypes = AllLinetypes.Items, DimStyles = AllDimStyles.Items, HatchPatterns = AllHatchPatterns.Items,
       Materials = AllMaterials.Items, InstanceDefinitions = AllInstanceDefinitions.Items,
@@ -395,7 +334,6 @@ namespace Rhino.FileIO
       var f = new File3dm
       {
         Settings = m.Settings, Notes = m.Notes, CurrentLayerIndex = m.CurrentLayerIndex, ArchiveVersion = m.ArchiveVersion,
-        ApplicationName = m.ApplicationName, Created = m.Created, LastEdited = m.LastEdited,
       };
       void Load<T>(CommonComponentTable<T> table, List<T> items) where T : ModelComponent
       {

@@ -19,7 +19,6 @@ namespace Rhino.Geometry
   {
     public Point3d(double x, double y, double z) { X = x; Y = y; Z = z; }
     public Point3d(Vector3d vector) : this(vector.X, vector.Y, vector.Z) { }
-    public Point3d(Point3d point) : this(point.X, point.Y, point.Z) { }
     public double X { get; set; }
     public double Y { get; set; }
     public double Z { get; set; }
@@ -27,17 +26,12 @@ namespace Rhino.Geometry
     public static Point3d Unset => new(RhinoMath.UnsetValue, RhinoMath.UnsetValue, RhinoMath.UnsetValue);
     public bool IsValid => RhinoMath.IsValidDouble(X) && RhinoMath.IsValidDouble(Y) && RhinoMath.IsValidDouble(Z);
     public double DistanceTo(Point3d other) => (this - other).Length;
-    public void Transform(Transform xform) => this = xform * this;
     public static Point3d operator +(Point3d p, Vector3d v) => new(p.X + v.X, p.Y + v.Y, p.Z + v.Z);
     public static Point3d operator +(Point3d p, Point3d q) => new(p.X + q.X, p.Y + q.Y, p.Z + q.Z);
-    public static Point3d operator -(Point3d p, Vector3d v) => new(p.X - v.X, p.Y - v.Y, p.Z - v.Z);
     public static Vector3d operator -(Point3d p, Point3d q) => new(p.X - q.X, p.Y - q.Y, p.Z - q.Z);
     public static Point3d operator *(Point3d p, double t) => new(p.X * t, p.Y * t, p.Z * t);
-    public static Point3d operator *(double t, Point3d p) => p * t;
-    public static Point3d operator /(Point3d p, double t) => new(p.X / t, p.Y / t, p.Z / t);
     public static bool operator ==(Point3d a, Point3d b) => a.X == b.X && a.Y == b.Y && a.Z == b.Z;
     public static bool operator !=(Point3d a, Point3d b) => !(a == b);
-    public static implicit operator Point3d(Point2d p) => new(p.X, p.Y, 0);
     public bool Equals(Point3d other) => this == other;
     public override bool Equals(object obj) => obj is Point3d p && this == p;
     public override int GetHashCode() => HashCode.Combine(X, Y, Z);
@@ -51,20 +45,14 @@ namespace Rhino.Geometry
     public double X { get; set; }
     public double Y { get; set; }
     public double Z { get; set; }
-    public static Vector3d Zero => new(0, 0, 0);
     public static Vector3d XAxis => new(1, 0, 0);
     public static Vector3d YAxis => new(0, 1, 0);
     public static Vector3d ZAxis => new(0, 0, 1);
     public double Length => Math.Sqrt(X * X + Y * Y + Z * Z);
-    public bool IsZero => X == 0 && Y == 0 && Z == 0;
     public bool Unitize() { double l = Length; if (l <= 0) return false; X /= l; Y /= l; Z /= l; return true; }
-    public void Transform(Transform xform) => this = xform * this;
     public static Vector3d CrossProduct(Vector3d a, Vector3d b) => new(a.Y * b.Z - a.Z * b.Y, a.Z * b.X - a.X * b.Z, a.X * b.Y - a.Y * b.X);
     public static double operator *(Vector3d a, Vector3d b) => a.X * b.X + a.Y * b.Y + a.Z * b.Z;
     public static Vector3d operator *(Vector3d v, double t) => new(v.X * t, v.Y * t, v.Z * t);
-    public static Vector3d operator *(double t, Vector3d v) => v * t;
-    public static Vector3d operator /(Vector3d v, double t) => new(v.X / t, v.Y / t, v.Z / t);
-    public static Vector3d operator +(Vector3d a, Vector3d b) => new(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
     public static Vector3d operator -(Vector3d a, Vector3d b) => new(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
     public static Vector3d operator -(Vector3d a) => new(-a.X, -a.Y, -a.Z);
     public static bool operator ==(Vector3d a, Vector3d b) => a.X == b.X && a.Y == b.Y && a.Z == b.Z;
@@ -80,30 +68,17 @@ namespace Rhino.Geometry
     public Interval(double t0, double t1) { T0 = t0; T1 = t1; }
     public double T0 { get; set; }
     public double T1 { get; set; }
-    public double Min => Math.Min(T0, T1);
-    public double Max => Math.Max(T0, T1);
     public double Length => T1 - T0;
-    public double Mid => (T0 + T1) / 2;
-    public bool IncludesParameter(double t) => t >= Min && t <= Max;
   }
 
   public struct Plane
   {
-    public Plane(Point3d origin, Vector3d normal)
-    {
-      var z = normal; z.Unitize();
-      var x = Math.Abs(z.Z) > 0.9 ? Vector3d.CrossProduct(Vector3d.YAxis, z) : Vector3d.CrossProduct(Vector3d.ZAxis, z);
-      x.Unitize();
-      if (Math.Abs(z.Z) > 0.9 && z.Z > 0) x = Vector3d.XAxis;
-      this = new Plane(origin, x, Vector3d.CrossProduct(z, x));
-    }
     public Plane(Point3d origin, Vector3d xDirection, Vector3d yDirection)
     {
       var x = xDirection; x.Unitize();
       var y = yDirection - x * (yDirection * x); y.Unitize();
       Origin = origin; XAxis = x; YAxis = y; ZAxis = Vector3d.CrossProduct(x, y);
     }
-    public Plane(Plane other) { this = other; }
     public Point3d Origin { get; set; }
     public Vector3d XAxis { get; set; }
     public Vector3d YAxis { get; set; }
@@ -111,14 +86,10 @@ namespace Rhino.Geometry
     [JsonIgnore] public double OriginX { get => Origin.X; set => Origin = new Point3d(value, Origin.Y, Origin.Z); }
     [JsonIgnore] public double OriginY { get => Origin.Y; set => Origin = new Point3d(Origin.X, value, Origin.Z); }
     [JsonIgnore] public double OriginZ { get => Origin.Z; set => Origin = new Point3d(Origin.X, Origin.Y, value); }
-    public Vector3d Normal => ZAxis;
     public static Plane WorldXY => new(Point3d.Origin, Vector3d.XAxis, Vector3d.YAxis);
-    public static Plane WorldYZ => new(Point3d.Origin, Vector3d.YAxis, Vector3d.ZAxis);
-    public static Plane WorldZX => new(Point3d.Origin, Vector3d.ZAxis, Vector3d.XAxis);
     public bool IsValid => Origin.IsValid && Math.Abs(ZAxis.Length - 1) < 1e-9;
     public Plane Clone() => this;
     public Point3d PointAt(double u, double v) => Origin + XAxis * u + YAxis * v;
-    public Point3d PointAt(double u, double v, double w) => Origin + XAxis * u + YAxis * v + ZAxis * w;
     public bool RemapToPlaneSpace(Point3d ptSample, out Point3d ptPlane)
     {
       var d = ptSample - Origin;
@@ -161,10 +132,7 @@ namespace Rhino.Geometry
     }
 
     public static Transform Identity => new(1);
-    public static Transform ZeroTransformation => new(0) { M33 = 0 };
-    public bool IsIdentity => this == Identity;
     public static Transform Translation(Vector3d motion) => new(1) { M03 = motion.X, M13 = motion.Y, M23 = motion.Z };
-    public static Transform Translation(double dx, double dy, double dz) => Translation(new Vector3d(dx, dy, dz));
     public static Transform Scale(Point3d anchor, double scaleFactor)
     {
       var s = new Transform(scaleFactor);
@@ -184,22 +152,6 @@ namespace Rhino.Geometry
       var cv = new Vector3d(rotationCenter);
       return Translation(cv) * r * Translation(-cv);
     }
-    public static Transform PlaneToPlane(Plane plane0, Plane plane1)
-    {
-      var to = new Transform(1)
-      {
-        M00 = plane1.XAxis.X, M01 = plane1.YAxis.X, M02 = plane1.ZAxis.X, M03 = plane1.Origin.X,
-        M10 = plane1.XAxis.Y, M11 = plane1.YAxis.Y, M12 = plane1.ZAxis.Y, M13 = plane1.Origin.Y,
-        M20 = plane1.XAxis.Z, M21 = plane1.YAxis.Z, M22 = plane1.ZAxis.Z, M23 = plane1.Origin.Z,
-      };
-      var from = new Transform(1)
-      {
-        M00 = plane0.XAxis.X, M01 = plane0.XAxis.Y, M02 = plane0.XAxis.Z,
-        M10 = plane0.YAxis.X, M11 = plane0.YAxis.Y, M12 = plane0.YAxis.Z,
-        M20 = plane0.ZAxis.X, M21 = plane0.ZAxis.Y, M22 = plane0.ZAxis.Z,
-      };
-      return to * from * Translation(-new Vector3d(plane0.Origin));
-    }
 
     public static Transform operator *(Transform a, Transform b)
     {
@@ -217,8 +169,6 @@ namespace Rhino.Geometry
                          (m.M10 * p.X + m.M11 * p.Y + m.M12 * p.Z + m.M13) / w,
                          (m.M20 * p.X + m.M21 * p.Y + m.M22 * p.Z + m.M23) / w);
     }
-    public static Vector3d operator *(Transform m, Vector3d v) =>
-      new(m.M00 * v.X + m.M01 * v.Y + m.M02 * v.Z, m.M10 * v.X + m.M11 * v.Y + m.M12 * v.Z, m.M20 * v.X + m.M21 * v.Y + m.M22 * v.Z);
     public static bool operator ==(Transform a, Transform b) => a.Get().SequenceEqual(b.Get());
     public static bool operator !=(Transform a, Transform b) => !(a == b);
     public bool Equals(Transform other) => this == other;
@@ -253,25 +203,6 @@ namespace Rhino.Geometry
       return r;
     }
 
-    public bool TryGetInverse(out Transform inverseTransform)
-    {
-      double[] m = Get(), inv = new double[16], a = (double[])m.Clone();
-      for (int i = 0; i < 4; i++) inv[i * 5] = 1;
-      for (int c = 0; c < 4; c++)
-      {
-        int p = c; for (int r = c + 1; r < 4; r++) if (Math.Abs(a[r * 4 + c]) > Math.Abs(a[p * 4 + c])) p = r;
-        if (Math.Abs(a[p * 4 + c]) < 1e-14) { inverseTransform = ZeroTransformation; return false; }
-        for (int k = 0; k < 4; k++) { (a[c * 4 + k], a[p * 4 + k]) = (a[p * 4 + k], a[c * 4 + k]); (inv[c * 4 + k], inv[p * 4 + k]) = (inv[p * 4 + k], inv[c * 4 + k]); }
-        double d = a[c * 4 + c];
-        for (int k = 0; k < 4; k++) { a[c * 4 + k] /= d; inv[c * 4 + k] /= d; }
-        for (int r = 0; r < 4; r++)
-        {
-          if (r == c) continue; double f = a[r * 4 + c];
-          for (int k = 0; k < 4; k++) { a[r * 4 + k] -= f * a[c * 4 + k]; inv[r * 4 + k] -= f * inv[c * 4 + k]; }
-        }
-      }
-      inverseTransform = new Transform(); inverseTransform.Set(inv); return true;
-    }
 
     public override string ToString()
     {
@@ -283,7 +214,6 @@ namespace Rhino.Geometry
   public struct BoundingBox
   {
     public BoundingBox(Point3d min, Point3d max) { Min = min; Max = max; }
-    public BoundingBox(double minX, double minY, double minZ, double maxX, double maxY, double maxZ) : this(new Point3d(minX, minY, minZ), new Point3d(maxX, maxY, maxZ)) { }
     public BoundingBox(IEnumerable<Point3d> points)
     {
       this = Empty;
@@ -292,7 +222,6 @@ namespace Rhino.Geometry
     public Point3d Min { get; set; }
     public Point3d Max { get; set; }
     public static BoundingBox Empty => new(new Point3d(1, 1, 1), new Point3d(-1, -1, -1));
-    public static BoundingBox Unset => new(Point3d.Unset, Point3d.Unset);
     public bool IsValid => Min.IsValid && Max.IsValid && Min.X <= Max.X && Min.Y <= Max.Y && Min.Z <= Max.Z;
     public Point3d Center => (Min + Max) * 0.5;
     public Vector3d Diagonal => Max - Min;
@@ -309,7 +238,6 @@ namespace Rhino.Geometry
       if (!IsValid) { this = other; return; }
       Union(other.Min); Union(other.Max);
     }
-    public static BoundingBox Union(BoundingBox a, BoundingBox b) { a.Union(b); return a; }
     public static BoundingBox Intersection(BoundingBox a, BoundingBox b)
     {
       if (!a.IsValid || !b.IsValid) return Empty;
@@ -319,9 +247,6 @@ namespace Rhino.Geometry
     }
     public bool Contains(Point3d point) => IsValid && point.X >= Min.X && point.X <= Max.X && point.Y >= Min.Y && point.Y <= Max.Y && point.Z >= Min.Z && point.Z <= Max.Z;
     public bool Contains(BoundingBox box) => box.IsValid && Contains(box.Min) && Contains(box.Max);
-    public bool Contains(BoundingBox box, bool strict) => strict
-      ? box.IsValid && box.Min.X > Min.X && box.Min.Y > Min.Y && box.Min.Z > Min.Z && box.Max.X < Max.X && box.Max.Y < Max.Y && box.Max.Z < Max.Z
-      : Contains(box);
     /// <summary>Eight corners: bottom (z = min) counter-clockwise from Min, then the top ones.</summary>
     public Point3d[] GetCorners() => new[]
     {
@@ -335,29 +260,20 @@ namespace Rhino.Geometry
   public struct Line
   {
     public Line(Point3d from, Point3d to) { From = from; To = to; }
-    public Line(double x0, double y0, double z0, double x1, double y1, double z1) : this(new Point3d(x0, y0, z0), new Point3d(x1, y1, z1)) { }
     public Point3d From { get; set; }
     public Point3d To { get; set; }
     public static Line Unset => new(Point3d.Unset, Point3d.Unset);
     public bool IsValid => From.IsValid && To.IsValid && From != To;
-    public double Length => From.DistanceTo(To);
-    public Vector3d Direction => To - From;
-    public Point3d PointAt(double t) => From + Direction * t;
-    public BoundingBox BoundingBox => new(new[] { From, To });
     public NurbsCurve ToNurbsCurve() => IsValid ? NurbsCurve.CreatePolyline(new[] { From, To }) : null;
   }
 
   public struct Circle
   {
-    public Circle(double radius) : this(Plane.WorldXY, radius) { }
     public Circle(Point3d center, double radius) : this(new Plane(center, Vector3d.XAxis, Vector3d.YAxis), radius) { }
     public Circle(Plane plane, double radius) { Plane = plane; Radius = radius; }
     public Plane Plane { get; set; }
     public double Radius { get; set; }
-    public Point3d Center => Plane.Origin;
-    public double Circumference => 2 * Math.PI * Math.Abs(Radius);
     public bool IsValid => Radius > 0 && Plane.IsValid;
-    public Point3d PointAt(double t) => Plane.PointAt(Radius * Math.Cos(t), Radius * Math.Sin(t));
     /// <summary>Exact rational quadratic representation (9 control points, 4 spans).</summary>
     public NurbsCurve ToNurbsCurve()
     {
@@ -385,15 +301,10 @@ namespace Rhino.Geometry
     public Plane Plane { get; set; }
     public Interval X { get; set; }
     public Interval Y { get; set; }
-    public double Width => Math.Abs(X.Length);
-    public double Height => Math.Abs(Y.Length);
-    public double Area => Width * Height;
-    public double Circumference => 2 * (Width + Height);
     public Point3d Corner(int index) => index switch
     {
       0 => Plane.PointAt(X.T0, Y.T0), 1 => Plane.PointAt(X.T1, Y.T0), 2 => Plane.PointAt(X.T1, Y.T1), _ => Plane.PointAt(X.T0, Y.T1),
     };
-    public Point3d Center => Plane.PointAt(X.Mid, Y.Mid);
     public BoundingBox BoundingBox => new(Enumerable.Range(0, 4).Select(Corner));
     public Polyline ToPolyline() => new(new[] { Corner(0), Corner(1), Corner(2), Corner(3), Corner(0) });
     public NurbsCurve ToNurbsCurve() => NurbsCurve.CreatePolyline(ToPolyline());
@@ -401,35 +312,28 @@ namespace Rhino.Geometry
 
   public class Polyline : Point3dList
   {
-    public Polyline() { }
-    public Polyline(int initialCapacity) : base(initialCapacity) { }
     public Polyline(IEnumerable<Point3d> collection) : base(collection) { }
-    public bool IsValid => Count >= 2;
-    public bool IsClosed => Count > 2 && this[0] == this[Count - 1];
-    public double Length => Curve.PolyLength(this);
-    public int SegmentCount => Math.Max(0, Count - 1);
     public PolylineCurve ToPolylineCurve() => new(this);
-    public NurbsCurve ToNurbsCurve() => NurbsCurve.CreatePolyline(this);
   }
 
-  public enum CurveEnd { None = 0, Start = 1, End = 2, Both = 3 }
+  public enum CurveEnd { Start = 1, End = 2 }
 
   public enum TextJustification
   {
-    None = 0, Left = 1, Center = 2, Right = 4, Bottom = 65536, Middle = 131072, Top = 262144,
+    Left = 1, Center = 2, Right = 4, Bottom = 65536, Middle = 131072, Top = 262144,
     BottomLeft = Bottom | Left, BottomCenter = Bottom | Center, BottomRight = Bottom | Right,
     MiddleLeft = Middle | Left, MiddleCenter = Middle | Center, MiddleRight = Middle | Right,
     TopLeft = Top | Left, TopCenter = Top | Center, TopRight = Top | Right,
   }
 
-  public enum DefinedViewportProjection { None = 0, Top = 1, Bottom = 2, Left = 3, Right = 4, Front = 5, Back = 6, Perspective = 7 }
+  public enum DefinedViewportProjection { Top = 1, Front = 5, Perspective = 7 }
 
   /// <summary>Base of all geometry; bounding boxes and transforms work from each kind's defining points.</summary>
   [JsonPolymorphic(TypeDiscriminatorPropertyName = "$type")]
   [JsonDerivedType(typeof(LineCurve), "LineCurve"), JsonDerivedType(typeof(PolylineCurve), "PolylineCurve"), JsonDerivedType(typeof(NurbsCurve), "NurbsCurve")]
   [JsonDerivedType(typeof(TextEntity), "TextEntity"), JsonDerivedType(typeof(TextDot), "TextDot"), JsonDerivedType(typeof(Hatch), "Hatch")]
   [JsonDerivedType(typeof(DetailView), "DetailView"), JsonDerivedType(typeof(InstanceReferenceGeometry), "InstanceReference")]
-  [JsonDerivedType(typeof(NurbsSurface), "NurbsSurface"), JsonDerivedType(typeof(PlaneSurface), "PlaneSurface"), JsonDerivedType(typeof(Point), "Point")]
+  [JsonDerivedType(typeof(NurbsSurface), "NurbsSurface"), JsonDerivedType(typeof(PlaneSurface), "PlaneSurface")]
   public abstract class GeometryBase : CommonObject
   {
     public virtual ObjectType ObjectType => ObjectType.None;
@@ -447,21 +351,7 @@ namespace Rhino.Geometry
     }
     internal virtual IEnumerable<Point3d> BoxPoints() => GetBoundingBox(true).GetCorners();
     public bool Transform(Transform xform) { ApplyTransform(xform); return true; }
-    public bool Translate(Vector3d translationVector) => Transform(Geometry.Transform.Translation(translationVector));
-    public bool Translate(double x, double y, double z) => Translate(new Vector3d(x, y, z));
-    public bool Rotate(double angleRadians, Vector3d rotationAxis, Point3d rotationCenter) => Transform(Geometry.Transform.Rotation(angleRadians, rotationAxis, rotationCenter));
-    public bool Scale(double scaleFactor) => Transform(Geometry.Transform.Scale(Point3d.Origin, scaleFactor));
     public override bool IsValid => DefiningPoints().All(p => p.IsValid);
-  }
-
-  public class Point : GeometryBase
-  {
-    [JsonConstructor] internal Point() { }
-    public Point(Point3d location) { Location = location; }
-    public Point3d Location { get; set; }
-    public override ObjectType ObjectType => ObjectType.Point;
-    internal override IEnumerable<Point3d> DefiningPoints() { yield return Location; }
-    internal override void ApplyTransform(Transform xform) => Location = xform * Location;
   }
 
   [JsonPolymorphic(TypeDiscriminatorPropertyName = "$type")]
@@ -475,11 +365,8 @@ namespace Rhino.Geometry
     public double GetLength() => PolyLength(Sample());
     public virtual int SpanCount => Math.Max(1, Sample().Length - 1);
     public Point3d PointAtStart => Sample()[0];
-    public Point3d PointAtEnd => Sample()[^1];
     public bool IsClosed { get { var s = Sample(); return s.Length > 2 && s[0].DistanceTo(s[^1]) < 1e-9; } }
-    public virtual NurbsCurve ToNurbsCurve() => NurbsCurve.CreatePolyline(Sample());
     public Curve DuplicateCurve() => (Curve)Duplicate();
-    public bool TryGetPolyline(out Polyline polyline) { polyline = new Polyline(Sample()); return this is LineCurve or PolylineCurve || (this is NurbsCurve n && n.Degree == 1); }
     public override BoundingBox GetBoundingBox(bool accurate) => new(accurate ? Sample() : DefiningPoints());
 
     /// <summary>
@@ -539,10 +426,6 @@ namespace Rhino.Geometry
     [JsonConstructor] internal PolylineCurve() { }
     public PolylineCurve(IEnumerable<Point3d> points) { Points = points.ToList(); }
     [JsonInclude] internal List<Point3d> Points { get; set; } = new();
-    public int PointCount => Points.Count;
-    public Point3d Point(int index) => Points[index];
-    public void SetPoint(int index, Point3d point) => Points[index] = point;
-    public Polyline ToPolyline() => new(Points);
     internal override Point3d[] Sample() => Points.ToArray();
     internal override IEnumerable<Point3d> DefiningPoints() => Points;
     internal override void ApplyTransform(Transform xform) { for (int i = 0; i < Points.Count; i++) Points[i] = xform * Points[i]; }
@@ -605,7 +488,6 @@ namespace Rhino.Geometry
     }
     internal override IEnumerable<Point3d> DefiningPoints() => Points;
     internal override void ApplyTransform(Transform xform) { for (int i = 0; i < Points.Count; i++) _points.Points[i] = xform * Points[i]; }
-    public override NurbsCurve ToNurbsCurve() => (NurbsCurve)Duplicate();
   }
 
   public abstract class Surface : GeometryBase
@@ -640,7 +522,6 @@ namespace Rhino.Geometry
     public TextDot(string text, Point3d location) { Text = text; Point = location; }
     public string Text { get; set; }
     public Point3d Point { get; set; }
-    public int FontHeight { get; set; } = 14;
     public override ObjectType ObjectType => ObjectType.TextDot;
     internal override IEnumerable<Point3d> DefiningPoints() { yield return Point; }
     internal override void ApplyTransform(Transform xform) => Point = xform * Point;
@@ -664,12 +545,6 @@ namespace Rhino.Geometry
         PatternIndex = hatchPatternIndex, PatternRotation = rotationRadians, PatternScale = scale,
       };
     }
-    public static Hatch[] Create(Curve curve, int hatchPatternIndex, double rotationRadians, double scale, double tolerance)
-    {
-      var h = Create(Plane.WorldXY, curve, null, hatchPatternIndex, rotationRadians, scale);
-      return h == null ? Array.Empty<Hatch>() : new[] { h };
-    }
-    public Curve[] Get3dCurves(bool outer) => outer ? new[] { OuterLoop.DuplicateCurve() } : InnerLoops.Select(c => c.DuplicateCurve()).ToArray();
     internal override IEnumerable<Point3d> DefiningPoints() => OuterLoop?.Sample() ?? Enumerable.Empty<Point3d>();
     internal override void ApplyTransform(Transform xform)
     {
@@ -738,7 +613,6 @@ namespace Rhino.Geometry
       get => ToPlain(RichText);
       set => RichText = value ?? "";
     }
-    public string PlainTextWithFields => PlainText;
     public double TextHeight { get; set; } = 1;
     public double DimensionScale { get; set; } = 1;
     public Guid DimensionStyleId { get; set; }
@@ -750,7 +624,6 @@ namespace Rhino.Geometry
     /// <summary>Font of the text (the style's font unless set here).</summary>
     public Font Font { get => _font ?? OverrideStyle?.Font ?? ParentStyle?.Font; set => _font = value; }
     public bool IsAllBold { get; set; }
-    public bool IsAllItalic { get; set; }
     [JsonInclude] internal DimensionStyle OverrideStyle { get; set; }
     [JsonIgnore] internal DimensionStyle ParentStyle { get; set; }
     public override ObjectType ObjectType => ObjectType.Annotation;
@@ -776,7 +649,6 @@ namespace Rhino.Geometry
     }
     public override GeometryBase Duplicate() { var d = (AnnotationBase)base.Duplicate(); d.ParentStyle = ParentStyle; return d; }
     public virtual bool SetBold(bool set_on) { IsAllBold = set_on; return true; }
-    public virtual bool SetItalic(bool set_on) { IsAllItalic = set_on; return true; }
 
     internal static string ToPlain(string rich)
     {
@@ -852,7 +724,6 @@ namespace Rhino.Geometry
         else if ((value & TextJustification.Bottom) != 0) TextVerticalAlignment = TextVerticalAlignment.Bottom;
       }
     }
-    [JsonIgnore] public string Text { get => PlainText; set => PlainText = value; }
 
     public static TextEntity Create(string text, Plane plane, DimensionStyle style, bool wrapped, double rectWidth, double rotationRadians)
     {

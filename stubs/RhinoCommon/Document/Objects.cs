@@ -29,16 +29,12 @@ namespace Rhino.Runtime
       return true;
     }
     public string GetUserString(string key) => key != null && _strings != null && _strings.TryGetValue(key, out var v) ? v : null;
-    public bool DeleteUserString(string key) => key != null && _strings != null && _strings.Remove(key);
-    public void DeleteAllUserStrings() => _strings?.Clear();
-    public int UserStringCount => _strings?.Count ?? 0;
     public NameValueCollection GetUserStrings()
     {
       var c = new NameValueCollection();
       if (_strings != null) foreach (var kv in _strings) c.Add(kv.Key, kv.Value);
       return c;
     }
-    public bool HasUserData => UserStringCount > 0 || (_dictionary?.Count ?? 0) > 0;
     /// <summary>Makes this object use <paramref name="owner"/>'s user data (a document object keeps its user data on its geometry).</summary>
     internal void ShareUserDataWith(CommonObject owner)
     {
@@ -57,10 +53,8 @@ namespace Rhino.Runtime
 
   public static class HostUtils
   {
-    public static bool RunningOnWindows => OperatingSystem.IsWindows();
     public static bool RunningOnOSX => OperatingSystem.IsMacOS();
     public static bool RunningInMono => false;
-    public static bool RunningInRhino => true;
     public static string OperatingSystemProductName => System.Runtime.InteropServices.RuntimeInformation.OSDescription;
     public static string OperatingSystemVersion => Environment.OSVersion.Version.ToString();
     public static string OperatingSystemBuildNumber => Environment.OSVersion.Version.Build.ToString();
@@ -102,24 +96,23 @@ namespace Rhino.DocObjects
     internal T CloneAs<T>() where T : ModelComponent { var c = Json.Clone((T)this); return c; }
   }
 
-  public enum ActiveSpace { None = 0, ModelSpace = 1, PageSpace = 2 }
-  public enum ObjectColorSource { ColorFromLayer = 0, ColorFromObject = 1, ColorFromMaterial = 2, ColorFromParent = 3 }
-  public enum ObjectLinetypeSource { LinetypeFromLayer = 0, LinetypeFromObject = 1, LinetypeFromParent = 3 }
-  public enum ObjectMaterialSource { MaterialFromLayer = 0, MaterialFromObject = 1, MaterialFromParent = 3 }
-  public enum ObjectPlotColorSource { PlotColorFromLayer = 0, PlotColorFromObject = 1, PlotColorFromDisplay = 2, PlotColorFromParent = 3 }
-  public enum ObjectPlotWeightSource { PlotWeightFromLayer = 0, PlotWeightFromObject = 1, PlotWeightFromParent = 3 }
-  public enum ObjectMode { Normal = 0, Hidden = 1, Locked = 2, InstanceDefinitionObject = 3 }
-  public enum TextHorizontalAlignment : byte { Left = 0, Center = 1, Right = 2, Auto = 3 }
+  public enum ActiveSpace { ModelSpace = 1, PageSpace = 2 }
+  public enum ObjectColorSource { ColorFromLayer = 0, ColorFromObject = 1 }
+  public enum ObjectLinetypeSource { LinetypeFromLayer = 0, LinetypeFromObject = 1 }
+  public enum ObjectMaterialSource { MaterialFromLayer = 0, MaterialFromObject = 1 }
+  public enum ObjectPlotColorSource { PlotColorFromLayer = 0, PlotColorFromObject = 1 }
+  public enum ObjectPlotWeightSource { PlotWeightFromLayer = 0, PlotWeightFromObject = 1 }
+  public enum ObjectMode { Normal = 0, Hidden = 1, Locked = 2 }
+  public enum TextHorizontalAlignment : byte { Left = 0, Center = 1, Right = 2 }
   public enum TextVerticalAlignment : byte { Top = 0, MiddleOfTop = 1, BottomOfTop = 2, Middle = 3, MiddleOfBottom = 4, Bottom = 5, BottomOfBoundingBox = 6 }
-  public enum HatchPatternFillType { Solid = 0, Lines = 1, Gradient = 2 }
 
   [Flags]
   public enum ObjectType : uint
   {
-    None = 0, Point = 1, PointSet = 2, Curve = 4, Surface = 8, Brep = 0x10, Mesh = 0x20, Light = 0x100, Annotation = 0x200,
-    InstanceDefinition = 0x800, InstanceReference = 0x1000, TextDot = 0x2000, Grip = 0x4000, Detail = 0x8000,
+    None = 0, Curve = 4, Surface = 8, Mesh = 0x20, Annotation = 0x200,
+    InstanceReference = 0x1000, TextDot = 0x2000, Detail = 0x8000,
     /// <summary>Same as <see cref="Detail"/>.</summary>
-    Hatch = 0x10000, MorphControl = 0x20000, SubD = 0x40000, ClipPlane = 0x20000000, Extrusion = 0x40000000, AnyObject = 0xFFFFFFFF,
+    Hatch = 0x10000, AnyObject = 0xFFFFFFFF,
   }
 
   public sealed class Layer : ModelComponent
@@ -130,10 +123,7 @@ namespace Rhino.DocObjects
     public Color PlotColor { get; set; } = Color.Black;
     public double PlotWeight { get; set; }
     public bool IsVisible { get; set; } = true;
-    public bool IsLocked { get; set; }
-    public bool IsExpanded { get; set; }
     public int LinetypeIndex { get; set; } = -1;
-    public int RenderMaterialIndex { get; set; } = -1;
     CommonComponentTable<Layer> Owner => Table as CommonComponentTable<Layer>;
     Layer Parent => ParentLayerId == Guid.Empty ? null : Owner?.FindIdAny(ParentLayerId);
 
@@ -153,11 +143,8 @@ namespace Rhino.DocObjects
       var kids = Owner?.Items.Where(l => !l.IsDeleted && l.ParentLayerId == Id && Id != Guid.Empty).ToArray();
       return kids is { Length: > 0 } ? kids : null;
     }
-    public bool IsChildOf(Layer otherLayer) { for (var p = Parent; p != null; p = p.Parent) if (p == otherLayer) return true; return false; }
     public static string GetLeafName(string fullPath) { if (fullPath == null) return null; int i = fullPath.LastIndexOf("::", StringComparison.Ordinal); return i < 0 ? fullPath : fullPath[(i + 2)..]; }
     public static string GetParentName(string fullPath) { if (fullPath == null) return null; int i = fullPath.LastIndexOf("::", StringComparison.Ordinal); return i < 0 ? string.Empty : fullPath[..i]; }
-    public static Layer GetDefaultLayerProperties() => new();
-    public bool CommitChanges() => Owner is Tables.LayerTable t && t.RaiseModified(this);
   }
 
   public sealed class Linetype : ModelComponent
@@ -165,9 +152,7 @@ namespace Rhino.DocObjects
     public Linetype() { }
     [JsonInclude] internal List<double> Segments { get; set; } = new();
     public int SegmentCount => Segments.Count;
-    public double PatternLength => Segments.Sum(Math.Abs);
     public int AppendSegment(double length, bool isSolid) { Segments.Add(isSolid ? Math.Abs(length) : -Math.Abs(length)); return Segments.Count - 1; }
-    public bool CommitChanges() => Table != null;
   }
 
   public sealed class Font
@@ -176,9 +161,6 @@ namespace Rhino.DocObjects
     [JsonInclude] public string FamilyName { get; internal set; }
     [JsonInclude] public bool Bold { get; internal set; }
     [JsonInclude] public bool Italic { get; internal set; }
-    [JsonInclude] public bool Underlined { get; internal set; }
-    public string FaceName => FamilyName + (Bold ? " Bold" : "") + (Italic ? " Italic" : "");
-    public string QuartetName => FamilyName;
     public static Font FromQuartetProperties(string quartetName, bool bold, bool italic) =>
       string.IsNullOrEmpty(quartetName) ? null : new Font(quartetName) { Bold = bold, Italic = italic };
   }
@@ -187,9 +169,7 @@ namespace Rhino.DocObjects
   {
     public enum Field
     {
-      Unset = 0, Name = 1, Index = 2, ExtensionLineExtension = 3, Arrowsize = 5, LeaderArrowsize = 6, Centermark = 7, TextGap = 8,
-      TextHeight = 9, DimTextLocation = 10, DimensionScale = 41, MeasurementScale = 42, Font = 65, TextHorizontalAlignment = 77,
-      TextVerticalAlignment = 78, LeaderTextHorizontalAlignment = 80, LeaderTextVerticalAlignment = 81, TextUnderlined = 88,
+      TextHeight = 9, DimensionScale = 41, MeasurementScale = 42, TextHorizontalAlignment = 77,
     }
     public DimensionStyle() { }
     public double TextHeight { get; set; } = 1;
@@ -203,30 +183,23 @@ namespace Rhino.DocObjects
     [JsonInclude] internal HashSet<Field> Overrides { get; set; } = new();
     public bool HasFieldOverrides => Overrides.Count > 0;
     public void SetFieldOverride(Field field) => Overrides.Add(field);
-    public void ClearFieldOverride(Field field) => Overrides.Remove(field);
     public void ClearAllFieldOverrides() => Overrides.Clear();
     public bool IsFieldOverriden(Field field) => Overrides.Contains(field);
     public DimensionStyle Duplicate() { var d = Json.Clone(this); d.IsDeleted = false; d.IsReference = false; return d; }
-    public bool CommitChanges() => Table != null;
   }
 
   public sealed class HatchPattern : ModelComponent
   {
     public HatchPattern() { }
-    public string Description { get; set; }
-    public HatchPatternFillType FillType { get; set; } = HatchPatternFillType.Lines;
   }
 
   public sealed class Material : ModelComponent
   {
     public Material() { }
     public bool DisableLighting { get; set; }
-    public Color DiffuseColor { get; set; } = Color.White;
-    public double Transparency { get; set; }
     public string BitmapTexture { get; set; }
     public bool SetBitmapTexture(string filename) { if (string.IsNullOrEmpty(filename)) return false; BitmapTexture = filename; return true; }
     public bool CommitChanges() => Table != null;
-    public void Default() { DisableLighting = false; DiffuseColor = Color.White; Transparency = 0; BitmapTexture = null; }
   }
 
   public class ObjectAttributes : Runtime.CommonObject
@@ -240,7 +213,6 @@ namespace Rhino.DocObjects
     public ObjectColorSource ColorSource { get; set; }
     public Color ObjectColor { get; set; } = Color.Black;
     public ObjectPlotColorSource PlotColorSource { get; set; }
-    public Color PlotColor { get; set; } = Color.Black;
     public ObjectPlotWeightSource PlotWeightSource { get; set; }
     public double PlotWeight { get; set; }
     public ObjectLinetypeSource LinetypeSource { get; set; }
@@ -248,12 +220,10 @@ namespace Rhino.DocObjects
     public ObjectMaterialSource MaterialSource { get; set; }
     public int MaterialIndex { get; set; } = -1;
     public int DisplayOrder { get; set; }
-    public bool Visible { get; set; } = true;
     public ObjectMode Mode { get; set; }
     [JsonInclude] public bool IsInstanceDefinitionObject { get; internal set; }
     [JsonInclude] internal List<Guid> HiddenInDetails { get; set; } = new();
     public bool AddHideInDetailOverride(Guid detailId) { if (detailId == Guid.Empty) return false; if (!HiddenInDetails.Contains(detailId)) HiddenInDetails.Add(detailId); return true; }
-    public bool RemoveHideInDetailOverride(Guid detailId) => HiddenInDetails.Remove(detailId);
     public bool HasHideInDetailOverrideSet(Guid detailId) => HiddenInDetails.Contains(detailId);
     public Guid[] GetHideInDetailOverrides() => HiddenInDetails.ToArray();
     public ObjectAttributes Duplicate() => Json.Clone(this);
@@ -266,9 +236,6 @@ namespace Rhino.DocObjects
     public bool HiddenObjects { get; set; }
     public bool DeletedObjects { get; set; }
     public bool ReferenceObjects { get; set; } = true;
-    public bool IdefObjects { get; set; }
-    public bool IncludeLights { get; set; }
-    public bool IncludeGrips { get; set; }
     public bool SelectedObjectsFilter { get; set; }
     public ObjectType ObjectTypeFilter { get; set; } = ObjectType.AnyObject;
     public int LayerIndexFilter { get; set; } = -1;
@@ -288,7 +255,6 @@ namespace Rhino.DocObjects
     public bool IsInstanceDefinitionGeometry => Attributes.IsInstanceDefinitionObject;
     public bool IsHidden => Attributes.Mode == ObjectMode.Hidden;
     public bool IsLocked => Attributes.Mode == ObjectMode.Locked;
-    public bool IsSelected(bool checkSubObjects) => Selected;
     internal bool Selected;
     public int Select(bool on) { if (IsDeleted) return 0; Selected = on; return 1; }
     public GeometryBase DuplicateGeometry() => Geometry?.Duplicate();
@@ -313,7 +279,7 @@ namespace Rhino.DocObjects
     };
   }
 
-  public class CurveObject : RhinoObject { internal CurveObject() { } public Curve CurveGeometry => Geometry as Curve; }
+  public class CurveObject : RhinoObject { internal CurveObject() { } }
   public class HatchObject : RhinoObject { internal HatchObject() { } public Hatch HatchGeometry => Geometry as Hatch; }
   public class AnnotationObjectBase : RhinoObject { internal AnnotationObjectBase() { } public AnnotationBase AnnotationGeometry => Geometry as AnnotationBase; }
   public class TextObject : AnnotationObjectBase { internal TextObject() { } public TextEntity TextGeometry => Geometry as TextEntity; }
@@ -333,7 +299,6 @@ namespace Rhino.DocObjects
     RhinoViewport _viewport;
     public DetailView DetailGeometry { get { var d = (DetailView)Geometry; d.Doc = Document; return d; } }
     public RhinoViewport Viewport => _viewport ??= new RhinoViewport(() => DetailGeometry.Viewport, () => Document?.Views.Find(Attributes.ViewportId), this);
-    public bool IsActive => Viewport.ParentView is RhinoPageView p && p.ActiveViewportID == Viewport.Id;
     public bool CommitViewportChanges() => CommitChanges();
   }
 
@@ -341,7 +306,6 @@ namespace Rhino.DocObjects
   {
     internal RhinoObjectEventArgs(RhinoObject o) { TheObject = o; }
     public RhinoObject TheObject { get; }
-    public Guid ObjectId => TheObject.Id;
     public RhinoDoc Document => TheObject.Document;
   }
 
@@ -350,7 +314,6 @@ namespace Rhino.DocObjects
     internal RhinoReplaceObjectEventArgs(RhinoObject oldObject, RhinoObject newObject) { OldRhinoObject = oldObject; NewRhinoObject = newObject; }
     public RhinoObject OldRhinoObject { get; }
     public RhinoObject NewRhinoObject { get; }
-    public Guid ObjectId => NewRhinoObject.Id;
     public RhinoDoc Document => NewRhinoObject.Document;
   }
 
@@ -371,11 +334,7 @@ namespace Rhino.DocObjects
     internal List<RhinoObject> Members { get; } = new();
     public RhinoObject[] GetObjects() => Members.ToArray();
     public int ObjectCount => Members.Count;
-    public RhinoObject Object(int index) => Members[index];
     public InstanceObject[] GetReferences(int wheretoLook) => Document?.InstanceDefinitions.References(this, wheretoLook) ?? Array.Empty<InstanceObject>();
-    public bool InUse(int wheretoLook) => GetReferences(wheretoLook).Length > 0;
-    public int UseCount() => GetReferences(0).Length;
-    public InstanceDefinition[] GetContainers() => Document?.InstanceDefinitions.Items.Where(d => !d.IsDeleted && d.Members.Any(m => m is InstanceObject io && ((InstanceReferenceGeometry)io.Geometry).ParentIdefId == Id)).ToArray() ?? Array.Empty<InstanceDefinition>();
   }
 }
 

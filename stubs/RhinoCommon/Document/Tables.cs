@@ -13,7 +13,6 @@ namespace Rhino.FileIO
   {
     internal readonly List<T> Items = new();
     public int Count => Items.Count;
-    public int ActiveCount => Items.Count(i => !i.IsDeleted);
     public virtual T FindId(Guid id) => id == Guid.Empty ? null : Items.FirstOrDefault(i => i.Id == id && !i.IsDeleted);
     internal T FindIdAny(Guid id) => id == Guid.Empty ? null : Items.FirstOrDefault(i => i.Id == id && !i.IsDeleted) ?? Items.LastOrDefault(i => i.Id == id);
     public T FindIndex(int index) => index >= 0 && index < Items.Count ? Items[index] : null;
@@ -61,31 +60,23 @@ namespace Rhino.DocObjects.Tables
     }
   }
 
-  public enum LayerTableEventType { Added = 0, Deleted = 1, Undeleted = 2, Modified = 3, Sorted = 4, Current = 5 }
+  public enum LayerTableEventType { Added = 0, Deleted = 1, Undeleted = 2 }
 
   public class LayerTableEventArgs : EventArgs
   {
-    internal LayerTableEventArgs(RhinoDoc doc, LayerTableEventType type, int index, Layer oldState) { Document = doc; EventType = type; LayerIndex = index; OldState = oldState; }
+    internal LayerTableEventArgs(RhinoDoc doc, LayerTableEventType type, int index) { Document = doc; EventType = type; LayerIndex = index; }
     public RhinoDoc Document { get; }
     public LayerTableEventType EventType { get; }
     public int LayerIndex { get; }
     public Layer NewState => Document.Layers[LayerIndex];
-    public Layer OldState { get; }
   }
 
   public sealed class LayerTable : RhinoDocCommonTable<Layer>
   {
     internal LayerTable(RhinoDoc doc) : base(doc) { }
     public int CurrentLayerIndex { get; set; }
-    public Layer CurrentLayer => this[CurrentLayerIndex];
-    public bool SetCurrentLayerIndex(int layerIndex, bool quiet)
-    {
-      if (this[layerIndex] is not { IsDeleted: false }) return false;
-      CurrentLayerIndex = layerIndex; Raise(LayerTableEventType.Current, layerIndex, null); return true;
-    }
 
-    void Raise(LayerTableEventType type, int index, Layer old) => RhinoDoc.RaiseLayerTableEvent(new LayerTableEventArgs(Document, type, index, old));
-    internal bool RaiseModified(Layer layer) { Raise(LayerTableEventType.Modified, layer.Index, null); return true; }
+    void Raise(LayerTableEventType type, int index) => RhinoDoc.RaiseLayerTableEvent(new LayerTableEventArgs(Document, type, index));
 
     bool NameInUse(string name, Guid parentId, int except) =>
       Items.Any(l => !l.IsDeleted && l.Index != except && l.ParentLayerId == parentId && string.Equals(l.Name, name, StringComparison.OrdinalIgnoreCase));
@@ -98,30 +89,14 @@ namespace Rhino.DocObjects.Tables
       if (NameInUse(layer.Name, parent, -1)) return -1;
       var c = AddCopy(layer);
       c.ParentLayerId = parent;
-      Raise(LayerTableEventType.Added, c.Index, null);
+      Raise(LayerTableEventType.Added, c.Index);
       return c.Index;
     }
     public int Add(string layerName, Color layerColor) => Add(new Layer { Name = layerName, Color = layerColor });
-    public int Add() => Add(new Layer { Name = GetUnusedLayerName() });
-    public string GetUnusedLayerName() => UnusedName("Layer");
     public Layer FindName(string layerName) => FindNameCore(layerName);
-    public int Find(string layerName, bool ignoreDeletedLayers) =>
-      Items.FirstOrDefault(l => (!ignoreDeletedLayers || !l.IsDeleted) && string.Equals(l.Name, layerName, StringComparison.OrdinalIgnoreCase))?.Index ?? -1;
     public int FindByFullPath(string layerPath, int notFoundReturnValue) =>
       Items.FirstOrDefault(l => !l.IsDeleted && string.Equals(l.FullPath, layerPath?.Trim(), StringComparison.OrdinalIgnoreCase))?.Index ?? notFoundReturnValue;
 
-    public bool Modify(Layer newSettings, int layerIndex, bool quiet)
-    {
-      var l = this[layerIndex];
-      if (l == null || newSettings == null || l.IsDeleted) return false;
-      var old = l.CloneAs<Layer>();
-      var c = newSettings.CloneAs<Layer>();
-      l.Name = c.Name; l.ParentLayerId = c.ParentLayerId; l.Color = c.Color; l.PlotColor = c.PlotColor; l.PlotWeight = c.PlotWeight;
-      l.IsVisible = c.IsVisible; l.IsLocked = c.IsLocked; l.LinetypeIndex = c.LinetypeIndex; l.RenderMaterialIndex = c.RenderMaterialIndex;
-      l.CopyUserDataFrom(c);
-      Raise(LayerTableEventType.Modified, layerIndex, old);
-      return true;
-    }
 
     /// <summary>Deletes the layer and its sub-layers; fails for the current layer or a layer holding objects.</summary>
     public bool Delete(int layerIndex, bool quiet)
@@ -132,7 +107,7 @@ namespace Rhino.DocObjects.Tables
       foreach (var child in l.GetChildren() ?? Array.Empty<Layer>())
         if (!Delete(child.Index, quiet)) return false;
       l.IsDeleted = true;
-      Raise(LayerTableEventType.Deleted, layerIndex, null);
+      Raise(LayerTableEventType.Deleted, layerIndex);
       return true;
     }
     public bool Delete(Layer layer, bool quiet) => layer != null && Delete(layer.Index, quiet);
@@ -142,7 +117,7 @@ namespace Rhino.DocObjects.Tables
       var l = this[layerIndex];
       if (l == null || !l.IsDeleted) return false;
       l.IsDeleted = false;
-      Raise(LayerTableEventType.Undeleted, layerIndex, null);
+      Raise(LayerTableEventType.Undeleted, layerIndex);
       return true;
     }
   }
@@ -150,7 +125,6 @@ namespace Rhino.DocObjects.Tables
   public sealed class LinetypeTable : RhinoDocCommonTable<Linetype>
   {
     internal LinetypeTable(RhinoDoc doc) : base(doc) { }
-    public int CurrentLinetypeIndex { get; set; } = -1;
     public int Add(Linetype linetype)
     {
       if (linetype == null || string.IsNullOrWhiteSpace(linetype.Name) || FindName(linetype.Name) != null) return -1;
@@ -167,7 +141,6 @@ namespace Rhino.DocObjects.Tables
     public override bool Delete(Linetype item) => item != null && Delete(item.Index, true);
     public bool Delete(int index, bool quiet) =>
       !Document.Layers.Items.Any(l => !l.IsDeleted && l.LinetypeIndex == index) && !Document.Objects.Items.Any(o => !o.IsDeleted && o.Attributes.LinetypeIndex == index) && DeleteAt(index, quiet);
-    public bool Undelete(int index) { var i = this[index]; if (i is not { IsDeleted: true }) return false; i.IsDeleted = false; return true; }
   }
 
   public sealed class DimStyleTable : RhinoDocCommonTable<DimensionStyle>
@@ -175,7 +148,6 @@ namespace Rhino.DocObjects.Tables
     internal DimStyleTable(RhinoDoc doc) : base(doc) { Append(new DimensionStyle { Name = "Default" }); }
     public int CurrentIndex { get; private set; }
     public DimensionStyle Current => this[CurrentIndex];
-    public bool SetCurrent(int index, bool quiet) { if (this[index] is not { IsDeleted: false }) return false; CurrentIndex = index; return true; }
     public int Add(DimensionStyle dimstyle, bool reference)
     {
       if (dimstyle == null || string.IsNullOrWhiteSpace(dimstyle.Name) || FindName(dimstyle.Name) != null) return -1;
@@ -205,14 +177,13 @@ namespace Rhino.DocObjects.Tables
       s.CopyUserDataFrom(c);
       return true;
     }
-    public bool Modify(DimensionStyle newSettings, Guid dimstyleId, bool quiet) => FindId(dimstyleId) is { } s && Modify(newSettings, s.Index, quiet);
   }
 
   public sealed class HatchPatternTable : RhinoDocCommonTable<HatchPattern>
   {
     internal HatchPatternTable(RhinoDoc doc) : base(doc)
     {
-      Append(new HatchPattern { Name = "Solid", FillType = HatchPatternFillType.Solid });
+      Append(new HatchPattern { Name = "Solid" });
       foreach (var n in new[] { "Hatch1", "Hatch2", "Hatch3", "HatchDash", "Grid", "Grid60", "Plus", "Squares" }) Append(new HatchPattern { Name = n });
     }
     public int CurrentHatchPatternIndex { get; set; }
@@ -222,7 +193,6 @@ namespace Rhino.DocObjects.Tables
       return AddCopy(pattern).Index;
     }
     public HatchPattern FindName(string name) => FindNameCore(name);
-    public int Find(string name, bool ignoreDeleted) => Items.FirstOrDefault(h => (!ignoreDeleted || !h.IsDeleted) && string.Equals(h.Name, name, StringComparison.OrdinalIgnoreCase))?.Index ?? -1;
     public bool Delete(int index, bool quiet) =>
       index != CurrentHatchPatternIndex && !Document.Objects.Items.Any(o => !o.IsDeleted && o.Geometry is Hatch h && h.PatternIndex == index) && DeleteAt(index, quiet);
     public bool Delete(HatchPattern item, bool quiet) => item != null && Delete(item.Index, quiet);
@@ -232,7 +202,6 @@ namespace Rhino.DocObjects.Tables
   public sealed class MaterialTable : RhinoDocCommonTable<Material>
   {
     internal MaterialTable(RhinoDoc doc) : base(doc) { }
-    public int CurrentMaterialIndex { get; set; } = -1;
     public int Add() => Add(new Material());
     public int Add(Material material) => Add(material, false);
     public int Add(Material material, bool reference) => material == null ? -1 : AddCopy(material, reference).Index;
@@ -240,32 +209,15 @@ namespace Rhino.DocObjects.Tables
       Items.FirstOrDefault(m => (!ignoreDeletedMaterials || !m.IsDeleted) && string.Equals(m.Name, materialName, StringComparison.OrdinalIgnoreCase))?.Index ?? -1;
     public int Find(Guid materialId, bool ignoreDeletedItems) =>
       Items.FirstOrDefault(m => (!ignoreDeletedItems || !m.IsDeleted) && m.Id == materialId)?.Index ?? -1;
-    public bool Modify(Material newSettings, int materialIndex, bool quiet)
-    {
-      var m = this[materialIndex];
-      if (m == null || newSettings == null) return false;
-      m.Name = newSettings.Name; m.DisableLighting = newSettings.DisableLighting; m.DiffuseColor = newSettings.DiffuseColor;
-      m.Transparency = newSettings.Transparency; m.BitmapTexture = newSettings.BitmapTexture;
-      return true;
-    }
-    public bool DeleteAt(int materialIndex) => DeleteAt(materialIndex, true);
   }
 
   /// <summary>Document user text (key/value strings; "section\entry" keys for sectioned values).</summary>
   public sealed class StringTable
   {
     internal readonly List<KeyValuePair<string, string>> Items = new();
-    internal StringTable(RhinoDoc doc) { Document = doc; }
-    public RhinoDoc Document { get; }
-    public int Count => Items.Count;
-    public int DocumentUserTextCount => Items.Count(i => !i.Key.Contains('\\'));
-    public int DocumentDataCount => Items.Count(i => i.Key.Contains('\\'));
+    internal StringTable() { }
     int IndexOf(string key) => Items.FindIndex(i => i.Key == key);
     public string GetValue(string key) { int i = IndexOf(key); return i < 0 ? null : Items[i].Value; }
-    public string GetValue(string section, string entry) => GetValue(section + "\\" + entry);
-    public string GetKey(int i) => Items[i].Key;
-    public string GetValue(int i) => Items[i].Value;
-    public string[] GetEntryNames(string section) => Items.Where(i => i.Key.StartsWith(section + "\\")).Select(i => i.Key[(section.Length + 1)..]).ToArray();
     /// <summary>Sets the value and returns the previous one (null when new).</summary>
     public string SetString(string key, string value)
     {
@@ -277,37 +229,30 @@ namespace Rhino.DocObjects.Tables
       else Items[i] = new(key, value);
       return old;
     }
-    public string SetString(string section, string entry, string value) => SetString(section + "\\" + entry, value);
-    public void Delete(string key) => SetString(key, null);
-    public void Delete(string section, string entry) => SetString(section, entry, null);
   }
 
-  public enum InstanceDefinitionTableEventType { Added = 0, Deleted = 1, Undeleted = 2, Modified = 3, Sorted = 4 }
+  public enum InstanceDefinitionTableEventType { Added = 0, Deleted = 1, Undeleted = 2, Modified = 3 }
 
   public class InstanceDefinitionTableEventArgs : EventArgs
   {
-    internal InstanceDefinitionTableEventArgs(RhinoDoc doc, InstanceDefinitionTableEventType type, int index, InstanceDefinitionGeometry old) { Document = doc; EventType = type; InstanceDefinitionIndex = index; OldState = old; }
+    internal InstanceDefinitionTableEventArgs(RhinoDoc doc, InstanceDefinitionTableEventType type, int index) { Document = doc; EventType = type; InstanceDefinitionIndex = index; }
     public RhinoDoc Document { get; }
     public InstanceDefinitionTableEventType EventType { get; }
     public int InstanceDefinitionIndex { get; }
     public InstanceDefinition NewState => Document.InstanceDefinitions[InstanceDefinitionIndex];
-    public InstanceDefinitionGeometry OldState { get; }
   }
 
   public sealed class InstanceDefinitionTable : RhinoDocCommonTable<InstanceDefinition>
   {
     internal InstanceDefinitionTable(RhinoDoc doc) : base(doc) { }
-    void Raise(InstanceDefinitionTableEventType type, int index, InstanceDefinitionGeometry old) =>
-      RhinoDoc.RaiseInstanceDefinitionTableEvent(new InstanceDefinitionTableEventArgs(Document, type, index, old));
+    void Raise(InstanceDefinitionTableEventType type, int index) =>
+      RhinoDoc.RaiseInstanceDefinitionTableEvent(new InstanceDefinitionTableEventArgs(Document, type, index));
 
     public InstanceDefinition Find(string instanceDefinitionName) => FindNameCore(instanceDefinitionName);
-    public InstanceDefinition Find(string instanceDefinitionName, bool ignoreDeletedInstanceDefinitions) =>
-      ignoreDeletedInstanceDefinitions ? FindNameCore(instanceDefinitionName) : Items.FirstOrDefault(d => string.Equals(d.Name, instanceDefinitionName, StringComparison.OrdinalIgnoreCase));
     public override InstanceDefinition FindId(Guid id) => base.FindId(id);
     public InstanceDefinition[] GetList(bool ignoreDeleted) => Items.Where(d => !ignoreDeleted || !d.IsDeleted).ToArray();
     /// <summary>A name not used by any definition: the root followed by a two-digit number.</summary>
     public string GetUnusedInstanceDefinitionName(string root) => UnusedName(string.IsNullOrWhiteSpace(root) ? "Block" : root.Trim());
-    public string GetUnusedInstanceDefinitionName() => GetUnusedInstanceDefinitionName("Block");
 
     List<RhinoObject> MakeMembers(Point3d basePoint, IEnumerable<GeometryBase> geometry, IEnumerable<ObjectAttributes> attributes)
     {
@@ -346,7 +291,7 @@ namespace Rhino.DocObjects.Tables
       var d = new InstanceDefinition { Name = name, Description = description, Document = Document, UnitSystem = Document.ModelUnitSystem };
       SetMembers(d, members);
       Append(d);
-      Raise(InstanceDefinitionTableEventType.Added, d.Index, null);
+      Raise(InstanceDefinitionTableEventType.Added, d.Index);
       return d.Index;
     }
 
@@ -370,9 +315,8 @@ namespace Rhino.DocObjects.Tables
       if (d == null || d.IsDeleted || string.IsNullOrWhiteSpace(newName)) return false;
       var other = Find(newName);
       if (other != null && other.Index != idefIndex) return false;
-      var old = Snapshot(d);
       d.Name = newName; d.Description = newDescription;
-      Raise(InstanceDefinitionTableEventType.Modified, idefIndex, old);
+      Raise(InstanceDefinitionTableEventType.Modified, idefIndex);
       return true;
     }
     public bool ModifyGeometry(int idefIndex, IEnumerable<GeometryBase> newGeometry, IEnumerable<ObjectAttributes> newAttributes)
@@ -381,18 +325,9 @@ namespace Rhino.DocObjects.Tables
       if (d == null || d.IsDeleted) return false;
       var members = MakeMembers(Point3d.Origin, newGeometry, newAttributes);
       if (members.Count == 0) return false;
-      var old = Snapshot(d);
       SetMembers(d, members);
-      Raise(InstanceDefinitionTableEventType.Modified, idefIndex, old);
+      Raise(InstanceDefinitionTableEventType.Modified, idefIndex);
       return true;
-    }
-    public bool ModifyGeometry(int idefIndex, IEnumerable<GeometryBase> newGeometry) => ModifyGeometry(idefIndex, newGeometry, null);
-
-    static InstanceDefinitionGeometry Snapshot(InstanceDefinition d)
-    {
-      var s = new InstanceDefinitionGeometry { Id = d.Id, Name = d.Name, Description = d.Description, Index = d.Index, UnitSystem = d.UnitSystem, ObjectIds = d.ObjectIds.ToList() };
-      s.CopyUserDataFrom(d);
-      return s;
     }
 
     /// <summary>Deletes the definition; with <paramref name="deleteReferences"/> its placed instances go too, otherwise it must be unused.</summary>
@@ -407,7 +342,7 @@ namespace Rhino.DocObjects.Tables
         if (container.Members.RemoveAll(m => m is InstanceObject io && ((InstanceReferenceGeometry)io.Geometry).ParentIdefId == d.Id) > 0)
           container.ObjectIds = container.Members.Select(m => m.Id).ToList();
       d.IsDeleted = true;
-      Raise(InstanceDefinitionTableEventType.Deleted, idefIndex, null);
+      Raise(InstanceDefinitionTableEventType.Deleted, idefIndex);
       return true;
     }
     public override bool Delete(InstanceDefinition item) => item != null && Delete(item.Index, true, false);
@@ -416,7 +351,7 @@ namespace Rhino.DocObjects.Tables
       var d = this[idefIndex];
       if (d == null || !d.IsDeleted || Find(d.Name) != null) return false;
       d.IsDeleted = false;
-      Raise(InstanceDefinitionTableEventType.Undeleted, idefIndex, null);
+      Raise(InstanceDefinitionTableEventType.Undeleted, idefIndex);
       return true;
     }
 
@@ -463,21 +398,12 @@ namespace Rhino.DocObjects.Tables
       return o.Id;
     }
 
-    public Guid Add(GeometryBase geometry) => AddObject(geometry, null);
     public Guid Add(GeometryBase geometry, ObjectAttributes attributes) => AddObject(geometry, attributes);
     public Guid AddLine(Line line) => AddLine(line, null);
     public Guid AddLine(Line line, ObjectAttributes attributes) => line.IsValid ? AddObject(new LineCurve(line), attributes, false) : Guid.Empty;
     public Guid AddLine(Point3d from, Point3d to) => AddLine(new Line(from, to));
-    public Guid AddPolyline(IEnumerable<Point3d> points) => AddPolyline(points, null);
     public Guid AddPolyline(IEnumerable<Point3d> points, ObjectAttributes attributes) => points == null ? Guid.Empty : AddObject(new PolylineCurve(points), attributes, false);
-    public Guid AddCurve(Curve curve) => AddObject(curve, null);
-    public Guid AddCurve(Curve curve, ObjectAttributes attributes) => AddObject(curve, attributes);
-    public Guid AddText(TextEntity text) => AddObject(text, null);
     public Guid AddText(TextEntity text, ObjectAttributes attributes) => AddObject(text, attributes);
-    public Guid AddTextDot(TextDot dot, ObjectAttributes attributes) => AddObject(dot, attributes);
-    public Guid AddHatch(Hatch hatch, ObjectAttributes attributes) => AddObject(hatch, attributes);
-    public Guid AddSurface(Surface surface, ObjectAttributes attributes) => AddObject(surface, attributes);
-    public Guid AddPoint(Point3d point) => AddObject(new Rhino.Geometry.Point(point), null, false);
     public Guid AddInstanceObject(int instanceDefinitionIndex, Transform instanceXform) => AddInstanceObject(instanceDefinitionIndex, instanceXform, null);
     public Guid AddInstanceObject(int instanceDefinitionIndex, Transform instanceXform, ObjectAttributes attributes)
     {
@@ -524,10 +450,7 @@ namespace Rhino.DocObjects.Tables
     public RhinoObject Find(Guid id) => FindId(id);
     public override RhinoObject FindId(Guid id) => base.FindId(id);
     public RhinoObject[] FindByLayer(Layer layer) => layer == null ? Array.Empty<RhinoObject>() : Items.Where(o => !o.IsDeleted && o.Attributes.LayerIndex == layer.Index).ToArray();
-    public RhinoObject[] FindByLayer(string layerName) => FindByLayer(Document.Layers.FindName(layerName));
     public RhinoObject[] FindByObjectType(ObjectType typeFilter) => Items.Where(o => !o.IsDeleted && (o.ObjectType & typeFilter) != 0).ToArray();
-    public RhinoObject[] FindByUserString(string key, string value, bool caseSensitive) =>
-      Items.Where(o => !o.IsDeleted && string.Equals(o.Attributes.GetUserString(key), value, caseSensitive ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase)).ToArray();
     public RhinoObject[] FindByFilter(ObjectEnumeratorSettings filter) => GetObjectList(filter).ToArray();
     public IEnumerable<RhinoObject> GetObjectList(ObjectEnumeratorSettings settings)
     {
@@ -545,10 +468,7 @@ namespace Rhino.DocObjects.Tables
         && (f.ViewportFilter == null || (pageFilter ? o.Attributes.Space == ActiveSpace.PageSpace && o.Attributes.ViewportId == page.MainViewport.Id
                                                    : o.Attributes.Space != ActiveSpace.PageSpace && !o.Attributes.HasHideInDetailOverrideSet(f.ViewportFilter.Id))));
     }
-    public IEnumerable<RhinoObject> GetObjectList(ObjectType typeFilter) => FindByObjectType(typeFilter);
     public IEnumerable<RhinoObject> GetSelectedObjects(bool includeLights, bool includeGrips) => Items.Where(o => !o.IsDeleted && o.Selected).ToArray();
-    public bool Select(Guid objectId) => FindId(objectId)?.Select(true) == 1;
-    public bool Select(Guid objectId, bool select) => FindId(objectId)?.Select(select) == 1;
     public int UnselectAll() { int n = 0; foreach (var o in Items.Where(o => o.Selected)) { o.Selected = false; n++; } return n; }
 
     public bool Delete(Guid objectId, bool quiet) => Delete(FindId(objectId), quiet);
@@ -560,15 +480,6 @@ namespace Rhino.DocObjects.Tables
       return true;
     }
     public override bool Delete(RhinoObject item) => Delete(item, true);
-    public int Delete(IEnumerable<Guid> objectIds, bool quiet) => objectIds.Count(id => Delete(id, quiet));
-    public bool Undelete(RhinoObject rhinoObject)
-    {
-      if (rhinoObject == null || !rhinoObject.IsDeleted || !Items.Contains(rhinoObject)) return false;
-      rhinoObject.IsDeleted = false;
-      RhinoDoc.RaiseUndeleteRhinoObject(new RhinoObjectEventArgs(rhinoObject));
-      return true;
-    }
-    public bool Undelete(Guid objectId) => Undelete(Items.LastOrDefault(o => o.Id == objectId));
 
     public bool ModifyAttributes(RhinoObject obj, ObjectAttributes newAttributes, bool quiet)
     {
@@ -577,7 +488,6 @@ namespace Rhino.DocObjects.Tables
       obj.Attributes = a;
       return Commit(obj);
     }
-    public bool ModifyAttributes(Guid objectId, ObjectAttributes newAttributes, bool quiet) => ModifyAttributes(FindId(objectId), newAttributes, quiet);
 
     public bool Replace(Guid objectId, GeometryBase geometry)
     {
@@ -597,9 +507,6 @@ namespace Rhino.DocObjects.Tables
       if (o.Geometry is InstanceReferenceGeometry r) r.Resolver = Document.InstanceDefinitionContent;
       return Commit(o);
     }
-    public bool Replace(Guid objectId, Line line) => Replace(objectId, new LineCurve(line));
-    public bool Replace(Guid objectId, Curve curve) => Replace(objectId, (GeometryBase)curve);
-    public bool Replace(Guid objectId, TextEntity text) => Replace(objectId, (GeometryBase)text);
 
     /// <summary>Points the instance at another definition (same id, attributes and transform).</summary>
     public bool ReplaceInstanceObject(Guid objectId, int instanceDefinitionIndex)
@@ -609,16 +516,6 @@ namespace Rhino.DocObjects.Tables
       return Replace(objectId, new InstanceReferenceGeometry(d.Id, io.InstanceXform));
     }
 
-    public Guid Transform(Guid objectId, Transform xform, bool deleteOriginal)
-    {
-      var o = FindId(objectId);
-      if (o == null) return Guid.Empty;
-      var g = o.Geometry.Duplicate(); g.Transform(xform);
-      if (deleteOriginal) return Replace(objectId, g) ? objectId : Guid.Empty;
-      var a = o.Attributes.Duplicate(); a.ObjectId = Guid.Empty;
-      return AddObject(g, a, false);
-    }
-    public Guid Transform(RhinoObject obj, Transform xform, bool deleteOriginal) => obj == null ? Guid.Empty : Transform(obj.Id, xform, deleteOriginal);
 
     void RaiseReplace(RhinoObject old, RhinoObject now)
     {
