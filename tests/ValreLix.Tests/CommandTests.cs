@@ -16,17 +16,7 @@ namespace ValreLix.Tests;
 
 public class CommandTests
 {
-	static string Output(Func<Result> run, out Result result)
-	{
-		var previous = Console.Out;
-		var writer = new StringWriter();
-		Console.SetOut(writer);
-		try { result = run(); }
-		finally { Console.SetOut(previous); }
-		return writer.ToString();
-	}
-
-	static string Logic(string command, RhinoDoc doc, out Result result) => Output(() => TestHost.RunLogic(command, doc), out result);
+	static string Logic(string command, RhinoDoc doc, out Result result) => TestHost.Output(() => TestHost.RunLogic(command, doc), out result);
 
 	static int AddLayer(RhinoDoc doc, string name, bool visible = true) => doc.Layers.Add(new Layer { Name = name, IsVisible = visible });
 
@@ -36,7 +26,7 @@ public class CommandTests
 	public void About_shows_version_copyright_environment_and_licence_status()
 	{
 		var doc = TestHost.NewDocument();
-		Output(() => Host.RunCommand("DLPKAbout"), out var result);
+		TestHost.Output(() => Host.RunCommand("DLPKAbout"), out var result);
 
 		Assert.Equal(Result.Success, result);
 		var version = TestHost.PlugIn.AssemblyInformationalVersion;
@@ -56,7 +46,7 @@ public class CommandTests
 		var doc = TestHost.NewDocument();
 		string rtf = null;
 		UserQueue.Enqueue((EtoEULA eula) => rtf = eula.Children.OfType<RichTextArea>().Single().Rtf);
-		Output(() => Host.RunCommand("DLPKEULA"), out var result);
+		TestHost.Output(() => Host.RunCommand("DLPKEULA"), out var result);
 
 		Assert.Equal(Result.Success, result);
 		Assert.Equal(new[] { $"Dialog: {Strings.EULAViewTitle}" }, UserQueue.Shown);

@@ -9,16 +9,6 @@ namespace ValreLix.Tests;
 
 public class HostTests
 {
-	static string Output(Func<Result> run, out Result result)
-	{
-		var previous = Console.Out;
-		var writer = new StringWriter();
-		Console.SetOut(writer);
-		try { result = run(); }
-		finally { Console.SetOut(previous); }
-		return writer.ToString();
-	}
-
 	[Fact]
 	public void Plugin_loads_opens_its_panel_and_reports_an_unknown_command()
 	{
@@ -29,7 +19,7 @@ public class HostTests
 		Assert.True(Host.Commands.ContainsKey("DLPKLoadTemplate"));
 		Assert.IsType<EtoMainPanel>(Panels.GetPanel<EtoMainPanel>(doc));
 
-		var text = Output(() => Host.RunCommand("DLPKNoSuchCommand"), out var result);
+		var text = TestHost.Output(() => Host.RunCommand("DLPKNoSuchCommand"), out var result);
 		Assert.Equal(Result.UnknownCommand, result);
 		Assert.Contains("Unknown command: DLPKNoSuchCommand", text);
 	}
@@ -42,17 +32,17 @@ public class HostTests
 		plugIn.Settings.DeleteItem(TELSAZO.Pack.Data.SettingKeys.EULA_ACCEPTANCE_KEY);
 
 		TestHost.AnswerEula(false);
-		Output(() => Host.RunCommand("DLPKLoadTemplate"), out var declined);
+		TestHost.Output(() => Host.RunCommand("DLPKLoadTemplate"), out var declined);
 		Assert.Equal(Result.Failure, declined);
 		Assert.False(TELSAZO.Licensing.EULAManagement.EnsureUserHasAcceptedEULA(plugIn));
 
 		TestHost.AnswerEula(true);
-		var text = Output(() => Host.RunCommand("DLPKLoadTemplate"), out var gated);
+		var text = TestHost.Output(() => Host.RunCommand("DLPKLoadTemplate"), out var gated);
 		Assert.Equal(Result.Failure, gated);
 		Assert.Contains(TELSAZO.Pack.Language.Strings.LicenseNotValid, text);
 
 		Eto.Forms.UserQueue.Clear();
-		text = Output(() => Host.RunCommand("DLPKAudit"), out gated);
+		text = TestHost.Output(() => Host.RunCommand("DLPKAudit"), out gated);
 		Assert.Empty(Eto.Forms.UserQueue.Shown);
 		Assert.Contains(TELSAZO.Pack.Language.Strings.LicenseNotValid, text);
 		Assert.False(TELSAZO.Pack.Licensing.LicenseSpringLicensing.IsValid);

@@ -32,16 +32,6 @@ public class TemplateTests
 		return path;
 	}
 
-	static string Output(Action run)
-	{
-		var previous = Console.Out;
-		var writer = new StringWriter();
-		Console.SetOut(writer);
-		try { run(); }
-		finally { Console.SetOut(previous); }
-		return writer.ToString();
-	}
-
 	static void ClickInDialog(string button) =>
 		UserQueue.Enqueue((EtoProjectTemplateDialog d) => d.Children.OfType<Button>().First(b => b.Text == button).PerformClick());
 
@@ -96,10 +86,10 @@ public class TemplateTests
 		P.DocumentSettings.SetTemplateFilePath(Template("detach"));
 		TestHost.RunLogic("DLPKLoadTemplate", doc);
 
-		Assert.Contains(S.TemplateDeactivated, Output(() => TestHost.RunLogic("DLPKDetachTemplate", doc)));
+		Assert.Contains(S.TemplateDeactivated, TestHost.Output(() => TestHost.RunLogic("DLPKDetachTemplate", doc)));
 		Assert.False(P.TemplateIsAttached);
 		Assert.Null(P.DocumentSettings.GetTemplateFilePath());
-		Assert.Contains(S.TemplateNotDeactivated, Output(() => TestHost.RunLogic("DLPKDetachTemplate", doc)));
+		Assert.Contains(S.TemplateNotDeactivated, TestHost.Output(() => TestHost.RunLogic("DLPKDetachTemplate", doc)));
 	}
 
 	static string AssetTemplate() => Template("assets", f =>
@@ -142,7 +132,7 @@ public class TemplateTests
 
 		var unattached = TestHost.NewDocument();
 		P.DocumentSettings.SetTemplateFilePath(Path.Combine(dir, "missing.3dm"));
-		Assert.Contains(S.ErrorLoadingTemplate, Output(() => Assert.Equal(Result.Failure, TestHost.RunLogic("DLPKImportTemplateAssets", unattached))));
+		Assert.Contains(S.ErrorLoadingTemplate, TestHost.Output(() => Assert.Equal(Result.Failure, TestHost.RunLogic("DLPKImportTemplateAssets", unattached))));
 	}
 
 	[Fact]

@@ -56,6 +56,25 @@ static class TestHost
 		return (Result)logic.Invoke(command, new object[] { doc, mode });
 	}
 
+	/// <summary>What the plug-in writes to the command line while it runs.</summary>
+	public static string Output(Action run)
+	{
+		var previous = Console.Out;
+		var writer = new StringWriter();
+		Console.SetOut(writer);
+		try { run(); }
+		finally { Console.SetOut(previous); }
+		return writer.ToString();
+	}
+
+	public static string Output(Func<Result> run, out Result result)
+	{
+		Result r = default;
+		var text = Output(() => { r = run(); });
+		result = r;
+		return text;
+	}
+
 	/// <summary>Calls a private or internal member by name.</summary>
 	public static object Call(object target, string method, params object[] args) =>
 		target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(target, args);
