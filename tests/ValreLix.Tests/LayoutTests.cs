@@ -9,6 +9,7 @@ using Rhino.UI;
 using TELSAZO.Pack;
 using TELSAZO.Pack.Data;
 using TELSAZO.Pack.Extensions;
+using TELSAZO.Pack.Language;
 using TELSAZO.Pack.UI;
 using Xunit;
 using static TELSAZO.Pack.Data.ObjectQueueAction;
@@ -16,7 +17,8 @@ using static TELSAZO.Pack.Data.ObjectQueueAction;
 namespace ValreLix.Tests;
 
 /// <summary>Layouts, title blocks, detail labels, the drawing register, key plans and the panel's layout actions.
-/// The idle pass stops at the licence check, so these tests call the steps it runs for a queued item.</summary>
+/// The idle pass stops at the licence check, so these tests queue what the gated handlers queue and run the idle
+/// pass's work behind that check.</summary>
 public class LayoutTests
 {
 	const string CoverTitleBlock = "aea65461-9537-3ad7-f037-2ddf8d4c14ad";
@@ -53,57 +55,27 @@ public class LayoutTests
 
 	static void Click(EtoMainPanel panel, string handler) => TestHost.Call(panel, handler, panel, EventArgs.Empty);
 
-	/// <summary>The idle pass's steps for a new layout: its title block instance and the default stamp.</summary>
+	/// <summary>A new layout as Rhino's view creation queues it, and the idle pass's work.</summary>
 	static RhinoPageView AddLayout(RhinoDoc doc, string name)
 	{
 		var view = doc.Views.AddPageView(name, 420, 297);
-		var title_block = view.GetTitleBlockInstanceDefinition();
-		var attributes = doc.CreateDefaultAttributes();
-		attributes.ViewportId = view.ActiveViewportID;
-		attributes.LayerIndex = doc.Layers.GetTitleBlockLayer().Index;
-		var data = view.GetPageViewUserData();
-		data.SetStampArchiveInstanceDefinitionId(PlugIn.DocumentSettings.GetDefaultStampInstanceDefinitionId());
-		view.SetPageViewUserData(data);
-		doc.Objects.AddInstanceObject(title_block.Index, Transform.Identity, attributes);
-		view.MainViewport.SetUserString(ObjectStringKeys.ASSOCIATED_LAYOUT_ID, view.ActiveViewportID.ToString());
+		PlugIn.EnqueueUnique(view, QueueAction.Add);
+		PlugIn.ProcessUpdateQueue();
 		return view;
 	}
 
-	/// <summary>The idle pass's steps for a duplicated layout: page data, name, number, foreign instances re-pointed.</summary>
-	static void AddDuplicate(RhinoPageView view)
+	/// <summary>A new detail (the document's add event queues it) and the idle pass's work.</summary>
+	static DetailViewObject AddDetail(RhinoPageView page, double x, string type = null, Point3d target = default)
 	{
-		var doc = view.Document;
-		var source = (RhinoPageView)doc.Views.Find(Guid.Parse(view.MainViewport.GetUserString(ObjectStringKeys.ASSOCIATED_LAYOUT_ID)));
-		var data = source.GetPageViewUserData().Clone();
-		data.SetAssociatedInstanceDefinitionId(Guid.Empty);
-		data.SetStampArchiveInstanceDefinitionId(PlugIn.DocumentSettings.GetDefaultStampInstanceDefinitionId());
-		view.SetPageViewUserData(data);
-		view.PageName = source.PageName.IncrementAlphaNumeric();
-		view.PageNumber = source.PageNumber + 1;
-		var title_block = view.GetTitleBlockInstanceDefinition();
-		foreach (var instance in view.FindAllForeignTitleBlockObjectInstances())
-			doc.Objects.ReplaceInstanceObject(instance.Id, title_block.Index);
-		foreach (var label in view.FindAllForeignLabelObjectInstances())
-			foreach (var detail in view.GetDetailViews().Where(d => d.GetDetailPreviousId() == label.GetAssociatedDetailViewObject()?.Id))
-			{
-				doc.Objects.ReplaceInstanceObject(label.Id, detail.GetLabelInstanceDefinition().Index);
-				label.UserDictionary.SetAssociatedDetailViewObjectId(detail.Id);
-				detail.SetDetailCurrentId(detail.Id);
-			}
-	}
-
-	/// <summary>A detail with the idle pass's steps for a new detail: identifier, label block, detail layer.</summary>
-	static DetailViewObject AddDetail(RhinoPageView page, string identifier, double x, string type = null, Point3d target = default)
-	{
-		var detail = page.AddDetailView("Plan " + identifier, new Point2d(x, 50), new Point2d(x + 150, 200), DefinedViewportProjection.Top);
+		var detail = page.AddDetailView("Plan", new Point2d(x, 50), new Point2d(x + 150, 200), DefinedViewportProjection.Top);
 		detail.Viewport.SetCameraTarget(target, true);
 		if (type != null) detail.SetDetailType(type);
-		detail.SetDetailIdentifier(identifier);
-		detail.UpdateLabelInstanceDefinition();
-		detail.Attributes.LayerIndex = detail.Document.GetDetailLayer().Index;
-		detail.CommitChanges();
+		PlugIn.ProcessUpdateQueue();
 		return detail;
 	}
+
+	static string UserString(RhinoPageView page, string key) =>
+		page.GetTitleBlockInstanceDefinition().GetReferences(0).Single().Attributes.GetUserString(key);
 
 	static InstanceObject[] Instances(RhinoPageView page) =>
 		page.Document.Objects.OfType<InstanceObject>().Where(o => !o.IsDeleted && o.Attributes.ViewportId == page.MainViewport.Id).ToArray();
@@ -112,16 +84,32 @@ public class LayoutTests
 		idef.GetObjects().OfType<InstanceObject>().Select(o => o.InstanceDefinition.Name).ToArray();
 
 	[Fact]
-	public void New_layout_gets_its_title_block_and_the_default_stamp()
+	public void Layout_added_in_the_panel_gets_its_filled_title_block_and_the_default_stamp_and_joins_the_register()
 	{
 		var doc = Document();
-		var page = AddLayout(doc, "A-101");
+		var panel = Panel(doc);
+		Click(panel, "BtnAdd_Click");
+		var cover = Assert.Single(doc.Views.GetPageViews());
+		var data = cover.GetPageViewUserData();
+		data.SetTitleblockArchiveInstanceDefinitionId(new Guid(CoverTitleBlock));
+		cover.SetPageViewUserData(data);
+		PlugIn.EnqueueUnique(cover, QueueAction.Add);
+		PlugIn.ProcessUpdateQueue();
+
+		Click(panel, "BtnAdd_Click");
+		var page = doc.Views.GetPageViews().Last();
+		PlugIn.EnqueueUnique(page, QueueAction.Add);
+		PlugIn.ProcessUpdateQueue();
 
 		var instance = Assert.Single(Instances(page));
-		Assert.Equal("Generated_TitleBlock_A-101", instance.InstanceDefinition.Name);
+		Assert.Equal("Generated_TitleBlock_L002", instance.InstanceDefinition.Name);
 		Assert.Equal("Title Block", doc.Layers[instance.Attributes.LayerIndex].Name);
 		Assert.Equal(page.ActiveViewportID, instance.InstanceDefinition.GetAssociatedRhinoPageViewId());
 		Assert.Equal("Stamp Preliminary", page.GetStampArchiveInstanceDefinition().Name);
+		Assert.Contains(instance.InstanceDefinition.GetObjects(), o => o.Geometry is TextEntity);
+		Assert.Equal(("L002", "2 of 2"), (UserString(page, ObjectStringKeys.LAYOUT_NUMBER), UserString(page, ObjectStringKeys.LAYOUT_TALLY)));
+		var register = Assert.Single(doc.InstanceDefinitions.GetAllGeneratedTOCs()).GetObjects().Select(o => (o.Geometry as TextEntity)?.PlainText);
+		Assert.Contains("L002", register);
 	}
 
 	[Fact]
@@ -131,7 +119,7 @@ public class LayoutTests
 		PlugIn.DocumentSettings.SetProjectName("Harbour Pavilion");
 		var cover = AddLayout(doc, "A-100");
 		var sheet = AddLayout(doc, "A-101");
-		AddDetail(sheet, "1", 20);
+		AddDetail(sheet, 20);
 		var data = cover.GetPageViewUserData();
 		data.SetTitleblockArchiveInstanceDefinitionId(new Guid(CoverTitleBlock));
 		data.SetName("Cover");
@@ -159,7 +147,7 @@ public class LayoutTests
 		var doc = Document();
 		var page = AddLayout(doc, "A-101");
 		AddLayout(doc, "B-101");
-		var detail = AddDetail(page, "1", 20);
+		var detail = AddDetail(page, 20);
 		detail.InsertLabelInstance();
 		var panel = Panel(doc);
 		var grid = Field<GridView>(panel, "grdLayout");
@@ -167,11 +155,13 @@ public class LayoutTests
 
 		Click(panel, "BtnDuplicate_Click");
 		var copy = doc.Views.GetPageViews().Last();
-		AddDuplicate(copy);
+		PlugIn.EnqueueUnique(copy, QueueAction.Add);
+		PlugIn.ProcessUpdateQueue();
 
 		Assert.Equal(new[] { "A-101", "A-102", "B-101" }, doc.Views.GetPageViews().Select(p => p.PageName));
 		var copied_detail = copy.GetDetailViews().Single();
-		var instances = Instances(copy).Where(i => !(i is DetailViewObject)).Select(i => i.InstanceDefinition).ToArray();
+		Assert.Equal(("A-102", "2 of 3"), (UserString(copy, ObjectStringKeys.LAYOUT_NUMBER), UserString(copy, ObjectStringKeys.LAYOUT_TALLY)));
+		var instances = Instances(copy).Select(i => i.InstanceDefinition).ToArray();
 		Assert.Contains(copy.GetTitleBlockInstanceDefinition(), instances);
 		Assert.Contains(copied_detail.GetLabelInstanceDefinition(), instances);
 		Assert.DoesNotContain(page.GetTitleBlockInstanceDefinition(), instances);
@@ -184,12 +174,12 @@ public class LayoutTests
 	{
 		var doc = Document();
 		var page = AddLayout(doc, "A-101");
-		var detail = AddDetail(page, "3", 20);
+		Assert.Equal("1", AddDetail(page, 20).GetDetailIdentifier());
+		var detail = AddDetail(page, 200);
 		detail.InsertLabelInstance();
-		Assert.True(Queued(detail, QueueAction.Add));
 		Assert.Equal("Detail", doc.Layers[detail.Attributes.LayerIndex].Name);
 		var label = detail.GetLabelInstanceDefinition();
-		Assert.Equal("Generated_ReportLabel_A-101/3", label.Name);
+		Assert.Equal("Generated_ReportLabel_A-101/2", label.Name);
 		Assert.Contains(label.GetObjects(), o => (o.Geometry as TextEntity)?.PlainText.Contains("telsazo.pack.detail_title") == true);
 
 		var attributes = detail.Attributes.Duplicate();
@@ -197,10 +187,10 @@ public class LayoutTests
 		doc.Objects.ModifyAttributes(detail, attributes, true);
 		detail = (DetailViewObject)doc.Objects.FindId(detail.Id);
 		Assert.True(Queued(detail, QueueAction.Update));
-		detail.UpdateLabelInstanceDefinition();
+		PlugIn.ProcessUpdateQueue();
 
 		var text = Assert.Single(label.GetReferences(0)).Attributes;
-		Assert.Equal(("3", "Ground Floor", "1:1"), (text.GetUserString(ObjectStringKeys.DETAIL_LABEL_NUMBER), text.GetUserString(ObjectStringKeys.DETAIL_LABEL_NAME), text.GetUserString(ObjectStringKeys.DETAIL_LABEL_SCALE)));
+		Assert.Equal(("2", "Ground Floor", "1:1"), (text.GetUserString(ObjectStringKeys.DETAIL_LABEL_NUMBER), text.GetUserString(ObjectStringKeys.DETAIL_LABEL_NAME), text.GetUserString(ObjectStringKeys.DETAIL_LABEL_SCALE)));
 	}
 
 	[Fact]
@@ -215,10 +205,10 @@ public class LayoutTests
 		data = cover.GetPageViewUserData();
 		data.SetTitleblockArchiveInstanceDefinitionId(new Guid(CoverTitleBlock));
 		cover.SetPageViewUserData(data);
-		cover.UpdateTitleBlockInstanceDefinition();
+		PlugIn.EnqueueUnique(cover, QueueAction.Update);
+		PlugIn.ProcessUpdateQueue();
 
 		var toc = Assert.Single(doc.InstanceDefinitions.GetAllGeneratedTOCs());
-		toc.ReplaceGeometryTOC(doc, PlugIn.DocumentSettings.GetDrawingIdentificationMode());
 
 		var texts = toc.GetObjects().Where(o => o.Geometry is TextEntity).ToLookup(o => doc.Layers[o.Attributes.LayerIndex].Name, o => ((TextEntity)o.Geometry).PlainText);
 		Assert.Equal(new[] { "Table Border", "Table Text" }, texts.Select(g => g.Key).OrderBy(k => k));
@@ -265,15 +255,19 @@ public class LayoutTests
 	}
 
 	[Fact]
-	public void Panel_sorts_layouts_by_name()
+	public void Panel_sort_renumbers_the_layouts_by_name_in_the_grid_and_the_title_blocks()
 	{
 		var doc = Document();
-		AddLayout(doc, "B-101");
-		AddLayout(doc, "A-101");
+		var b = AddLayout(doc, "B-101");
+		var a = AddLayout(doc, "A-101");
+		var panel = Panel(doc);
 
-		Click(Panel(doc), "BtnSort_Click");
+		Click(panel, "BtnSort_Click");
+		PlugIn.ProcessUpdateQueue();
 
 		Assert.Equal(new[] { "A-101", "B-101" }, doc.Views.GetPageViews().Select(p => p.PageName));
+		Assert.Equal(new[] { "A-101", "B-101" }, Field<GridView>(panel, "grdLayout").DataStore.Cast<TELSAZO.Pack.ViewModels.RhinoPageViewViewModel>().Select(r => r.PageName));
+		Assert.Equal(("1 of 2", "2 of 2"), (UserString(a, ObjectStringKeys.LAYOUT_TALLY), UserString(b, ObjectStringKeys.LAYOUT_TALLY)));
 	}
 
 	[Fact]
@@ -363,9 +357,9 @@ public class LayoutTests
 		var doc = Document();
 		var page = AddLayout(doc, "A-101");
 		var key = AddLayout(doc, "A-100");
-		AddDetail(page, "1", 20, "PART PLAN", new Point3d(0, 0, 0));
-		AddDetail(page, "2", 200, "PART PLAN", new Point3d(100, 0, 0));
-		var key_plan = AddDetail(key, "1", 20, "KEY PLAN");
+		AddDetail(page, 20, "PART PLAN", new Point3d(0, 0, 0));
+		AddDetail(page, 200, "PART PLAN", new Point3d(100, 0, 0));
+		var key_plan = AddDetail(key, 20, "KEY PLAN");
 
 		Assert.Equal(Rhino.Commands.Result.Success, TestHost.RunLogic("DLPKGenerateMatchLines", doc));
 		Click(Panel(doc), "BtnKeyplan_Click");
@@ -378,34 +372,53 @@ public class LayoutTests
 	}
 
 	[Fact]
-	public void Opening_locks_detail_projections_when_the_option_is_on()
+	public void Each_open_locks_the_detail_projections_when_the_option_is_on()
 	{
 		var folder = Directory.CreateTempSubdirectory().FullName;
+		Assert.True(TestHost.NewDocument().Save(Path.Combine(folder, "plain.3dm")));
 		var doc = Document();
-		AddDetail(AddLayout(doc, "A-101"), "1", 20);
-		foreach (var name in new[] { "off.3dm", "on.3dm", "sheets.3dm" })
+		var page = AddLayout(doc, "A-101");
+		AddDetail(page, 20);
+		AddDetail(page, 200);
+		foreach (var name in new[] { "off.3dm", "on.3dm", "sheets.3dm" }) // the last name stays the open document's
 			Assert.True(doc.Save(Path.Combine(folder, name)));
+		DetailViewObject[] Open(string name) => RhinoDoc.Open(Path.Combine(folder, name)).Views.GetPageViews()[0].GetDetailViews();
 
 		PlugIn.Settings.SetLockDetailViewsOnOpen(false);
-		Assert.False(RhinoDoc.Open(Path.Combine(folder, "off.3dm")).Views.GetPageViews()[0].GetDetailViews()[0].DetailGeometry.IsProjectionLocked);
+		Assert.All(Open("off.3dm"), d => Assert.False(d.DetailGeometry.IsProjectionLocked));
 		PlugIn.Settings.SetLockDetailViewsOnOpen(true);
-		Host.RaiseIdle();
-		Assert.True(RhinoDoc.Open(Path.Combine(folder, "on.3dm")).Views.GetPageViews()[0].GetDetailViews()[0].DetailGeometry.IsProjectionLocked);
+		RhinoDoc.Open(Path.Combine(folder, "plain.3dm")); // no idle pass in between, as when a script opens the two
+		var details = Open("on.3dm");
+		Assert.Equal(2, details.Length);
+		Assert.All(details, d => Assert.True(d.DetailGeometry.IsProjectionLocked));
 	}
 
 	[Fact]
-	public void Template_blocks_are_kept_from_purging_only_once_the_template_is_detached()
+	public void Opened_document_keeps_its_template_blocks_and_layers_from_purging_once_but_not_a_users_block()
 	{
+		var folder = Directory.CreateTempSubdirectory().FullName;
 		var doc = Document();
-		var page = AddLayout(doc, "A-101");
-		page.UpdateTitleBlockInstanceDefinition();
-		var stamp = doc.InstanceDefinitions.Find("Stamp Preliminary");
+		AddLayout(doc, "A-101");
+		doc.InstanceDefinitions.Add("Bench", "", Point3d.Origin, new GeometryBase[] { new LineCurve(Point3d.Origin, new Point3d(900, 0, 0)) });
+		foreach (var name in new[] { "first.3dm", "second.3dm", "sheets.3dm" })
+			Assert.True(doc.Save(Path.Combine(folder, name)));
+		RhinoDoc.Open(Path.Combine(folder, "first.3dm"));
+		doc = RhinoDoc.Open(Path.Combine(folder, "second.3dm"));
+		var title_block = doc.Views.GetPageViews()[0].GetTitleBlockInstanceDefinition();
+		var detail_layer = doc.GetDetailLayer();
+		var bench = doc.InstanceDefinitions.Find("Bench");
 
-		doc.InstanceDefinitions.Delete(stamp.Index, true, true);
-		Assert.True(stamp.IsDeleted);
-		doc.InstanceDefinitions.Undelete(stamp.Index);
+		var text = TestHost.Output(() =>
+		{
+			doc.InstanceDefinitions.Delete(title_block.Index, true, true);
+			doc.Layers.Delete(detail_layer.Index, true);
+			doc.InstanceDefinitions.Delete(bench.Index, true, true);
+		});
+
+		Assert.Equal((false, false, true), (title_block.IsDeleted, detail_layer.IsDeleted, bench.IsDeleted));
+		Assert.Equal(new[] { Strings.PreventedTemplateBlockPurge, Strings.PreventedTemplateLayerPurge }, text.Split('\n', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries));
 		PlugIn.DisassociateTemplate();
-		doc.InstanceDefinitions.Delete(stamp.Index, true, true);
-		Assert.False(stamp.IsDeleted);
+		doc.InstanceDefinitions.Delete(title_block.Index, true, true);
+		Assert.True(title_block.IsDeleted);
 	}
 }

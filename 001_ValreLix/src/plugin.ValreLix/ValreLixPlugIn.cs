@@ -356,6 +356,8 @@ namespace TELSAZO.Pack
 			}
 
 			Document = e.Document;
+			//each document (a new one, or one being opened) is audited once, in its initial view update
+			_audit_requested = false;
 
 			DetachDocumentEventHandlers();
 			_template_file_cache = null;
@@ -488,7 +490,9 @@ namespace TELSAZO.Pack
 
 			#region Other TELSAZO Assets Initialization and Audit
 
+			RhinoDoc.InstanceDefinitionTableEvent -= RhinoDoc_InstanceDefinitionTableEvent;
 			RhinoDoc.InstanceDefinitionTableEvent += RhinoDoc_InstanceDefinitionTableEvent;
+			RhinoDoc.LayerTableEvent -= RhinoDoc_LayerTableEvent;
 			RhinoDoc.LayerTableEvent += RhinoDoc_LayerTableEvent;
 
 
@@ -589,7 +593,7 @@ namespace TELSAZO.Pack
 				if (!Settings.GetPreventTemplateInstanceDefinitionPurge())
 					return;
 
-				if (!InitialisedForValreLix)
+				if (InitialisedForValreLix)
 				{
 					//Just so as we don't undelete template layers into an existing doc, only to see them get purged by the system because they aren't uses
 					if (DocumentSettings.ContainsKey(SettingKeys.TEMPLATE_DETAIL_LAYER_ID_KEY) && DocumentSettings.GetDetailLayerId() == e.NewState.Id)
@@ -673,10 +677,10 @@ namespace TELSAZO.Pack
 				if (!Settings.GetPreventTemplateInstanceDefinitionPurge())
 					return;
 
-				if (!InitialisedForValreLix)
+				if (InitialisedForValreLix)
 				{
 					//Just so as we don't undelete template blocks into an existing doc, only to see them get purged by the system because they aren't uses
-					if (e.NewState.GetTemplateObjectCategory() != TemplateObjectCategory.None)
+					if (e.NewState.GetTemplateObjectCategory() != TemplateObjectCategory.Undefined)
 					{
 						Document.InstanceDefinitions.Undelete(e.NewState.Index);
 						RhinoApp.WriteLine(Strings.PreventedTemplateBlockPurge);
@@ -741,6 +745,12 @@ namespace TELSAZO.Pack
 			if (sheet_object_update_queue.Count() == 0) return;
 			if (!TELSAZO.Pack.Licensing.LicenseSpringLicensing.IsValid) return;
 
+			ProcessUpdateQueue();
+		}
+
+		/// <summary>The idle pass's work behind its checks: drains the update queue, then refreshes the panel.</summary>
+		internal void ProcessUpdateQueue()
+		{
 			RhinoDoc.ActiveDoc.Views.RedrawEnabled = false;
 			GeometryModifiedThisIdlePass = false;
 
@@ -887,6 +897,7 @@ namespace TELSAZO.Pack
 
 								//remember this page so that duplicates of it can be traced back
 								view.MainViewport.SetUserString(ObjectStringKeys.ASSOCIATED_LAYOUT_ID, view.ActiveViewportID.ToString());
+								EnqueueUnique(view, QueueAction.Update);
 
 								if (view.Document.Views.ActiveView != previous_active_view)
 									view.Document.Views.ActiveView = previous_active_view;

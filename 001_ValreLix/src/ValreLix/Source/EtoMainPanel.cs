@@ -932,10 +932,9 @@ public class EtoMainPanel : Panel, IPanel
         if (newOrder == null || newOrder.SequenceEqual(_lastPageOrder))
             return; // no real change
 
-        bool lengthChanged = newOrder.Count != _lastPageOrder.Count;
         _lastPageOrder = newOrder;
 
-        if (lengthChanged && !_isAddingLayout)
+        if (!_isAddingLayout)
         {
             ValreLixPlugIn.Instance.EnqueueUnique(doc, Data.ObjectQueueAction.QueueAction.UpdatePack);
 
