@@ -211,6 +211,44 @@ public class CommandTests
 		Assert.Equal(new[] { ComplianceViolationCode.GeometryNotFlat, ComplianceViolationCode.InvalidLayerName }, shown.Warnings.Select(w => w.ComplianceViolationCode));
 	}
 
+	[Fact]
+	public void Fix_layer_plot_transparency_makes_the_flagged_layers_opaque_and_the_audit_wizard_re_audits_clean()
+	{
+		var doc = TestHost.NewDocument();
+		var walls = AddLayer(doc, "L_ARC WALLS_LW");
+		var doors = AddLayer(doc, "L_ARC DOORS_LW");
+		var notes = AddLayer(doc, "L_ARC NOTES_LW");
+		doc.Layers[walls].PlotColor = System.Drawing.Color.FromArgb(90, 200, 10, 20);
+		doc.Layers[doors].PlotColor = System.Drawing.Color.FromArgb(0, 0, 0, 255);
+		doc.Layers[notes].PlotColor = System.Drawing.Color.FromArgb(255, 0, 128, 0);
+		TestHost.AnswerEula(true);
+		TELSAZO.Licensing.EULAManagement.EnsureUserHasAcceptedEULA(TestHost.PlugIn);
+		UserQueue.Clear();
+		string fix = null, autoFix = null;
+		Result result = default;
+		ComplianceViolationCode[] before = null, after = null;
+		ComplianceViolationCode[] Listed(EtoAuditWizard wizard) =>
+			wizard.Children.OfType<GridView>().Single().DataStore.Cast<StandardsComplianceRecord>().Select(v => v.ComplianceViolationCode).ToArray();
+		UserQueue.Enqueue((EtoAuditWizard wizard) =>
+		{
+			before = Listed(wizard);
+			fix = Logic("WTFixLayerPlotTransparency", doc, out result);
+			// Auto Fix reaches the command, whose licence check refuses, then the wizard audits the document again
+			autoFix = TestHost.Output(() => wizard.Children.OfType<Button>().Single(b => b.Text == "Auto Fix").PerformClick());
+			after = Listed(wizard);
+		});
+
+		Logic("DLPKAudit", doc, out _);
+
+		Assert.Equal(Result.Success, result);
+		Assert.Contains(string.Format(Strings.FixedLayerPlotTransparency, 2), fix);
+		Assert.Equal(new[] { System.Drawing.Color.FromArgb(200, 10, 20), System.Drawing.Color.FromArgb(0, 0, 255), System.Drawing.Color.FromArgb(0, 128, 0) },
+			new[] { walls, doors, notes }.Select(i => doc.Layers[i].PlotColor));
+		Assert.Contains(ComplianceViolationCode.LayerPlotTransparency, before);
+		Assert.Contains(Strings.LicenseNotValid, autoFix);
+		Assert.DoesNotContain(ComplianceViolationCode.LayerPlotTransparency, after);
+	}
+
 	/// <summary>A layout with its title block, made by the steps the idle pass runs for a new layout and its update.</summary>
 	static RhinoPageView AddLayoutWithTitleBlock(RhinoDoc doc, string name)
 	{

@@ -100,15 +100,15 @@ public class RulesTests
 		Assert.True(template.GetIsValidValreLixTemplate(out var message), message);
 		Assert.Contains(plugIn.DocumentSettings.GetDefaultTitleBlockInstanceDefinitionId(), template.GetTitleblockInstanceDefinitions(false).Select(d => d.Id));
 
-		// every key has text; only the two strings the code formats take arguments, two each
+		// every key has text; only the strings the code formats take arguments: the layer count one, the other two two each
 		var keys = typeof(Strings).GetProperties(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).Where(p => p.PropertyType == typeof(string)).ToList();
-		Assert.Equal(532, keys.Count);
+		Assert.Equal(533, keys.Count);
 		foreach (var key in keys)
 		{
 			var text = (string)key.GetValue(null);
 			Assert.False(string.IsNullOrWhiteSpace(text), key.Name);
 			int arguments = Regex.Matches(text, @"\{(\d+)").Select(m => int.Parse(m.Groups[1].Value) + 1).DefaultIfEmpty().Max();
-			Assert.True(arguments == (key.Name is nameof(Strings.LockedDetailViews) or nameof(Strings.ModelUnitsMismatchMessage) ? 2 : 0), key.Name);
+			Assert.True(arguments == (key.Name is nameof(Strings.LockedDetailViews) or nameof(Strings.ModelUnitsMismatchMessage) ? 2 : key.Name is nameof(Strings.FixedLayerPlotTransparency) ? 1 : 0), key.Name);
 		}
 		Assert.Equal("Locked 3 detail views (1 were already locked).", string.Format(Strings.LockedDetailViews, 3, 1));
 	}

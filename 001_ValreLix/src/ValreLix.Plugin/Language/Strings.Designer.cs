@@ -1237,6 +1237,12 @@ namespace TELSAZO.Pack.Language {
             }
         }
         
+        internal static string FixedLayerPlotTransparency {
+            get {
+                return ResourceManager.GetString("FixedLayerPlotTransparency", resourceCulture);
+            }
+        }
+        
         internal static string Font {
             get {
                 return ResourceManager.GetString("Font", resourceCulture);
