@@ -264,7 +264,7 @@ public class TemplateTests
 	public void Document_page_reloads_at_once_clears_on_apply_and_refuses_to_edit_the_default_in_place()
 	{
 		var path = Marked("doc-reload");
-		var (_, page, control) = DocumentPage(path);
+		var (doc, page, control) = DocumentPage(path);
 		var button = control.Children.OfType<Button>().Single();
 		Template("doc-reload", f => f.AllLinetypes.Add(new Linetype { Name = "Edited" }));
 		ClickInDialog(S.Reload);
@@ -276,6 +276,12 @@ public class TemplateTests
 		Assert.Equal(path, P.DocumentSettings.GetTemplateFilePath());
 		page.OnApply();
 		Assert.Null(P.DocumentSettings.GetTemplateFilePath());
+		Assert.False(P.TemplateIsAttached);
+		var saved = Path.Combine(dir, "doc-cleared.3dm");
+		Assert.True(doc.Save(saved));
+		doc.Close();
+		RhinoDoc.Open(saved);
+		Assert.False(P.TemplateIsAttached);
 
 		P.Settings.ApplyDefaultSettings(TELSAZO.Pack.MeasurementSystem.Metric, false); // as at start-up with a metric document
 		(_, page, control) = DocumentPage(P.Settings.GetTemplateFilePath());

@@ -392,6 +392,7 @@ namespace TELSAZO.Pack.UI
 
         // Reload the template file
         if (have_changes_to_template_path && modified_template_file_path != null) ValreLixPlugIn.Instance.ReloadTemplate(ValreLixPlugIn.Instance.Document);
+        else if (have_changes_to_template_path) ValreLixPlugIn.Instance.DisassociateTemplate();
 
         return true;
       }
