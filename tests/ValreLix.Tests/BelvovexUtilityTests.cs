@@ -17,9 +17,13 @@ public class BelvovexUtilityTests
 
 	static List<List<string>> Rows(params string[][] rows) => rows.Select(r => r.ToList()).ToList();
 
-	// padding 1 (horizontal) and 0.5 (vertical), text 2 high (width 2 per character), model scale 1
-	static RhinoTable.TableGeometry Table(RhinoDoc doc, Layer text, Layer images, List<List<string>> rows, Underline underline = Underline.Every, Plane? plane = null, double minWidth = 0) =>
-		RhinoTable.GenerateTableGeometry(doc, text, images, rows, plane ?? Plane.WorldXY, underline, true, 1, 0.5, minWidth, Style, 1, null);
+	// padding 1 (horizontal) and 0.5 (vertical), text 2 high (width 2 per character), model scale 1 unless given
+	static RhinoTable.TableGeometry Table(RhinoDoc doc, Layer text, Layer images, List<List<string>> rows, Underline underline = Underline.Every, Plane? plane = null, double minWidth = 0, double scale = 1) =>
+		RhinoTable.GenerateTableGeometry(doc, text, images, rows, plane ?? Plane.WorldXY, underline, true, 1, 0.5, minWidth, Style, scale, null);
+
+	// left and right edge of each cell text
+	static Dictionary<string, (double, double)> TextSpans(RhinoTable.TableGeometry table) =>
+		table.Geometry.OfType<TextEntity>().ToDictionary(t => t.PlainText, t => (t.GetBoundingBox(true).Min.X, t.GetBoundingBox(true).Max.X));
 
 	static string Png(int width, int height)
 	{
@@ -101,6 +105,34 @@ public class BelvovexUtilityTests
 		Assert.Equal(new Point3d(130, 50, 0), wide.Geometry[0].GetBoundingBox(true).Max);
 		var stamp = wide.Geometry.OfType<TextEntity>().Last().GetBoundingBox(true);
 		Assert.Equal((130, 50 - (wide.Dimensions.TableHeight + 2.8)), (stamp.Max.X, stamp.Max.Y)); // under the table's right edge
+	}
+
+	[Fact]
+	public void Table_fixed_width_columns_hold_their_wrapped_text_and_padding()
+	{
+		var doc = RhinoDoc.Create();
+		var table = Table(doc, doc.Layers[0], doc.Layers[0], Rows(
+			["HEADER", "Text|Left|Top|22|", "Text|Right|Top|22|"],
+			["DATA", "Prune after flowering", "Mulch roots well"]));
+
+		// each column is 22 for the text (11 characters a line) plus the padding on both sides
+		Assert.Equal(48, table.Dimensions.TableWidth);
+		var texts = TextSpans(table);
+		Assert.Equal(((1, 23), (25, 47)), (texts["Prune after flowering"], texts["Mulch roots well"]));
+	}
+
+	[Fact]
+	public void Table_at_a_model_scale_sizes_its_cells_for_the_scaled_texts()
+	{
+		var doc = RhinoDoc.Create();
+		var table = Table(doc, doc.Layers[0], doc.Layers[0], Rows(
+			["HEADER", "Text|Left|Top|0|", "Text|Right|Top|0|"],
+			["DATA", "Acacia", "12"]), scale: 2);
+
+		// texts 4 high (width 4 per character), padding 2: columns 24 + 4 and 8 + 4 wide
+		Assert.Equal(40, table.Dimensions.TableWidth);
+		var texts = TextSpans(table);
+		Assert.Equal(((2, 26), (30, 38)), (texts["Acacia"], texts["12"]));
 	}
 
 	[Fact]
@@ -246,5 +278,22 @@ public class BelvovexUtilityTests
 		block.UserDictionary.Set("height", 12.5);
 		block.CopyUserDictionaryToInstanceObjectsAttributes(true);
 		Assert.All(block.GetReferences(0), r => Assert.Equal(("Acacia", "12.5"), (r.Attributes.GetUserString("species"), r.Attributes.GetUserString("height"))));
+	}
+
+	[Fact]
+	public void User_dictionary_copied_without_replacing_keeps_the_instances_own_values()
+	{
+		var doc = RhinoDoc.Create();
+		int index = doc.InstanceDefinitions.Add("Tree", "", Point3d.Origin, [new LineCurve(new Point3d(0, 0, 0), new Point3d(4, 1, 0))]);
+		var block = doc.InstanceDefinitions[index];
+		var attributes = new ObjectAttributes();
+		attributes.SetUserString("species", "Banksia");
+		doc.Objects.AddInstanceObject(index, Transform.Identity, attributes);
+		block.UserDictionary.Set("species", "Acacia");
+		block.UserDictionary.Set("height", 12.5);
+
+		block.CopyUserDictionaryToInstanceObjectsAttributes(false);
+		var instance = Assert.Single(block.GetReferences(0));
+		Assert.Equal(("Banksia", "12.5"), (instance.Attributes.GetUserString("species"), instance.Attributes.GetUserString("height")));
 	}
 }

@@ -354,6 +354,7 @@ namespace BELVOVEX.Utility
                     case ColumnType.Text:
                     {
                         TextEntity textEntity = TextEntity.CreateWithRichText(cellContent, plane, style, true, columnHeaderProperty.Width, rotationRadians);
+                        textEntity.DimensionScale = model_space_scale;
                         if (currentRowType == RowType.SECTION)
                         {
                             textEntity.TextHeight = textEntity.TextHeight * 1.6;
@@ -369,7 +370,7 @@ namespace BELVOVEX.Utility
                             cellWidths.Add(cellWidth);
                         } else
                         {
-                            cellWidths.Add(columnHeaderProperty.Width * model_space_scale);
+                            cellWidths.Add((columnHeaderProperty.Width + cell_padding.Horizontal * 2) * model_space_scale);
                         }
                         
                         cellHeights.Add(cellHeight);

@@ -32,7 +32,7 @@ namespace BELVOVEX.Utility.ExtensionMethods
             {
                 foreach ( var key in idef.UserDictionary.Keys )
                 {
-                    if (instance.UserDictionary.ContainsKey(key) )
+                    if (instance.Attributes.GetUserString(key) != null )
                     {
                         if (replace)
                             instance.Attributes.SetUserString(key, idef.UserDictionary[key].ToString());
