@@ -23,8 +23,8 @@ static class TestHost
 	{
 		// the plug-in's log, settings folder and default templates go to a folder of the test run
 		var home = Directory.CreateTempSubdirectory("valrelix-tests-").FullName;
-		Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(home, "config"));
-		Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(home, "data"));
+		Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateDirectory(Path.Combine(home, "config")).FullName);
+		Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateDirectory(Path.Combine(home, "data")).FullName);
 		var loaded = (ValreLixPlugIn)Host.LoadPlugIn(typeof(ValreLixPlugIn).Assembly);
 		Host.RaiseIdle();
 		return loaded;

@@ -325,7 +325,7 @@ namespace Rhino.FileIO
       Materials = AllMaterials.Items, InstanceDefinitions = AllInstanceDefinitions.Items,
       Objects = Objects.Items.Select(o => new ObjectRecord { Attributes = o.Attributes, Geometry = o.Geometry }).ToList(),
       PageViews = PageViews, Strings = Strings.Items.Select(i => new StringRecord { Key = i.Key, Value = i.Value }).ToList(), PlugInData = PlugInData.Items.Select(p => new PlugInRecord { PlugInId = p.PlugInId, Data = p.Data }).ToList(),
-    }, new JsonSerializerOptions(Json.Options) { WriteIndented = true });
+    }, Json.Options);
 
     static File3dm FromJson(string json)
     {
