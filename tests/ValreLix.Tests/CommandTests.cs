@@ -249,25 +249,12 @@ public class CommandTests
 		Assert.DoesNotContain(ComplianceViolationCode.LayerPlotTransparency, after);
 	}
 
-	/// <summary>A layout with its title block, made by the steps the idle pass runs for a new layout and its update.</summary>
-	static RhinoPageView AddLayoutWithTitleBlock(RhinoDoc doc, string name)
-	{
-		var page = doc.Views.AddPageView(name, 420, 297);
-		var titleBlock = page.GetTitleBlockInstanceDefinition();
-		var data = page.GetPageViewUserData();
-		data.SetStampArchiveInstanceDefinitionId(TestHost.PlugIn.DocumentSettings.GetDefaultStampInstanceDefinitionId());
-		page.SetPageViewUserData(data);
-		doc.Objects.AddInstanceObject(titleBlock.Index, Transform.Identity, new ObjectAttributes { ViewportId = page.ActiveViewportID, LayerIndex = doc.Layers.GetTitleBlockLayer().Index });
-		page.UpdateTitleBlockInstanceDefinition();
-		return page;
-	}
-
 	[Fact]
 	public void Rebuild_replaces_the_generated_title_blocks_of_every_layout()
 	{
 		var doc = TestHost.NewDocument();
 		Assert.NotNull(TestHost.PlugIn.TemplateFileCache);
-		var pages = new[] { AddLayoutWithTitleBlock(doc, "A01"), AddLayoutWithTitleBlock(doc, "A02") };
+		var pages = new[] { TestHost.AddLayout(doc, "A01"), TestHost.AddLayout(doc, "A02") };
 		var old = pages.Select(p => p.GetTitleBlockInstanceDefinition()).ToList();
 		var others = doc.InstanceDefinitions.GetList(true).Except(old).ToList();
 

@@ -55,15 +55,6 @@ public class LayoutTests
 
 	static void Click(EtoMainPanel panel, string handler) => TestHost.Call(panel, handler, panel, EventArgs.Empty);
 
-	/// <summary>A new layout as Rhino's view creation queues it, and the idle pass's work.</summary>
-	static RhinoPageView AddLayout(RhinoDoc doc, string name)
-	{
-		var view = doc.Views.AddPageView(name, 420, 297);
-		PlugIn.EnqueueUnique(view, QueueAction.Add);
-		PlugIn.ProcessUpdateQueue();
-		return view;
-	}
-
 	/// <summary>A new detail (the document's add event queues it) and the idle pass's work.</summary>
 	static DetailViewObject AddDetail(RhinoPageView page, double x, string type = null, Point3d target = default)
 	{
@@ -117,8 +108,8 @@ public class LayoutTests
 	{
 		var doc = Document();
 		PlugIn.DocumentSettings.SetProjectName("Harbour Pavilion");
-		var cover = AddLayout(doc, "A-100");
-		var sheet = AddLayout(doc, "A-101");
+		var cover = TestHost.AddLayout(doc, "A-100");
+		var sheet = TestHost.AddLayout(doc, "A-101");
 		AddDetail(sheet, 20);
 		var data = cover.GetPageViewUserData();
 		data.SetTitleblockArchiveInstanceDefinitionId(new Guid(CoverTitleBlock));
@@ -145,8 +136,8 @@ public class LayoutTests
 	public void Panel_duplicate_renames_renumbers_and_repoints_title_block_and_label()
 	{
 		var doc = Document();
-		var page = AddLayout(doc, "A-101");
-		AddLayout(doc, "B-101");
+		var page = TestHost.AddLayout(doc, "A-101");
+		TestHost.AddLayout(doc, "B-101");
 		var detail = AddDetail(page, 20);
 		detail.InsertLabelInstance();
 		var panel = Panel(doc);
@@ -173,7 +164,7 @@ public class LayoutTests
 	public void Detail_gets_a_label_block_and_the_detail_layer_and_a_rename_updates_its_label()
 	{
 		var doc = Document();
-		var page = AddLayout(doc, "A-101");
+		var page = TestHost.AddLayout(doc, "A-101");
 		Assert.Equal("1", AddDetail(page, 20).GetDetailIdentifier());
 		var detail = AddDetail(page, 200);
 		detail.InsertLabelInstance();
@@ -197,8 +188,8 @@ public class LayoutTests
 	public void Drawing_register_lists_the_layouts_on_the_register_layers()
 	{
 		var doc = Document();
-		var cover = AddLayout(doc, "A-100");
-		var plan = AddLayout(doc, "A-101");
+		var cover = TestHost.AddLayout(doc, "A-100");
+		var plan = TestHost.AddLayout(doc, "A-101");
 		var data = plan.GetPageViewUserData();
 		data.SetName("Ground floor plan");
 		plan.SetPageViewUserData(data);
@@ -221,8 +212,8 @@ public class LayoutTests
 	public void Refresh_enqueues_the_selected_layouts()
 	{
 		var doc = Document();
-		var first = AddLayout(doc, "A-101");
-		var second = AddLayout(doc, "A-102");
+		var first = TestHost.AddLayout(doc, "A-101");
+		var second = TestHost.AddLayout(doc, "A-102");
 		var panel = Panel(doc);
 		var grid = Field<GridView>(panel, "grdLayout");
 		grid.SelectRow(0);
@@ -258,8 +249,8 @@ public class LayoutTests
 	public void Panel_sort_renumbers_the_layouts_by_name_in_the_grid_and_the_title_blocks()
 	{
 		var doc = Document();
-		var b = AddLayout(doc, "B-101");
-		var a = AddLayout(doc, "A-101");
+		var b = TestHost.AddLayout(doc, "B-101");
+		var a = TestHost.AddLayout(doc, "A-101");
 		var panel = Panel(doc);
 
 		Click(panel, "BtnSort_Click");
@@ -274,8 +265,8 @@ public class LayoutTests
 	public void Grid_toggles_set_in_pack_and_show_north_and_refresh_drops_the_north_arrow()
 	{
 		var doc = Document();
-		AddLayout(doc, "A-101");
-		var page = AddLayout(doc, "A-102");
+		TestHost.AddLayout(doc, "A-101");
+		var page = TestHost.AddLayout(doc, "A-102");
 		var grid = Field<GridView>(Panel(doc), "grdLayout");
 		bool print = page.GetPrint(), north = page.GetShowNorth();
 
@@ -293,8 +284,8 @@ public class LayoutTests
 	public void Selecting_a_row_activates_its_layout_and_the_panel_follows_the_active_document()
 	{
 		var doc = Document();
-		AddLayout(doc, "A-101");
-		var page = AddLayout(doc, "A-102");
+		TestHost.AddLayout(doc, "A-101");
+		var page = TestHost.AddLayout(doc, "A-102");
 		doc.Views.ActiveView = doc.Views.GetStandardRhinoViews()[0];
 		var panel = Panel(doc);
 		var grid = Field<GridView>(panel, "grdLayout");
@@ -314,8 +305,8 @@ public class LayoutTests
 	public void Edit_layouts_keeps_varying_fields_adds_and_deletes_revisions_and_applies_project_details()
 	{
 		var doc = Document();
-		var first = AddLayout(doc, "A-101");
-		var second = AddLayout(doc, "A-102");
+		var first = TestHost.AddLayout(doc, "A-101");
+		var second = TestHost.AddLayout(doc, "A-102");
 		foreach (var (page, title) in new[] { (first, "Plans"), (second, "Sections") })
 		{
 			var data = page.GetPageViewUserData();
@@ -355,8 +346,8 @@ public class LayoutTests
 	public void Match_lines_outline_part_plans_on_the_key_plan_layers_and_replace_earlier_ones()
 	{
 		var doc = Document();
-		var page = AddLayout(doc, "A-101");
-		var key = AddLayout(doc, "A-100");
+		var page = TestHost.AddLayout(doc, "A-101");
+		var key = TestHost.AddLayout(doc, "A-100");
 		AddDetail(page, 20, "PART PLAN", new Point3d(0, 0, 0));
 		AddDetail(page, 200, "PART PLAN", new Point3d(100, 0, 0));
 		var key_plan = AddDetail(key, 20, "KEY PLAN");
@@ -377,7 +368,7 @@ public class LayoutTests
 		var folder = Directory.CreateTempSubdirectory().FullName;
 		Assert.True(TestHost.NewDocument().Save(Path.Combine(folder, "plain.3dm")));
 		var doc = Document();
-		var page = AddLayout(doc, "A-101");
+		var page = TestHost.AddLayout(doc, "A-101");
 		AddDetail(page, 20);
 		AddDetail(page, 200);
 		foreach (var name in new[] { "off.3dm", "on.3dm", "sheets.3dm" }) // the last name stays the open document's
@@ -398,7 +389,7 @@ public class LayoutTests
 	{
 		var folder = Directory.CreateTempSubdirectory().FullName;
 		var doc = Document();
-		AddLayout(doc, "A-101");
+		TestHost.AddLayout(doc, "A-101");
 		doc.InstanceDefinitions.Add("Bench", "", Point3d.Origin, new GeometryBase[] { new LineCurve(Point3d.Origin, new Point3d(900, 0, 0)) });
 		foreach (var name in new[] { "first.3dm", "second.3dm", "sheets.3dm" })
 			Assert.True(doc.Save(Path.Combine(folder, name)));

@@ -2,8 +2,10 @@ using System.Reflection;
 using Eto.Forms;
 using Rhino;
 using Rhino.Commands;
+using Rhino.Display;
 using Rhino.Hosting;
 using TELSAZO.Pack;
+using TELSAZO.Pack.Data;
 using TELSAZO.Pack.UI;
 using Xunit;
 
@@ -46,6 +48,15 @@ static class TestHost
 		doc.ModelUnitSystem = units;
 		doc.PageUnitSystem = units;
 		return doc;
+	}
+
+	/// <summary>A new layout as Rhino's view creation queues it (behind the licence check), and the idle pass's work on it.</summary>
+	public static RhinoPageView AddLayout(RhinoDoc doc, string name)
+	{
+		var view = doc.Views.AddPageView(name, 420, 297);
+		PlugIn.EnqueueUnique(view, ObjectQueueAction.QueueAction.Add);
+		PlugIn.ProcessUpdateQueue();
+		return view;
 	}
 
 	/// <summary>Runs a command's own logic (its protected CommandLogic), as the command does once its checks pass.</summary>

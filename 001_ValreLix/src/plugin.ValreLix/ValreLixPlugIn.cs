@@ -280,6 +280,9 @@ namespace TELSAZO.Pack
 			set;
 		}
 
+		/// <summary>Set while the plug-in itself replaces template blocks (Rebuild), so the purge guard lets them go.</summary>
+		internal bool ReplacingTemplateBlocks { get; set; }
+
 		bool _ignore_audit;
 		public bool IgnoreAudit
 		{
@@ -674,7 +677,7 @@ namespace TELSAZO.Pack
 		{
 			if (e.EventType == InstanceDefinitionTableEventType.Deleted)
 			{
-				if (!Settings.GetPreventTemplateInstanceDefinitionPurge())
+				if (!Settings.GetPreventTemplateInstanceDefinitionPurge() || ReplacingTemplateBlocks)
 					return;
 
 				if (InitialisedForValreLix)

@@ -53,7 +53,9 @@ namespace TELSAZO.Pack.Commands
 
             // Remove old definitions.
             Rhino.DocObjects.InstanceDefinition[] titleBlockDefinition = doc.InstanceDefinitions.FindTemplateObjectCategory(TemplateObjectCategory.TitleBlock);
+            ValreLixPlugIn.Instance.ReplacingTemplateBlocks = true;
             foreach (Rhino.DocObjects.InstanceDefinition instanceDefinition in titleBlockDefinition) { doc.InstanceDefinitions.Delete(instanceDefinition.Index, true, true); }
+            ValreLixPlugIn.Instance.ReplacingTemplateBlocks = false;
 
             // Insert new definitions
             RhinoPageView[] pageViews = doc.Views.GetPageViews();
