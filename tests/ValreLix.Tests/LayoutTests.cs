@@ -276,7 +276,7 @@ public class LayoutTests
 		Assert.Equal((!print, !north), (page.GetPrint(), page.GetShowNorth()));
 		Assert.True(Queued(page, QueueAction.UpdatePack));
 		Assert.True(Queued(page, QueueAction.Update));
-		page.UpdateTitleBlockInstanceDefinition();
+		PlugIn.ProcessUpdateQueue();
 		Assert.Equal(north ? new[] { "Stamp Preliminary" } : new[] { "Stamp Preliminary", "North Arrow" }, Nested(page.GetTitleBlockInstanceDefinition()));
 	}
 

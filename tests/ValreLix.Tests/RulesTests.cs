@@ -100,7 +100,7 @@ public class RulesTests
 		Assert.True(template.GetIsValidValreLixTemplate(out var message), message);
 		Assert.Contains(plugIn.DocumentSettings.GetDefaultTitleBlockInstanceDefinitionId(), template.GetTitleblockInstanceDefinitions(false).Select(d => d.Id));
 
-		// every key has text; only the strings the code formats take arguments: the layer count one, the other two two each
+		// every key has text; only the strings the code formats take arguments: the layer count takes one, the other two take two each
 		var keys = typeof(Strings).GetProperties(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).Where(p => p.PropertyType == typeof(string)).ToList();
 		Assert.Equal(533, keys.Count);
 		foreach (var key in keys)

@@ -10,15 +10,6 @@ namespace TELSAZO.Pack.Commands
 {
     public class CmdFixLayerPlotTransparency : Command
     {
-        static CmdFixLayerPlotTransparency _instance;
-        public CmdFixLayerPlotTransparency()
-        {
-            _instance = this;
-        }
-
-        ///<summary>The only instance of the CmdFixLayerPlotTransparency command.</summary>
-        public static CmdFixLayerPlotTransparency Instance => _instance;
-
         public override string EnglishName => "WTFixLayerPlotTransparency";
 
         protected override Result RunCommand(RhinoDoc doc, RunMode mode)
