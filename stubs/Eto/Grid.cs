@@ -18,11 +18,21 @@ namespace Eto.Forms
 
 	public class ProgressCell : SingleValueCell<float?> { }
 
-	// Nothing shows cells here, so no cell control is created.
+	// Nothing shows cells by itself; ShowRows does what a shown grid does with a custom cell: for each row it creates
+	// the cell's control, gives it the row's item as data context and configures it for that row.
 	public class CustomCell : Cell
 	{
 		protected virtual Control OnCreateCell(CellEventArgs args) => null;
 		protected virtual void OnConfigureCell(CellEventArgs args, Control control) { }
+
+		public IList<Control> ShowRows(Grid grid) => grid.RowItems().Select((item, row) =>
+		{
+			var args = new CellEventArgs(grid, this, row, grid.Columns.Select(c => c.DataCell).ToList().IndexOf(this), item);
+			var control = OnCreateCell(args);
+			control.DataContext = item;
+			OnConfigureCell(args, control);
+			return control;
+		}).ToList();
 	}
 
 	public class CellEventArgs : EventArgs

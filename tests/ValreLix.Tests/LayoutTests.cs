@@ -325,10 +325,7 @@ public class LayoutTests
 				Field<Button>(edit, "btnAddRevisionRow").PerformClick();
 			}
 			var register = Field<GridView>(edit, "grdDrawingRegister");
-			var cell = register.Columns[0].DataCell;
-			var delete = Field<Command>(cell, "cmd");
-			delete.CommandParameter = new CellEventArgs(register, cell, 0, 0, register.DataStore.Cast<object>().First());
-			delete.Execute();
+			((LinkButton)((CustomCell)register.Columns[0].DataCell).ShowRows(register)[0]).PerformClick();
 			Field<Button>(edit, "btnApply").PerformClick();
 		});
 		UserQueue.Enqueue(DialogResult.Yes);
@@ -340,6 +337,26 @@ public class LayoutTests
 		Assert.All(new[] { first, second }, p => Assert.Equal(new[] { "C" }, p.GetDrawingRevisionRegistry().Select(r => r.Revision)));
 		Assert.Equal("Harbour Pavilion", PlugIn.DocumentSettings.GetProjectName());
 		Assert.True(Queued(first, QueueAction.Update) && Queued(second, QueueAction.Update));
+	}
+
+	[Fact]
+	public void Edit_layouts_applies_the_first_listed_title_block_picked_for_varying_layouts()
+	{
+		var doc = Document();
+		var first = TestHost.AddLayout(doc, "A-101");
+		var second = TestHost.AddLayout(doc, "A-102");
+		var data = second.GetPageViewUserData();
+		data.SetTitleblockArchiveInstanceDefinitionId(new Guid(CoverTitleBlock));
+		second.SetPageViewUserData(data);
+		UserQueue.Enqueue((EtoLayoutEdit edit) =>
+		{
+			Field<DropDown>(edit, "ddTitleBlockTemplate").RaiseMouseDoubleClick();
+			Field<Button>(edit, "btnApply").PerformClick();
+		});
+
+		new EtoLayoutEdit(doc, new[] { first, second }).ShowModal();
+
+		Assert.Equal(first.GetTitleblockArchiveInstanceDefinition().Id, second.GetTitleblockArchiveInstanceDefinition().Id);
 	}
 
 	[Fact]

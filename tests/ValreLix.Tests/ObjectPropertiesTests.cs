@@ -123,6 +123,16 @@ public class ObjectPropertiesTests
 	}
 
 	[Fact]
+	public void Fractional_scale_typed_with_a_dot_is_read_the_same_in_a_comma_decimal_culture()
+	{
+		var culture = System.Globalization.CultureInfo.CurrentCulture;
+		System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+		try { Type(Ctl<TextBox>(Show(), "tbDetailScale"), "12.5"); }
+		finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
+		Assert.All(new[] { d1, d2 }, d => Assert.Equal(12.5, d.GetDetailScale(), 6));
+	}
+
+	[Fact]
 	public void Ignore_scale_is_stored_on_both_details()
 	{
 		Ctl<CheckBox>(Show(), "cbIgnoreScale").Checked = true;

@@ -259,7 +259,7 @@ namespace TELSAZO.Pack.UI
                 if (aggregate_properties_are_equal[DetailViewObjectFields.DetailScale] || override_detail_scale)
                 {
                     double scale;
-                    if (double.TryParse(tbDetailScale.Text, out scale))
+                    if (double.TryParse(tbDetailScale.Text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out scale))
                     {
                         double target = dv.GetDetailScale();
                         if (scale != target)

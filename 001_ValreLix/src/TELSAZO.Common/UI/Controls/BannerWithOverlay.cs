@@ -47,7 +47,7 @@ namespace TELSAZO.Common.UI.Controls
         }
 
         public BannerWithOverlay(Image banner, Image logo, string helpUrl, IEnumerable<string> messages = null)
-            : this(new BannerOptions { BannerImage = banner, LogoImage = logo, HelpUrl = helpUrl })
+            : this(new BannerOptions { BannerImage = banner, LogoImage = logo, HelpUrl = helpUrl, LogoSize = 54 })
         {
             foreach (var message in messages ?? [])
                 AddMessage(message);

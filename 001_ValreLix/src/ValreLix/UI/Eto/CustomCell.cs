@@ -32,10 +32,8 @@ namespace TELSAZO.Pack.UI
         protected override void OnConfigureCell(CellEventArgs args, Control control)
         {
             var deleteButton = (LinkButton)control;
-            //I had to set the CommandParameter of the delete button to the row that would be removed on button click.
-            //Otherwise it wouldn’t be passed to the command. 
-            //Maybe there’s another way to handle that. For now it works.
-            cmd.CommandParameter = args;
+            //The shared command is handed the row of this button when the button is clicked; otherwise it wouldn’t be passed to the command.
+            deleteButton.Command = new Command((sender, e) => { cmd.CommandParameter = args; cmd.Execute(); });
             
             base.OnConfigureCell(args, control);
         }

@@ -1214,7 +1214,7 @@ namespace TELSAZO.Pack.UI
         private void DdTitleBlockTemplate_SelectedIndexChanged(object sender, EventArgs e)
         {
             if (aggregate_properties_are_equal[RhinoPageViewObjectFields.TitleblockArchiveInstanceDefinitionId]) return;
-            if (ddTitleBlockTemplate.SelectedIndex == 0)
+            if ((ddTitleBlockTemplate.SelectedValue as InstanceDefinitionGeometry)?.Name == Strings.Varies.ToLower())
             {
                 override_sheet_template = false;
                 ddTitleBlockTemplate.BackgroundColor = SettingDefaults.COLOUR_DISABLED;
