@@ -505,7 +505,7 @@ namespace TELSAZO.Pack.UI
                                         {
                                             individual_pdf.Write(individual_pdf_output_file_name);
                                             exported_good++;
-                                            item.Progress = 100.0f;                    
+                                            item.Progress = 1.0f;                    
                                             gvPrintQueue.ReloadData(Enumerable.Range(0, _model.PrintQueueRows.Count));        // Update drawing list table to reflect the options
                                             RhinoApp.Wait();
                                             break;
@@ -542,7 +542,7 @@ namespace TELSAZO.Pack.UI
                                         }
                                         individual_pdf.Write(individual_pdf_output_file_name);
                                         exported_good++;
-                                        item.Progress = 100.0f;                    
+                                        item.Progress = 1.0f;                    
                                         gvPrintQueue.ReloadData(Enumerable.Range(0, _model.PrintQueueRows.Count));        // Update drawing list table to reflect the options
                                         RhinoApp.Wait();
 
@@ -564,12 +564,12 @@ namespace TELSAZO.Pack.UI
                         {
                             individual_pdf.Write(individual_pdf_output_file_name);
                             exported_good++;
-                            item.Progress = 100.0f;                    
+                            item.Progress = 1.0f;                    
                             gvPrintQueue.ReloadData(Enumerable.Range(0, _model.PrintQueueRows.Count));        // Update drawing list table to reflect the options
                             RhinoApp.Wait();
                         }
                     }
-                    catch (IOException ioex)
+                    catch (Exception ioex) when (ioex is IOException || ioex is UnauthorizedAccessException)
                     {
                         MessageBox.Show(this, $"{Language.Strings.Error}:{ioex.Message} \n\n{Language.Strings.TryClosePdfFile}", Strings.PdfExportError, MessageBoxType.Error);
                         exported_bad++;
@@ -636,7 +636,7 @@ namespace TELSAZO.Pack.UI
                         exported_good++;
                     }
                 }
-                catch (IOException ex)
+                catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
                 {
                     Log.Information(ex, "Error deserializing EULAAcceptanceMetadata");
                     exported_bad++;
@@ -647,7 +647,7 @@ namespace TELSAZO.Pack.UI
                 {
                     if(item.Progress > 0.0f)
                     {
-                        item.Progress = 100.0f;
+                        item.Progress = 1.0f;
                     }
                 }
                 gvPrintQueue.ReloadData(Enumerable.Range(0, _model.PrintQueueRows.Count));        // Update drawing list table to reflect the options

@@ -35,6 +35,10 @@ namespace TELSAZO.Pack.UI
             );
 
             layout.AddSeparateRow(
+                tbFrom
+            );
+
+            layout.AddSeparateRow(
                 taComment
             );
 
@@ -60,7 +64,7 @@ namespace TELSAZO.Pack.UI
         {
             Result = DialogResult.Ok;
 
-            Log.Error(exception, taComment.Text);
+            Log.Error(exception, "{Email}: {Comment}", tbFrom.Text, taComment.Text);
 
             Close();
         }

@@ -61,6 +61,7 @@ namespace TELSAZO.Pack.Views
                 Padding = new Padding(10)
             };
             layout.AddSeparateRow(new Control[] {new Label() {Text = Strings.SupportErrorBodyPrompt } });
+            layout.AddSeparateRow(new[] { tbFrom });
             layout.AddSeparateRow(new[] { taComment });
             layout.AddSeparateRow(new[] { btnCancel, null, btnSend });
             Content = layout;
@@ -79,7 +80,7 @@ namespace TELSAZO.Pack.Views
         private void BtnSend_Click(object? sender, EventArgs e)
         {
             Result = DialogResult.Ok;
-            Log.Error(exception, taComment.Text);
+            Log.Error(exception, "{Email}: {Comment}", tbFrom.Text, taComment.Text);
             Close();
 
         }

@@ -1228,7 +1228,7 @@ public class EtoTemplateManager : Dialog
     cbxTOCAnnotationStyle.DataStore = _doc!.DimStyles;
     cbxDefaultTitleBlock.DataStore = _doc!.InstanceDefinitions.FindTemplateObjectCategory(TemplateObjectCategory.TitleBlock);
     cbxDefaultLabel.DataStore = _doc!.InstanceDefinitions.FindTemplateObjectCategory(TemplateObjectCategory.Label);
-    lbInstanceDefinitions.DataStore = _doc!.InstanceDefinitions.FindTemplateObjectCategory((TemplateObjectCategory)eddTemplateObjectCategory.SelectedValue);
+    lbInstanceDefinitions.DataStore = _doc!.InstanceDefinitions.FindTemplateObjectCategory((TemplateObjectCategory)eddTemplateObjectCategoryFilter.SelectedValue);
 
     ddDefaultTitleblockLabelInstanceDefinition.DataStore = _doc!.InstanceDefinitions.FindTemplateObjectCategory(TemplateObjectCategory.Label);
     cbxTitleblockLayer.DataStore = _doc!.Layers;

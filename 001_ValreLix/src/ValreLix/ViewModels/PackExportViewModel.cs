@@ -41,6 +41,7 @@ namespace TELSAZO.Pack.ViewModels
             unique_names = unique_names.ToUniqueWithNumericSuffix();
             for (int i = 0; i < lay_outs.Count; i++)
                 lay_outs[i].UniqueFileName = unique_names[i];
+            OnPropertyChanged(nameof(PdfCombinedFileName));
         }
         
         public ObservableCollection<PrintQueueRow> PrintQueueRows => _pqr;

@@ -153,6 +153,8 @@ namespace TELSAZO.Pack.Utilities
                     break;
 
                 case DynamicLayout dynamicLayout:
+                    foreach (var child in dynamicLayout.Controls)
+                        ApplyThemeToControl(child);
                     break;
 
                 case StackLayout stackLayout:

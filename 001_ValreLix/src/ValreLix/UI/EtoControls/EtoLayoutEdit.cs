@@ -355,6 +355,8 @@ namespace TELSAZO.Pack.UI
                 nsNorthAngle,
                 cbxShowNorth
             );
+            dl.AddRow(lblAddressOverride, null);
+            dl.AddRow(tbxAddressOverride, null);
             return dl;
         }
 
