@@ -89,6 +89,11 @@ public class BelvovexUtilityTests
 		Assert.Equal(images.Index, table.Attributes[i].LayerIndex);
 		var material = doc.Materials[table.Attributes[i].MaterialIndex];
 		Assert.Equal(("acacia", png), (material.Name, material.BitmapTexture));
+
+		// a given height of 5 that does not fit the aspect: the image is drawn at the height its row was sized for
+		var tall = Table(doc, text, images, Rows(["HEADER", "Image|Left|Top|0|"], ["DATA", $"{png}|acacia|5|20"]));
+		var drawn = tall.Geometry.First(g => g is Surface).GetBoundingBox(true);
+		Assert.Equal((11, new Point3d(1, -10.5, 0)), (tall.Dimensions.TableHeight, drawn.Min));
 	}
 
 	[Fact]
@@ -276,7 +281,12 @@ public class BelvovexUtilityTests
 		doc.Objects.AddInstanceObject(index, Transform.Translation(new Vector3d(10, 0, 0)));
 		block.UserDictionary.Set("species", "Acacia");
 		block.UserDictionary.Set("height", 12.5);
-		block.CopyUserDictionaryToInstanceObjectsAttributes(true);
+		var committed = new List<string>();
+		EventHandler<RhinoModifyObjectAttributesEventArgs> modified = (_, e) => { if (e.Document == doc) committed.Add(e.NewAttributes.GetUserString("species")); };
+		RhinoDoc.ModifyObjectAttributes += modified;
+		try { block.CopyUserDictionaryToInstanceObjectsAttributes(true); }
+		finally { RhinoDoc.ModifyObjectAttributes -= modified; }
+		Assert.Equal(["Acacia", "Acacia"], committed); // the document took both instances' new strings
 		Assert.All(block.GetReferences(0), r => Assert.Equal(("Acacia", "12.5"), (r.Attributes.GetUserString("species"), r.Attributes.GetUserString("height"))));
 	}
 

@@ -82,14 +82,15 @@ namespace BELVOVEX.Utility
 
         public bool CheckUpdates()
         {
-            RefreshPublishedVersion();
+            Status = null;
+            bool refreshed = RefreshPublishedVersion();
 
             DownloadAvailable = false;
             var local = PlugInVersionInformation.CurrentPluginVersion(Assembly);
 
-            if (PublishedVersion == null)
+            if (!refreshed || PublishedVersion == null)
             {
-                Status = "Current version: v" + local.Version + ". Could not load published version at this time.";
+                Status = "Current version: v" + local.Version + ". Could not load published version at this time." + (Status == null ? "" : " " + Status);
                 return false;
             }
 

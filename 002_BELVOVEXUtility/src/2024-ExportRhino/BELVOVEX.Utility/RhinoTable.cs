@@ -357,7 +357,7 @@ namespace BELVOVEX.Utility
                         textEntity.DimensionScale = model_space_scale;
                         if (currentRowType == RowType.SECTION)
                         {
-                            textEntity.TextHeight = textEntity.TextHeight * 1.6;
+                            textEntity.TextHeight = textEntity.TextHeight * 1.2;
                         }
                         BoundingBox textEntityBoundingBox = textEntity.GetBoundingBox(plane);
 
@@ -383,7 +383,7 @@ namespace BELVOVEX.Utility
                         if (File.Exists(metadata.Path))
                         {
                             
-                            System.Drawing.Image image = System.Drawing.Image.FromFile(metadata.Path);
+                            using System.Drawing.Image image = System.Drawing.Image.FromFile(metadata.Path);
                             double cellWidth = metadata.Width * model_space_scale;
                             double aspectRatio = (double)image.Width / (double)image.Height;
                             double cellHeight = cellWidth / aspectRatio;
@@ -718,15 +718,15 @@ namespace BELVOVEX.Utility
 
                                 
 
-                                System.Drawing.Image image = System.Drawing.Image.FromFile(metadata.Path);
+                                using System.Drawing.Image image = System.Drawing.Image.FromFile(metadata.Path);
                                 double aspectRatio = (double)image.Width / (double)image.Height;
                                 double imageHeight = metadata.Width / aspectRatio;
 
-                                copyRenderPlane.OriginX  += cellPadding.Horizontal;
-                                copyRenderPlane.OriginY  -= cellPadding.Vertical;
+                                copyRenderPlane.OriginX  += cellPadding.Horizontal * model_space_scale;
+                                copyRenderPlane.OriginY  -= cellPadding.Vertical * model_space_scale;
 
                                 double imgWidth = (metadata.Width * model_space_scale);
-                                double imgHeight = (metadata.Height * model_space_scale);
+                                double imgHeight = (imageHeight * model_space_scale);
 
 
                                 NurbsSurface surface = NurbsSurface.CreateFromCorners(
@@ -770,8 +770,8 @@ namespace BELVOVEX.Utility
                                 
 
                                 result.Add(surface, oa);
-                                copyRenderPlane.OriginX -= cellPadding.Horizontal;
-                                copyRenderPlane.OriginY += cellPadding.Vertical;
+                                copyRenderPlane.OriginX -= cellPadding.Horizontal * model_space_scale;
+                                copyRenderPlane.OriginY += cellPadding.Vertical * model_space_scale;
                             }
 
                             break;

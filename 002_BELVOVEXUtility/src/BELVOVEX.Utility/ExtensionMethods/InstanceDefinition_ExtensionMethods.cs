@@ -44,6 +44,7 @@ namespace BELVOVEX.Utility.ExtensionMethods
                     else
                         instance.Attributes.SetUserString( key, idef.UserDictionary[key].ToString() ) ;
                 }                
+                instance.CommitChanges();
             }
         }
 	}
