@@ -299,6 +299,12 @@ public class LayoutTests
 		Assert.Empty(grid.DataStore);
 		RhinoDoc.ActiveDoc = doc;
 		Assert.Equal(new[] { "A-101", "A-102" }, grid.DataStore.Cast<TELSAZO.Pack.ViewModels.RhinoPageViewViewModel>().Select(r => r.PageName));
+
+		var own = new EtoMainPanel(doc.RuntimeSerialNumber); // a panel made for this document, as the host makes it
+		RhinoDoc.ActiveDoc = other;
+		RhinoDoc.ActiveDoc = doc; // back to the document it was made for
+		Assert.Same(doc, Field<RhinoDoc>(own, "doc"));
+		own.DetachEvents();
 	}
 
 	[Fact]

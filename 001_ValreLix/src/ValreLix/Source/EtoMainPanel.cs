@@ -269,6 +269,7 @@ public class EtoMainPanel : Panel, IPanel
         timer.Elapsed += (s, _) =>
           {
               timer.Stop();
+              timer.Dispose();
               this.AdjustLayout();
           };
         timer.Start();
@@ -428,6 +429,8 @@ public class EtoMainPanel : Panel, IPanel
                     }
                     catch
                     {
+                        TelsazoMessageBox.Show(this, new TelsazoMessageBoxOptions { BrandIcon = ResourceManager.appicon_eto },
+                        Language.Strings.CouldNotWriteTemplateFile, MessageBoxButtons.OK, MessageBoxType.Error, MessageBoxDefaultButton.OK);
                         return;
                     }
 
@@ -492,13 +495,15 @@ public class EtoMainPanel : Panel, IPanel
                     }
                     else
                     {
-                        System.IO.File.Copy(current_template_path, saveFileDialog.FileName);
+                        System.IO.File.Copy(current_template_path, saveFileDialog.FileName, true);
                     }
 
                     template_path = saveFileDialog.FileName;
                 }
                 catch
                 {
+                    TelsazoMessageBox.Show(this, new TelsazoMessageBoxOptions { BrandIcon = ResourceManager.appicon_eto },
+                    Language.Strings.CouldNotWriteTemplateFile, MessageBoxButtons.OK, MessageBoxType.Error, MessageBoxDefaultButton.OK);
                     return;
                 }
             }
@@ -645,19 +650,19 @@ public class EtoMainPanel : Panel, IPanel
 
             if (lastSeen == null)
             {
-                document_settings.SetTemplateLastSeenWriteTimeUtc(lastWrite);
+                Eto.Forms.Application.Instance.AsyncInvoke(() => document_settings.SetTemplateLastSeenWriteTimeUtc(lastWrite));
                 return;
             }
 
             if (lastWrite > lastSeen.Value)
             {
-                // Claim the change up front so a quick second save doesn't fire a second prompt.
-                document_settings.SetTemplateLastSeenWriteTimeUtc(lastWrite);
-
-                // Hop to the UI thread for the modal prompt — keep this monitor responsive,
-                // and never invoke Eto modals from a background thread.
+                // Hop to the UI thread for the settings write and the modal prompt — keep this monitor responsive,
+                // and never write the document settings or invoke Eto modals from a background thread.
                 Eto.Forms.Application.Instance.AsyncInvoke(() =>
                 {
+                    // Claim the change up front so a quick second save doesn't fire a second prompt.
+                    document_settings.SetTemplateLastSeenWriteTimeUtc(lastWrite);
+
                     // The user may have switched documents between tick and prompt.
                     if (!string.Equals(document_settings.GetTemplateFilePath(), template_path, StringComparison.OrdinalIgnoreCase))
                         return;
@@ -900,7 +905,7 @@ public class EtoMainPanel : Panel, IPanel
         if (newDoc == null)
             return;
 
-        if (newDoc.RuntimeSerialNumber == m_document_sn)
+        if (newDoc.RuntimeSerialNumber == doc?.RuntimeSerialNumber)
             return;
 
         if (Rhino.Runtime.HostUtils.RunningOnOSX)
