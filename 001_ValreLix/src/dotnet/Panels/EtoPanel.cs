@@ -105,6 +105,7 @@ namespace TELSAZO.Pack.Views
             timer.Elapsed += (s, _) =>
             {
                 timer.Stop(); // run once
+                timer.Dispose();
 
                 AdjustLayout();
             };
@@ -273,7 +274,7 @@ namespace TELSAZO.Pack.Views
                         // Check for cancellation
                         if (sfd.ShowDialog(this) != DialogResult.Ok)
                         {
-                            break; // [CANCELLED] abort save, don't clear anything
+                            return; // [CANCELLED] abort save, don't clear anything
                         }
 
                         // Save a copy of the current template
@@ -283,7 +284,8 @@ namespace TELSAZO.Pack.Views
                         }
                         catch
                         {
-                            break; // [FAILURE] abort if archive save fails
+                            RhinoApp.WriteLine(Strings.CouldNotWriteTemplateFile);
+                            return; // [FAILURE] abort if archive save fails
                         }
 
                         // Clear the existing attached template
@@ -300,7 +302,7 @@ namespace TELSAZO.Pack.Views
                     case DialogResult.Ok:
                     case DialogResult.Cancel:
                     default:
-                        break; // [CANCELLED] abort completely
+                        return; // [CANCELLED] abort completely
                 }
             }
 
@@ -353,7 +355,8 @@ namespace TELSAZO.Pack.Views
                     }
                     catch
                     {
-                        // [FAILURE] File could not be written
+                        RhinoApp.WriteLine(Strings.CouldNotWriteTemplateFile);
+                        return; // [FAILURE] File could not be written
                     }
                 }
                 else
@@ -361,12 +364,13 @@ namespace TELSAZO.Pack.Views
                     // If existing template file on disk hasn't been overwritten, we can just copy it
                     try
                     {
-                        File.Copy(templateFilePath!, sfd.FileName);
+                        File.Copy(templateFilePath!, sfd.FileName, true);
                         assignedFilePath = sfd.FileName;
                     }
                     catch
                     {
-                        // [FAILURE] File could not be created
+                        RhinoApp.WriteLine(Strings.CouldNotCopyTemplateFile);
+                        return; // [FAILURE] File could not be created
                     }
                 }
             }
@@ -385,16 +389,19 @@ namespace TELSAZO.Pack.Views
                 if (ValreLixPlugIn.Instance.TemplateIsAttached)
                 {
                     ValreLixPlugIn.Instance.DisassociateTemplate(); // clear existing attached template file
+                    documentSettings.SetTemplateFilePath(assignedFilePath); // detaching clears the path
                 }
 
                 if (ValreLixPlugIn.Instance.TemplateFileCache == null)
                 {
                     RhinoApp.WriteLine(Strings.CouldNotLoadTemplate);
                 }
+                else
+                {
+                    RhinoApp.WriteLine(Strings.SuccessLoadingTemplateCache);
 
-                RhinoApp.WriteLine(Strings.SuccessLoadingTemplateCache);
-
-                ValreLixPlugIn.Instance.EnqueueUnique(ValreLixPlugIn.Instance.Document, Data.ObjectQueueAction.QueueAction.UpdatePack); // rebuild rhino objects
+                    ValreLixPlugIn.Instance.EnqueueUnique(ValreLixPlugIn.Instance.Document, Data.ObjectQueueAction.QueueAction.UpdatePack); // rebuild rhino objects
+                }
             }
 
             UpdateUIState(doc);
@@ -640,7 +647,7 @@ namespace TELSAZO.Pack.Views
 
             // Rhino calls ActiveDocumentChanged repeatedly with the same document.
             // We only want to rebind if the document actually changed.
-            if (newDoc.RuntimeSerialNumber == m_document_sn)
+            if (newDoc.RuntimeSerialNumber == doc?.RuntimeSerialNumber)
                 return;
 
             if (Rhino.Runtime.HostUtils.RunningOnOSX)
