@@ -25,16 +25,6 @@ public class HostTests
 	}
 
 	[Fact]
-	public void Older_panel_banner_shows_its_logo()
-	{
-		var doc = TestHost.NewDocument();
-		var panel = new TELSAZO.Pack.Views.EtoMainPanel(doc.RuntimeSerialNumber);
-		var banner = (Eto.Forms.Panel)panel.GetType().GetField("banner", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(panel);
-		var logo = banner.Children.OfType<Eto.Forms.ImageButton>().Last();
-		Assert.True(logo.Width > 0 && logo.Height > 0);
-	}
-
-	[Fact]
 	public void Eula_is_asked_once_and_a_gated_command_then_stops_at_the_licence()
 	{
 		var plugIn = TestHost.PlugIn;

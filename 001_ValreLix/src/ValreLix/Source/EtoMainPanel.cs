@@ -650,19 +650,19 @@ public class EtoMainPanel : Panel, IPanel
 
             if (lastSeen == null)
             {
-                Eto.Forms.Application.Instance.AsyncInvoke(() => document_settings.SetTemplateLastSeenWriteTimeUtc(lastWrite));
+                document_settings.SetTemplateLastSeenWriteTimeUtc(lastWrite);
                 return;
             }
 
             if (lastWrite > lastSeen.Value)
             {
-                // Hop to the UI thread for the settings write and the modal prompt — keep this monitor responsive,
-                // and never write the document settings or invoke Eto modals from a background thread.
+                // Claim the change up front so a quick second save doesn't fire a second prompt.
+                document_settings.SetTemplateLastSeenWriteTimeUtc(lastWrite);
+
+                // Hop to the UI thread for the modal prompt — keep this monitor responsive,
+                // and never invoke Eto modals from a background thread.
                 Eto.Forms.Application.Instance.AsyncInvoke(() =>
                 {
-                    // Claim the change up front so a quick second save doesn't fire a second prompt.
-                    document_settings.SetTemplateLastSeenWriteTimeUtc(lastWrite);
-
                     // The user may have switched documents between tick and prompt.
                     if (!string.Equals(document_settings.GetTemplateFilePath(), template_path, StringComparison.OrdinalIgnoreCase))
                         return;
