@@ -183,6 +183,7 @@ public class TemplateTests
 		pickers[1].FilePath = imperial;
 		var language = ((Container)page.PageControl).Children.OfType<DropDown>().Single();
 		language.SelectedIndex = language.Items.IndexOf(language.Items.First(i => i.Key == "en"));
+		page.OnActivate(false); // the user switches to another page, then confirms
 		Assert.True(page.OnApply());
 		Assert.Equal((metric, imperial, "en"), (P.Settings.GetMetricTemplateFilePath(), P.Settings.GetImperialTemplateFilePath(), P.Settings.GetLanguageOverride()));
 
@@ -250,8 +251,10 @@ public class TemplateTests
 		ClickInDialog(S.Switch);
 		UserQueue.Enqueue(second);
 		control.Children.OfType<Button>().Single().PerformClick();
+		Assert.Contains(control.Children.OfType<Label>(), l => l.Text == second);
 		control.Children.OfType<TextBox>().Single().Text = "PRJ";
 		control.Children.OfType<EnumDropDown<TELSAZO.Pack.DrawingIdentificationMode>>().Single().SelectedValue = TELSAZO.Pack.DrawingIdentificationMode.AECStandard;
+		page.OnActivate(false); // the user switches to another page, then confirms
 		Assert.True(page.OnApply());
 
 		Assert.Equal(second, P.DocumentSettings.GetTemplateFilePath());
@@ -271,8 +274,14 @@ public class TemplateTests
 		button.PerformClick();
 		Assert.NotNull(P.TemplateFileCache.AllLinetypes.FindName("Edited"));
 
+		File.Delete(path); // Edit addresses the document's own template: its missing file is written again from the attached one
+		ClickInDialog(S.LinkEdit);
+		button.PerformClick();
+		Assert.NotNull(File3dm.Read(path)?.AllLinetypes.FindName("Edited"));
+
 		ClickInDialog(S.Clear);
 		button.PerformClick();
+		Assert.Contains(control.Children.OfType<Label>(), l => l.Text == S.ProjectTemplateNotSet);
 		Assert.Equal(path, P.DocumentSettings.GetTemplateFilePath());
 		page.OnApply();
 		Assert.Null(P.DocumentSettings.GetTemplateFilePath());
@@ -292,6 +301,13 @@ public class TemplateTests
 		Assert.True(Shown(S.DefaultTemplateCannotBeEdited) && Shown(S.CannotSaveTemplateToDefaultPath));
 		page.OnApply();
 		Assert.Equal(SettingDefaults.METRIC_TEMPLATE_FILE_PATH, P.Settings.GetTemplateFilePath());
+
+		var existing = Marked("doc-overwritten"); // an existing file, its overwrite confirmed in the save dialog
+		ClickInDialog(S.LinkEdit);
+		UserQueue.Enqueue(DialogResult.Ok);
+		UserQueue.Enqueue(existing);
+		control.Children.OfType<Button>().Single().PerformClick();
+		Assert.Null(File3dm.Read(existing).AllLinetypes.FindName("doc-overwritten"));
 	}
 
 	/// <summary>A document with the template at <paramref name="path"/> attached, and the panel's template link.</summary>

@@ -331,6 +331,7 @@ namespace TELSAZO.Pack.UI
 
             public bool OnActivate(bool active) 
             {
+                if (!active) return true;
                 var persistentSettings =  ValreLixPlugIn.Instance.Settings;
                 var doc = Rhino.RhinoDoc.ActiveDoc;
 

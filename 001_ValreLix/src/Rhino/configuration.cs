@@ -147,7 +147,7 @@ namespace TELSAZO.Pack.Views
           Padding = new Padding(0, 10, 0, 10),
         });
 
-        dlayout.BeginVertical(Padding = SEC_PADDING);
+        dlayout.BeginVertical(SEC_PADDING);
         dlayout.AddRow(new Control[]{
             lbTemplateFilePath
         });
@@ -204,7 +204,7 @@ namespace TELSAZO.Pack.Views
         {
           modified_template_file_path = null;
         }
-        else if (choice == TemplateFileDialogResult.Associate)
+        else if (choice == TemplateFileDialogResult.LinkExisting)
         {
           var dialog = new Eto.Forms.OpenFileDialog
           {
@@ -237,16 +237,16 @@ namespace TELSAZO.Pack.Views
               ValreLixPlugIn.Instance.TemplateFileCache.Write(dialog.FileName, ValreLixPlugIn.Instance.TemplateFileCache.ArchiveVersion);
               modified_template_file_path = dialog.FileName;
             }
-            catch { }
+            catch { MessageBox.Show(Strings.CouldNotWriteTemplateFile, MessageBoxType.Error); }
           }
           else
           {
             try
             {
-              File.Copy(original_miscellaneous_detail_template_file_path, dialog.FileName);
+              File.Copy(original_miscellaneous_detail_template_file_path, dialog.FileName, true);
               modified_template_file_path = dialog.FileName;
             }
-            catch { }
+            catch { MessageBox.Show(Strings.CouldNotCopyTemplateFile, MessageBoxType.Error); }
           }
         }
         else
@@ -257,6 +257,9 @@ namespace TELSAZO.Pack.Views
 
       public bool OnActivate(bool active)
       {
+        if (!active)
+          return true;
+
         RhinoDoc doc = RhinoDoc.ActiveDoc;
 
         var archive = ValreLixPlugIn.Instance.DocumentSettings;
@@ -279,6 +282,8 @@ namespace TELSAZO.Pack.Views
           modified_template_file_path = archive.GetTemplateFilePath();
 
           tbInstanceDefinitionNamePrefix.Text = archive.GetInstanceDefinitionNamePrefix();
+
+          UpdateUI();
         }
 
         return true;
@@ -306,14 +311,17 @@ namespace TELSAZO.Pack.Views
             {
               if (ValreLixPlugIn.Instance.TemplateIsAttached)
                 ValreLixPlugIn.Instance.DisassociateTemplate();
+              archive.SetTemplateFilePath(modified_template_file_path);
 
               if (ValreLixPlugIn.Instance.TemplateFileCache == null)
               {
                 RhinoApp.WriteLine(Strings.CouldNotLoadTemplate);
               }
-
-              RhinoApp.WriteLine(Strings.SuccessLoadingTemplateCache);
-              ValreLixPlugIn.Instance.EnqueueUnique(ValreLixPlugIn.Instance.Document, ObjectQueueAction.QueueAction.UpdatePack);
+              else
+              {
+                RhinoApp.WriteLine(Strings.SuccessLoadingTemplateCache);
+                ValreLixPlugIn.Instance.EnqueueUnique(ValreLixPlugIn.Instance.Document, ObjectQueueAction.QueueAction.UpdatePack);
+              }
             }
           }
         }

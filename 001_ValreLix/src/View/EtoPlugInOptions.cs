@@ -367,6 +367,8 @@ namespace TELSAZO.Pack.Views
             /// <returns></returns>
             public bool OnActivate(bool active)
             {
+                if (!active)
+                    return true;
                 // This function seems to refresh everytime the user opens the settings panel
                 // rather than persist values
                 PersistentSettings plugInSettings = ValreLixPlugIn.Instance.Settings;

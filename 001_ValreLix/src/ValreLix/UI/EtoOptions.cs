@@ -146,7 +146,7 @@ namespace TELSAZO.Pack.UI
 
         layout.Add(new EtoLabelSeparator { Text = Strings.TemplateManagerGeneralTab, Padding = new Padding(0, 10, 0, 10) });
 
-        layout.BeginVertical(padding: Padding = SEC_PADDING); // BEGIN SECTION - Template
+        layout.BeginVertical(padding: SEC_PADDING); // BEGIN SECTION - Template
         layout.AddRow(lbTemplateFilePath);
         layout.EndBeginVertical();
         layout.AddRow(btnChooseTemplateFile);
@@ -260,7 +260,7 @@ namespace TELSAZO.Pack.UI
 
             try
             {
-              File.Copy(default_path, save_file_dialog.FileName);
+              File.Copy(default_path, save_file_dialog.FileName, true);
               modified_template_file_path = save_file_dialog.FileName;
             }
             catch
@@ -283,7 +283,7 @@ namespace TELSAZO.Pack.UI
           // [C] We know if we have already edited the project's template file 
           //
           // Determine the path of the project template to open
-          default_path = pending_plugin_default_template_path ?? plugin_settings.GetTemplateFilePath();
+          default_path = pending_plugin_default_template_path ?? modified_template_file_path ?? plugin_settings.GetTemplateFilePath();
 
           // If the template doesn't exist, copy it from the old source
           if (!File.Exists(default_path))
@@ -351,11 +351,13 @@ namespace TELSAZO.Pack.UI
 
           UpdateUI();
         }
+        lbTemplateFilePath.Text = modified_template_file_path ?? Strings.ProjectTemplateNotSet;
       }
       #endregion
 
       public bool OnActivate(bool active)
       {
+        if (!active) return true;
         var doc_archive = ValreLixPlugIn.Instance.DocumentSettings;
         var Doc = RhinoDoc.ActiveDoc;
 
@@ -368,6 +370,7 @@ namespace TELSAZO.Pack.UI
 
         modified_template_file_path = doc_archive.GetTemplateFilePath();
         tbInstanceDefinitionNamePrefix.Text = doc_archive.GetInstanceDefinitionNamePrefix();
+        UpdateUI();
 
         return true;
       }
