@@ -182,6 +182,13 @@ public class LayoutTests
 
 		var text = Assert.Single(label.GetReferences(0)).Attributes;
 		Assert.Equal(("2", "Ground Floor", "1:1"), (text.GetUserString(ObjectStringKeys.DETAIL_LABEL_NUMBER), text.GetUserString(ObjectStringKeys.DETAIL_LABEL_NAME), text.GetUserString(ObjectStringKeys.DETAIL_LABEL_SCALE)));
+
+		// labels count on past 9 (and past Z where details are lettered)
+		for (var n = 3; n <= 11; n++)
+			Assert.Equal(n.ToString(), AddDetail(page, 20).GetDetailIdentifier());
+		var lettered = TestHost.AddLayout(doc, "A-102");
+		AddDetail(lettered, 20).SetDetailIdentifier("Z");
+		Assert.Equal(new[] { "AA", "AB" }, new[] { AddDetail(lettered, 200).GetDetailIdentifier(), AddDetail(lettered, 380).GetDetailIdentifier() });
 	}
 
 	[Fact]

@@ -451,6 +451,7 @@ namespace TELSAZO.Pack
 				catch
 				{
 					//evidently we failed to get the name as we are merging a background view of a different file in, so don't proceed
+					return;
 				}
 			}
 
@@ -804,7 +805,7 @@ namespace TELSAZO.Pack
 											if (existing_detail.Id != detail.Id)
 											{
 												var old_label = existing_detail.GetDetailIdentifier();
-												if (old_label.CompareTo(label) == 1)
+												if (old_label.Length > label.Length || old_label.Length == label.Length && old_label.CompareTo(label) == 1)
 													label = old_label;
 											}
 										}
@@ -951,7 +952,7 @@ namespace TELSAZO.Pack
 								if (document == null)
 								{
 									ui_refresh_required = true;
-									return;
+									break;
 								}
 
 								foreach (var page in document.Views.GetPageViews())

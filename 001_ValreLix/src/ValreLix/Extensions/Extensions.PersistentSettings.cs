@@ -100,9 +100,9 @@ namespace TELSAZO.Pack.Extensions
             return settings.GetBool(SettingKeys.PREVENT_TEMPLATE_INSTANCE_DEFINITION_PURGE_KEY, SettingDefaults.PREVENT_TEMPLATE_INSTANCE_DEFINITION_PURGE);
         }
 
-        public static void SetPreventTemplateInstanceDefinitionPurge(this PersistentSettings settings, string value)
+        public static void SetPreventTemplateInstanceDefinitionPurge(this PersistentSettings settings, bool value)
         {
-            settings.SetString(SettingKeys.PREVENT_TEMPLATE_INSTANCE_DEFINITION_PURGE_KEY, value);
+            settings.SetBool(SettingKeys.PREVENT_TEMPLATE_INSTANCE_DEFINITION_PURGE_KEY, value);
         }
 
         public static KeyValuePair<string, string>[] GetDrawingCategories(this PersistentSettings settings)
@@ -400,9 +400,9 @@ namespace TELSAZO.Pack.Extensions
             }
         }
 
-        internal static string[] GetSheetCategories(this PersistentSettings settings)
+        internal static KeyValuePair<string, string>[] GetSheetCategories(this PersistentSettings settings)
         {
-            return settings.GetStringList(SettingKeys.SHEET_CATEGORY_KEY);
+            return settings.GetStringDictionary(SettingKeys.SHEET_CATEGORY_KEY, SettingDefaults.DRAWING_CATEGORIES);
         }
 
         internal static ObservableCollection<KVP> GetSheetCategoriesObservable(this PersistentSettings settings)

@@ -197,8 +197,9 @@ namespace TELSAZO.Pack.Resources
         {
             string resourceStream = "TELSAZO.Pack.Resources." + resource_name;
             using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceStream))
+            using (System.Drawing.Image image = System.Drawing.Image.FromStream(stream))
             {
-              return System.Drawing.Image.FromStream(stream);
+              return new System.Drawing.Bitmap(image);
             }
         }
 

@@ -105,13 +105,15 @@ namespace TELSAZO.Pack.Data
             {
                 foreach (Issue i in Issues)
                 {
-                    issueTable.Columns.Add(i.Date.ToShortDateString());
+                    if (!issueTable.Columns.Contains(i.Date.ToShortDateString()))
+                        issueTable.Columns.Add(i.Date.ToShortDateString());
                 }
             }
 
             foreach (Issue i in Issues)
             {
-                issueTable.Columns.Add(i.Date.ToShortDateString());
+                if (!issueTable.Columns.Contains(i.Date.ToShortDateString()))
+                    issueTable.Columns.Add(i.Date.ToShortDateString());
             }
             return issueTable;
         }
