@@ -6,7 +6,7 @@ namespace TELSAZO.Pack.Extensions
     {
         public static String ToTimestampString(this DateTime datetime)
         {
-            return datetime.ToString("dd/MM/yyyy HH:mm:ss tt");
+            return datetime.ToString("dd/MM/yyyy HH:mm:ss");
         }
     }
 }

@@ -126,6 +126,7 @@ namespace TELSAZO.Pack.Extensions
       }
       while (!string.IsNullOrEmpty(s2));
       layer_paths.Reverse();
+      bool redraw_enabled = table.Document.Views.RedrawEnabled;
       table.Document.Views.RedrawEnabled = false;
       Layer parentLayer = null;
       Layer layer = null;
@@ -173,7 +174,7 @@ namespace TELSAZO.Pack.Extensions
         parentLayer = layer;
       }
 
-      table.Document.Views.RedrawEnabled = true;
+      table.Document.Views.RedrawEnabled = redraw_enabled;
 
       return layer;
     }

@@ -946,7 +946,7 @@ namespace BELVOVEX.Utility
                     doc.InstanceDefinitions.ModifyGeometry(instanceDefinition.Index, table_geometry.Geometry, table_geometry.Attributes);
                     doc.InstanceDefinitions[instanceDefinition.Index].UserDictionary.Set(
                         TABLE_TIMESTAMP_KEY,
-                        timestamp.ToString("dd/MM/yyyy HH:mm:ss tt")
+                        timestamp.ToString("dd/MM/yyyy HH:mm:ss")
                     );
                     doc.InstanceDefinitions[instanceDefinition.Index].UserDictionary.Set(
                         TABLE_TITLE_KEY,
@@ -977,7 +977,7 @@ namespace BELVOVEX.Utility
                     );
                     // Area for time stamp later on if required.
                     doc.InstanceDefinitions[instanceDefinitionIndex].UserDictionary.Set(
-                        TABLE_TIMESTAMP_KEY, timestamp.ToString("dd/MM/yyyy HH:mm:ss tt")
+                        TABLE_TIMESTAMP_KEY, timestamp.ToString("dd/MM/yyyy HH:mm:ss")
                     );
                     doc.InstanceDefinitions[instanceDefinitionIndex].UserDictionary.Set(
                         TABLE_TITLE_KEY, table_name
