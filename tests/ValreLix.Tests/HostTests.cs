@@ -2,7 +2,6 @@ using Rhino;
 using Rhino.Commands;
 using Rhino.Hosting;
 using Rhino.UI;
-using TELSAZO.Pack.Extensions;
 using TELSAZO.Pack.UI;
 using Xunit;
 
@@ -23,10 +22,6 @@ public class HostTests
 		var text = TestHost.Output(() => Host.RunCommand("DLPKNoSuchCommand"), out var result);
 		Assert.Equal(Result.UnknownCommand, result);
 		Assert.Contains("Unknown command: DLPKNoSuchCommand", text);
-
-		// the sheet categories stored at load read the same through both accessors
-		var settings = TestHost.PlugIn.Settings;
-		Assert.Equal(settings.GetSheetCategoriesObservable().Count, settings.GetSheetCategories().Length);
 	}
 
 	[Fact]

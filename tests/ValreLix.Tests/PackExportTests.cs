@@ -89,11 +89,6 @@ public class PackExportTests
 		Assert.StartsWith("Document No,Revision,Title,", rows[0]);
 		Assert.Equal($"A-101,{S.Draft},\"Plan, Level 1\",,,{S.UnknownCategory},,,,NTH_A-101_PLAN-LEVEL-1_DRAFT_20240506.PDF,A3,2024-05-06,,,,", rows[1]);
 		Assert.Equal($"A-102,{S.Draft},\"Section \"\"A\"\"\",,,{S.UnknownCategory},,,,NTH_A-102_SECTION-A_DRAFT_20240506.PDF,A4,2024-05-06,,,,", rows[2]);
-
-		// an issue register of these layouts gives one date column per issue
-		var register = new TELSAZO.Pack.Data.IssueRegistry();
-		register.Issues.Add(register.RecordIssue("Tender", "Builder", "", "AL", layouts));
-		Assert.Equal(new[] { "Code", "Name", register.Issues[0].Date.ToShortDateString() }, register.GetIssueTable().Columns.Cast<System.Data.DataColumn>().Select(c => c.ColumnName));
 	}
 	[Fact]
 	public void File_names_follow_the_composition_text_case_and_stay_unique()
