@@ -161,6 +161,30 @@ public class LayoutTests
 	}
 
 	[Fact]
+	public void Panel_duplicate_repoints_title_block_and_label_while_a_detail_of_the_copy_is_active()
+	{
+		var doc = Document();
+		var page = TestHost.AddLayout(doc, "A-101");
+		AddDetail(page, 20).InsertLabelInstance();
+		var panel = Panel(doc);
+		Field<GridView>(panel, "grdLayout").SelectRow(0);
+
+		Click(panel, "BtnDuplicate_Click");
+		var copy = doc.Views.GetPageViews().Last();
+		var copied_detail = copy.GetDetailViews().Single();
+		// the user works inside the copied detail
+		typeof(RhinoPageView).GetField("_activeDetail", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(copy, copied_detail.Id);
+		PlugIn.EnqueueUnique(copy, QueueAction.Add);
+		PlugIn.ProcessUpdateQueue();
+
+		var instances = Instances(copy).Select(i => i.InstanceDefinition).ToArray();
+		Assert.Contains(copy.GetTitleBlockInstanceDefinition(), instances);
+		Assert.DoesNotContain(page.GetTitleBlockInstanceDefinition(), instances);
+		Assert.Contains(copied_detail.GetLabelInstanceDefinition(), instances);
+		Assert.Equal(copy.MainViewport.Id.ToString(), copy.MainViewport.GetUserString(ObjectStringKeys.ASSOCIATED_LAYOUT_ID));
+	}
+
+	[Fact]
 	public void Detail_gets_a_label_block_and_the_detail_layer_and_a_rename_updates_its_label()
 	{
 		var doc = Document();
@@ -182,6 +206,27 @@ public class LayoutTests
 
 		var text = Assert.Single(label.GetReferences(0)).Attributes;
 		Assert.Equal(("2", "Ground Floor", "1:1"), (text.GetUserString(ObjectStringKeys.DETAIL_LABEL_NUMBER), text.GetUserString(ObjectStringKeys.DETAIL_LABEL_NAME), text.GetUserString(ObjectStringKeys.DETAIL_LABEL_SCALE)));
+	}
+
+	[Fact]
+	public void Label_style_away_from_the_origin_keeps_its_nested_block_and_extends_its_rule_to_its_own_contents()
+	{
+		var doc = Document();
+		var detail = AddDetail(TestHost.AddLayout(doc, "A-101"), 20);
+		var blocks = PlugIn.TemplateFileCache.AllInstanceDefinitions;
+		blocks.Add("Label Mark", "", Point3d.Origin, new[] { new LineCurve(new Point3d(100, 100, 0), new Point3d(100, 110, 0)) }, null);
+		var rule = new ObjectAttributes();
+		rule.UserDictionary.SetDynamicGeometryType(DynamicGeometryType.ExtendToBoundingBox);
+		blocks.Add("Label Far", "", Point3d.Origin, new GeometryBase[] { new InstanceReferenceGeometry(blocks.FindName("Label Mark").Id, Transform.Identity),
+			new LineCurve(new Point3d(120, 105, 0), new Point3d(110, 105, 0)) }, new[] { new ObjectAttributes(), rule });
+		detail.SetLabelArchiveInstanceDefinitionId(blocks.FindName("Label Far").Id);
+		PlugIn.EnqueueUnique(detail, QueueAction.Update);
+		PlugIn.ProcessUpdateQueue();
+
+		var label = detail.GetLabelInstanceDefinition();
+		Assert.Equal(new[] { "Label Mark" }, Nested(label));
+		var rule_box = label.GetObjects().Select(o => o.Geometry).OfType<Curve>().Single().GetBoundingBox(true);
+		Assert.Equal((100.0, 120.0), (rule_box.Min.X, rule_box.Max.X));
 	}
 
 	[Fact]
@@ -278,6 +323,22 @@ public class LayoutTests
 		Assert.True(Queued(page, QueueAction.Update));
 		PlugIn.ProcessUpdateQueue();
 		Assert.Equal(north ? new[] { "Stamp Preliminary" } : new[] { "Stamp Preliminary", "North Arrow" }, Nested(page.GetTitleBlockInstanceDefinition()));
+	}
+
+	[Fact]
+	public void North_arrow_turns_by_each_layouts_own_north_angle_on_every_refresh()
+	{
+		var doc = Document();
+		var turned = TestHost.AddLayout(doc, "A-101");
+		var upright = TestHost.AddLayout(doc, "A-102");
+		var data = turned.GetPageViewUserData();
+		data.SetNorthAngle(90);
+		turned.SetPageViewUserData(data);
+		foreach (var page in new[] { turned, turned, upright }) { PlugIn.EnqueueUnique(page, QueueAction.Update); PlugIn.ProcessUpdateQueue(); }
+
+		Transform North(RhinoPageView page) => page.GetTitleBlockInstanceDefinition().GetObjects().OfType<InstanceObject>().Single(o => o.InstanceDefinition.Name == "North Arrow").InstanceXform;
+		Assert.Equal((0.0, 1.0), (Math.Round(North(turned).M00, 9), Math.Round(North(turned).M01, 9)));
+		Assert.Equal((1.0, 0.0), (Math.Round(North(upright).M00, 9), Math.Round(North(upright).M01, 9)));
 	}
 
 	[Fact]

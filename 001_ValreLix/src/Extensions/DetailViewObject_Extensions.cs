@@ -371,6 +371,6 @@ internal static class DetailViewObject_Extensions
 
     internal static bool HasLabelInstance(this DetailViewObject dvo)
     {
-        return dvo.GetLabelInstances().Length > 0;
+        return dvo.Document.InstanceDefinitions.FindByAssociatedDetailViewObject(dvo.Id)?.GetReferences(0).Length > 0;
     }
 }

@@ -41,11 +41,7 @@ namespace TELSAZO.Pack.Extensions
                             if (is_null_or_empty_to_space == true && string.IsNullOrEmpty(value))
                                 value = " ";
 
-                            if (dict_value.GetType() == typeof(string))
-                                robj.Attributes.SetUserString(seekey, value);
-
-                            if (dict_value.GetType() == typeof(string))
-                                robj.Attributes.SetUserString(seekey, value);
+                            robj.Attributes.SetUserString(seekey, value);
                         }
                     }
                 }

@@ -899,7 +899,7 @@ namespace TELSAZO.Pack
 								}
 
 								//remember this page so that duplicates of it can be traced back
-								view.MainViewport.SetUserString(ObjectStringKeys.ASSOCIATED_LAYOUT_ID, view.ActiveViewportID.ToString());
+								view.MainViewport.SetUserString(ObjectStringKeys.ASSOCIATED_LAYOUT_ID, view.MainViewport.Id.ToString());
 								EnqueueUnique(view, QueueAction.Update);
 
 								if (view.Document.Views.ActiveView != previous_active_view)

@@ -60,7 +60,7 @@ namespace TELSAZO.Pack.Extensions
             var rhinoObject = idef.GetObjects();
             var geometry = new List<GeometryBase>();
             var attributes = new List<ObjectAttributes>();
-            BoundingBox contentBB = default;
+            BoundingBox contentBB = BoundingBox.Empty;
             foreach (var child in rhinoObject)
             {
                 // Union the scope of the visible project's contents into the running bounding box.
@@ -381,7 +381,7 @@ namespace TELSAZO.Pack.Extensions
                 {
                     if (!key.StartsWith(prefix, StringComparison.OrdinalIgnoreCase))
                         continue;
-                    if (ro.UserDictionary.ContainsKey(key))
+                    if (ro.Attributes.GetUserString(key) != null)
                     {
                         if (replace)
                             ro.Attributes.SetUserString(key, idef.UserDictionary[key].ToString());

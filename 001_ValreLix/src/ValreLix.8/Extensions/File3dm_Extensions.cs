@@ -119,7 +119,7 @@ namespace TELSAZO.Pack.Extensions
             {
                 File3dmObject m = archive_instance_objects[i];
 
-                var new_geometry = m.Geometry;
+                var new_geometry = m.Geometry.Duplicate();
                 var new_attributes = m.Attributes.Duplicate();
 
                 try
@@ -395,7 +395,11 @@ namespace TELSAZO.Pack.Extensions
                             temp.UserDictionary.AddContentsFrom(instanceDef.UserDictionary);
                             temp.SetSourceTemplateInstanceDefinitionId(instanceDef.Id);
                             temp.SetTemplateObjectCategory(instanceDef.UserDictionary.GetTemplateObjectCategory());
+                            doc_instance_definition = temp;
                         }
+                        if (doc_instance_definition == null) break;
+                        geometry.Add(new InstanceReferenceGeometry(doc_instance_definition.Id, instanceRef.Xform));
+                        attributes.Add(new_attributes);
                         break;
                     case ObjectType.Annotation:
                         var style_id = ((AnnotationBase)new_geometry).DimensionStyleId;

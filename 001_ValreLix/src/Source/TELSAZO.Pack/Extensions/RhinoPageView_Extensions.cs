@@ -341,7 +341,7 @@ namespace TELSAZO.Pack.Extensions
             if (rpv.PaperName == null)
                 return string.Empty;
 
-            return !rpv.PaperName.Contains("(") ? rpv.PaperName : rpv.PaperName.Substring(0, rpv.PaperName.IndexOf('(') - 1);
+            return !rpv.PaperName.Contains("(") ? rpv.PaperName : rpv.PaperName.Substring(0, rpv.PaperName.IndexOf('(')).TrimEnd();
         }
 
         /// <summary>Fetches computed drawing ID for rpv.</summary>
@@ -379,7 +379,7 @@ namespace TELSAZO.Pack.Extensions
             ObjectEnumeratorSettings oes = new ObjectEnumeratorSettings();
             oes.ReferenceObjects = false;
             oes.ObjectTypeFilter = Rhino.DocObjects.ObjectType.InstanceReference;
-            oes.ViewportFilter = rpv.ActiveViewport;
+            oes.ViewportFilter = rpv.MainViewport;
             oes.DeletedObjects = false;
 
             foreach (InstanceObject io in object_table.FindByFilter(oes))
@@ -388,7 +388,7 @@ namespace TELSAZO.Pack.Extensions
 
                 Guid guid = io.InstanceDefinition.GetAssociatedRhinoPageViewId();
 
-                if (guid != Guid.Empty && guid != rpv.ActiveViewportID)
+                if (guid != Guid.Empty && guid != rpv.MainViewport.Id)
                     result.Add(io);
             }
 
@@ -405,7 +405,7 @@ namespace TELSAZO.Pack.Extensions
             ObjectEnumeratorSettings oes = new ObjectEnumeratorSettings();
             oes.ReferenceObjects = false;
             oes.ObjectTypeFilter = Rhino.DocObjects.ObjectType.InstanceReference;
-            oes.ViewportFilter = rpv.ActiveViewport;
+            oes.ViewportFilter = rpv.MainViewport;
             oes.DeletedObjects = false;
 
             foreach (InstanceObject io in object_table.FindByFilter(oes))
@@ -480,7 +480,7 @@ namespace TELSAZO.Pack.Extensions
                 new List<GeometryBase> { new Circle(new Point3d(0, 0, 0), 2.0d).ToNurbsCurve() });
 
             instance_def = doc.InstanceDefinitions[rhinoId];
-            instance_def.SetAssociatedRhinoPageViewId(rpv.ActiveViewportID);
+            instance_def.SetAssociatedRhinoPageViewId(rpv.MainViewport.Id);
             instance_def.SetTemplateObjectCategory(TemplateObjectCategory.TitleBlock);
             page_view_dict.AddContentsFrom(instance_def.UserDictionary);
             page_view_dict.SetAssociatedInstanceDefinitionId(instance_def.Id);
