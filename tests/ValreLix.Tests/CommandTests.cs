@@ -229,10 +229,14 @@ public class CommandTests
 		ComplianceViolationCode[] before = null, after = null;
 		ComplianceViolationCode[] Listed(EtoAuditWizard wizard) =>
 			wizard.Children.OfType<GridView>().Single().DataStore.Cast<StandardsComplianceRecord>().Select(v => v.ComplianceViolationCode).ToArray();
+		var committed = new List<int>();
+		EventHandler<Rhino.DocObjects.Tables.LayerTableEventArgs> modified = (_, e) => { if (e.EventType == Rhino.DocObjects.Tables.LayerTableEventType.Modified) committed.Add(e.LayerIndex); };
 		UserQueue.Enqueue((EtoAuditWizard wizard) =>
 		{
 			before = Listed(wizard);
+			RhinoDoc.LayerTableEvent += modified;
 			fix = Logic("WTFixLayerPlotTransparency", doc, out result);
+			RhinoDoc.LayerTableEvent -= modified;
 			// Auto Fix reaches the command, whose licence check refuses, then the wizard audits the document again
 			autoFix = TestHost.Output(() => wizard.Children.OfType<Button>().Single(b => b.Text == "Auto Fix").PerformClick());
 			after = Listed(wizard);
@@ -244,6 +248,8 @@ public class CommandTests
 		Assert.Contains(string.Format(Strings.FixedLayerPlotTransparency, 2), fix);
 		Assert.Equal(new[] { System.Drawing.Color.FromArgb(200, 10, 20), System.Drawing.Color.FromArgb(0, 0, 255), System.Drawing.Color.FromArgb(0, 128, 0) },
 			new[] { walls, doors, notes }.Select(i => doc.Layers[i].PlotColor));
+		// the changed layers are handed back to the layer table, as Rhino needs for them to reach the document
+		Assert.Equal(new[] { walls, doors }, committed);
 		Assert.Contains(ComplianceViolationCode.LayerPlotTransparency, before);
 		Assert.Contains(Strings.LicenseNotValid, autoFix);
 		Assert.DoesNotContain(ComplianceViolationCode.LayerPlotTransparency, after);

@@ -143,6 +143,8 @@ namespace Rhino.DocObjects
       var kids = Owner?.Items.Where(l => !l.IsDeleted && l.ParentLayerId == Id && Id != Guid.Empty).ToArray();
       return kids is { Length: > 0 } ? kids : null;
     }
+    /// <summary>Hands the changes to the document's layer table, which raises its Modified event (the table holds this very layer).</summary>
+    public bool CommitChanges() => Table is Tables.LayerTable table && !IsDeleted && table.Modified(Index);
     public static string GetLeafName(string fullPath) { if (fullPath == null) return null; int i = fullPath.LastIndexOf("::", StringComparison.Ordinal); return i < 0 ? fullPath : fullPath[(i + 2)..]; }
     public static string GetParentName(string fullPath) { if (fullPath == null) return null; int i = fullPath.LastIndexOf("::", StringComparison.Ordinal); return i < 0 ? string.Empty : fullPath[..i]; }
   }

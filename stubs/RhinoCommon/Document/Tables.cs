@@ -60,7 +60,7 @@ namespace Rhino.DocObjects.Tables
     }
   }
 
-  public enum LayerTableEventType { Added = 0, Deleted = 1, Undeleted = 2 }
+  public enum LayerTableEventType { Added = 0, Deleted = 1, Undeleted = 2, Modified = 3 }
 
   public class LayerTableEventArgs : EventArgs
   {
@@ -112,6 +112,7 @@ namespace Rhino.DocObjects.Tables
     }
     public bool Delete(Layer layer, bool quiet) => layer != null && Delete(layer.Index, quiet);
     public override bool Delete(Layer item) => Delete(item, true);
+    internal bool Modified(int layerIndex) { Raise(LayerTableEventType.Modified, layerIndex); return true; }
     public bool Undelete(int layerIndex)
     {
       var l = this[layerIndex];

@@ -45,6 +45,7 @@ namespace TELSAZO.Pack.Commands
                     continue;
 
                 layer.PlotColor = Color.FromArgb(255, layer.PlotColor);
+                layer.CommitChanges();
                 count++;
             }
 

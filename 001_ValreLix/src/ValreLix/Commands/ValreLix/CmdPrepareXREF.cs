@@ -63,6 +63,7 @@ namespace TELSAZO.Pack.Commands
                     // Flatten the hierarchy by changing the layer names to level names & remove the parent layer.
                     layer.Name = layer.FullPath.Replace("::", ">").ToUpper();
                     layer.ParentLayerId = Guid.Empty;
+                    layer.CommitChanges();
                 }
                 else
                 {
@@ -327,6 +328,7 @@ namespace TELSAZO.Pack.Commands
                     if (layer.Name.Any(char.IsLower))
                     {
                         layer.Name = layer.Name.ToUpper();
+                        layer.CommitChanges();
                     }
                 }
             }
@@ -348,6 +350,7 @@ namespace TELSAZO.Pack.Commands
                     if (!layer.FullPath.StartsWith(xref_layers_prefix) && !layer.Name.StartsWith(xref_layers_prefix))
                     {
                         layer.Name = xref_layers_prefix + "_" + layer.Name;
+                        layer.CommitChanges();
                     }
                 }
                 foreach (Rhino.DocObjects.InstanceDefinition def in doc.InstanceDefinitions)
@@ -451,6 +454,7 @@ namespace TELSAZO.Pack.Commands
                         continue;
 
                     layer.PlotColor = xref_layers_print_colour;
+                    layer.CommitChanges();
                 }
             }
 
@@ -463,6 +467,7 @@ namespace TELSAZO.Pack.Commands
                         continue;
 
                     layer.PlotWeight = 0.18;
+                    layer.CommitChanges();
                 }
             }
 
