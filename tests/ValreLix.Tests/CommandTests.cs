@@ -192,6 +192,7 @@ public class CommandTests
 		var site = doc.InstanceDefinitions.Add("Site", "", Point3d.Origin, new LineCurve(new Point3d(0, 0, 0), new Point3d(1, 0, 0)), null);
 		doc.Objects.AddInstanceObject(site, Transform.Translation(new Vector3d(5, 0, 0)), On(xref));
 		doc.Objects.AddLine(new Line(new Point3d(0, 0, 0), new Point3d(0, 0, 5)), On(walls));
+		doc.Objects.AddPolyline(new[] { new Point3d(1, 0, 0), new Point3d(double.NaN, 1, 0), new Point3d(6, 5, 0) }, On(walls)); // a bad object after the one that is not flat
 		StandardsComplianceResult shown = null;
 		IEnumerable<object> rows = null;
 		UserQueue.Enqueue((EtoAuditWizard wizard) =>
@@ -208,6 +209,7 @@ public class CommandTests
 			ComplianceViolationCode.ReferenceNotOnIdentity, ComplianceViolationCode.InvalidLayerName },
 			rows.Cast<StandardsComplianceRecord>().Select(v => v.ComplianceViolationCode));
 		Assert.Contains("Walls not in standard name format", shown.Violations.Last().Message);
+		Assert.Contains("The file contains 2 bad objects!", shown.Violations.First().Message);
 		Assert.Equal(new[] { ComplianceViolationCode.GeometryNotFlat, ComplianceViolationCode.InvalidLayerName }, shown.Warnings.Select(w => w.ComplianceViolationCode));
 	}
 
@@ -320,6 +322,7 @@ public class CommandTests
 	public void Prepare_xref_converts_a_consultant_drawing()
 	{
 		var doc = ConsultantDrawing();
+		doc.Objects.OfType<TextObject>().Single().Select(true); // left selected by the user: not a duplicate, so it stays
 		Host.EnqueueInput("LayerPrefix", "XR", "FlattenLayers=Yes", "UpperCaseLayers=Yes", "ExplodeBlocks=Yes", "ForceBlockLayer=Yes", "Purge=Yes",
 			"ObjectsByLayer=Yes", "DeleteLayouts=Yes", "AnnotationStyle=ES_CONSULTANT", "WYSIWYG=Yes", "DeleteDuplicates=Yes",
 			"LayerPrintColour", "0,0,255", "OverridePrintColour=Yes", "OverridePrintWidth=Yes", "");

@@ -19,7 +19,8 @@
 //   Saving (RhinoDoc.Save/WriteFile) calls each loaded plug-in's ShouldCallWriteDocument/WriteDocument, opening (RhinoDoc.Open/Create
 //       from a template) its ReadDocument: the data travel in the file's plug-in data table, keyed by plug-in id.
 //   void Shutdown()                     closes the panels, calls each plug-in's OnShutdown and forgets plug-ins and commands.
-// Built-in commands: SelDup (selects objects whose geometry repeats an earlier object's) and Delete (deletes the selection).
+// Built-in commands: SelNone (clears the selection), SelDup (selects objects whose geometry repeats an earlier object's) and Delete
+//   (deletes the selection).
 using System.Reflection;
 using System.Text.RegularExpressions;
 using Rhino.Commands;
@@ -34,6 +35,7 @@ namespace Rhino.Hosting
 		static readonly Dictionary<string, Command> commands = new(StringComparer.OrdinalIgnoreCase);
 		static readonly Dictionary<string, Func<RhinoDoc, Result>> builtIns = new(StringComparer.OrdinalIgnoreCase)
 		{
+			["SelNone"] = doc => { foreach (var o in doc.Objects) o.Select(false); return Result.Success; },
 			["SelDup"] = SelectDuplicates,
 			["Delete"] = DeleteSelected,
 		};

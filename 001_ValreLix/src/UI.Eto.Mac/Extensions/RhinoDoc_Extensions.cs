@@ -449,9 +449,10 @@ namespace TELSAZO.Pack.Extensions
             List<string> required_layers = new List<string>();
             List<string> actual_layers = new List<string>();
 
-            Regex standard_layer_check_regex_match = new Regex(@"(?<prefix>(L_(SVC|CTX|IMG|RWL|IRR|WAL|BLD|ARC|CIV|SVY|SRV|PSP|EXT|EDG|FNC|ENT|ANO|SRF|GFX|FIX|SYM|NON|DTM|EQU|VEG|DTL|XRF|OFF|BDY|REF|3DM|LTO){1})|(ARC_|CIV_|SVC_|SVY_|BDY_|CTX_|TRA_)$?)(?<name>([a-zA-Z 0-9-\&\+ ])*)(?<suffix>_HATCH|_LW|_BLOCK|_IMAGE|_MESH)?", RegexOptions.ExplicitCapture);
+            Regex standard_layer_check_regex_match = new Regex(@"^(?<prefix>(L_(SVC|CTX|IMG|RWL|IRR|WAL|BLD|ARC|CIV|SVY|SRV|PSP|EXT|EDG|FNC|ENT|ANO|SRF|GFX|FIX|SYM|NON|DTM|EQU|VEG|DTL|XRF|OFF|BDY|REF|3DM|LTO){1})|(ARC_|CIV_|SVC_|SVY_|BDY_|CTX_|TRA_)$?)(?<name>([a-zA-Z 0-9-\&\+ ])*)(?<suffix>_HATCH|_LW|_BLOCK|_IMAGE|_MESH)?$", RegexOptions.ExplicitCapture);
 
             int bad_objects = 0;
+            bool not_flat = false;
             foreach (var obj in doc.Objects)
             {
                 if (!obj.Geometry.IsValid)
@@ -459,10 +460,10 @@ namespace TELSAZO.Pack.Extensions
                     bad_objects++;
                 }
                 BoundingBox bbox = obj.Geometry.GetBoundingBox(true);
-                if (bbox.Min.Z != bbox.Max.Z)
+                if (!not_flat && bbox.Min.Z != bbox.Max.Z)
                 {
                     result.AddWarning(ComplianceViolationCode.GeometryNotFlat, $"The Drawing is not flat. You will need to fix this manually.");
-                    break;
+                    not_flat = true;
                 }
             }
 

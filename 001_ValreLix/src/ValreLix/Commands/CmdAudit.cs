@@ -54,8 +54,6 @@ namespace TELSAZO.Pack.Commands
             }
             catch (Exception ex)
             {
-                EtoSupport support = new EtoSupport(doc, ex);
-                support.ShowModal(Rhino.UI.RhinoEtoApp.MainWindow);
                 EtoSupport.Show(doc, ex);
 
                 return Rhino.Commands.Result.Failure;

@@ -57,6 +57,7 @@ namespace TELSAZO.Pack.Commands
             }
             catch (Exception ex)
             {
+                doc.Views.RedrawEnabled = true;
                 EtoSupport.Show(doc, ex);
                 return Rhino.Commands.Result.Failure;
             }

@@ -79,6 +79,7 @@ namespace TELSAZO.Pack.Commands
                 return CommandLogic(doc, mode);
             } catch (Exception e)
             {
+                doc.Views.RedrawEnabled = true;
                 EtoSupport.Show(doc, e);
                 return Result.Failure;
             }
@@ -89,10 +90,10 @@ namespace TELSAZO.Pack.Commands
             //! ANNOTATION STYLES
             string[] xref_annotation_style_options = new string[]
             {
-                xref_annotation_style,
+                "ES_CONSULTANT",
                 Strings.None
             };
-            int xref_annotation_style_option_current_list_option_index = 0;
+            int xref_annotation_style_option_current_list_option_index = xref_annotation_style == Strings.None ? 1 : 0;
 
             // Settings Selection
             while (true)
@@ -383,7 +384,7 @@ namespace TELSAZO.Pack.Commands
 
             if (xref_objects_delete_duplicates)
             {
-                RhinoApp.RunScript("_SelDup _Delete", false);
+                RhinoApp.RunScript("_SelNone _SelDup _Delete", false);
             }
 
             if (xref_purge)
@@ -426,6 +427,7 @@ namespace TELSAZO.Pack.Commands
                         usedLinetypeIndices.Add(curve.Attributes.LinetypeIndex);
                     }
                 }
+                foreach (Rhino.DocObjects.Layer layer in doc.Layers) { usedLinetypeIndices.Add(layer.LinetypeIndex); }
 
                 foreach (Rhino.DocObjects.Linetype instanceDefinition in doc.Linetypes)
                 {
