@@ -192,6 +192,7 @@ public class CommandTests
 		var site = doc.InstanceDefinitions.Add("Site", "", Point3d.Origin, new LineCurve(new Point3d(0, 0, 0), new Point3d(1, 0, 0)), null);
 		doc.Objects.AddInstanceObject(site, Transform.Translation(new Vector3d(5, 0, 0)), On(xref));
 		doc.Objects.AddLine(new Line(new Point3d(0, 0, 0), new Point3d(0, 0, 5)), On(walls));
+		doc.Objects.AddPolyline(new[] { new Point3d(1, 0, 0), new Point3d(double.NaN, 1, 0), new Point3d(6, 5, 0) }, On(walls)); // a bad object after the one that is not flat
 		StandardsComplianceResult shown = null;
 		IEnumerable<object> rows = null;
 		UserQueue.Enqueue((EtoAuditWizard wizard) =>
@@ -208,6 +209,7 @@ public class CommandTests
 			ComplianceViolationCode.ReferenceNotOnIdentity, ComplianceViolationCode.InvalidLayerName },
 			rows.Cast<StandardsComplianceRecord>().Select(v => v.ComplianceViolationCode));
 		Assert.Contains("Walls not in standard name format", shown.Violations.Last().Message);
+		Assert.Contains("The file contains 2 bad objects!", shown.Violations.First().Message);
 		Assert.Equal(new[] { ComplianceViolationCode.GeometryNotFlat, ComplianceViolationCode.InvalidLayerName }, shown.Warnings.Select(w => w.ComplianceViolationCode));
 	}
 
@@ -229,10 +231,14 @@ public class CommandTests
 		ComplianceViolationCode[] before = null, after = null;
 		ComplianceViolationCode[] Listed(EtoAuditWizard wizard) =>
 			wizard.Children.OfType<GridView>().Single().DataStore.Cast<StandardsComplianceRecord>().Select(v => v.ComplianceViolationCode).ToArray();
+		var committed = new List<int>();
+		EventHandler<Rhino.DocObjects.Tables.LayerTableEventArgs> modified = (_, e) => { if (e.EventType == Rhino.DocObjects.Tables.LayerTableEventType.Modified) committed.Add(e.LayerIndex); };
 		UserQueue.Enqueue((EtoAuditWizard wizard) =>
 		{
 			before = Listed(wizard);
+			RhinoDoc.LayerTableEvent += modified;
 			fix = Logic("WTFixLayerPlotTransparency", doc, out result);
+			RhinoDoc.LayerTableEvent -= modified;
 			// Auto Fix reaches the command, whose licence check refuses, then the wizard audits the document again
 			autoFix = TestHost.Output(() => wizard.Children.OfType<Button>().Single(b => b.Text == "Auto Fix").PerformClick());
 			after = Listed(wizard);
@@ -244,6 +250,8 @@ public class CommandTests
 		Assert.Contains(string.Format(Strings.FixedLayerPlotTransparency, 2), fix);
 		Assert.Equal(new[] { System.Drawing.Color.FromArgb(200, 10, 20), System.Drawing.Color.FromArgb(0, 0, 255), System.Drawing.Color.FromArgb(0, 128, 0) },
 			new[] { walls, doors, notes }.Select(i => doc.Layers[i].PlotColor));
+		// the changed layers are handed back to the layer table, as Rhino needs for them to reach the document
+		Assert.Equal(new[] { walls, doors }, committed);
 		Assert.Contains(ComplianceViolationCode.LayerPlotTransparency, before);
 		Assert.Contains(Strings.LicenseNotValid, autoFix);
 		Assert.DoesNotContain(ComplianceViolationCode.LayerPlotTransparency, after);
@@ -314,6 +322,7 @@ public class CommandTests
 	public void Prepare_xref_converts_a_consultant_drawing()
 	{
 		var doc = ConsultantDrawing();
+		doc.Objects.OfType<TextObject>().Single().Select(true); // left selected by the user: not a duplicate, so it stays
 		Host.EnqueueInput("LayerPrefix", "XR", "FlattenLayers=Yes", "UpperCaseLayers=Yes", "ExplodeBlocks=Yes", "ForceBlockLayer=Yes", "Purge=Yes",
 			"ObjectsByLayer=Yes", "DeleteLayouts=Yes", "AnnotationStyle=ES_CONSULTANT", "WYSIWYG=Yes", "DeleteDuplicates=Yes",
 			"LayerPrintColour", "0,0,255", "OverridePrintColour=Yes", "OverridePrintWidth=Yes", "");

@@ -63,6 +63,7 @@ namespace TELSAZO.Pack.Commands
                     // Flatten the hierarchy by changing the layer names to level names & remove the parent layer.
                     layer.Name = layer.FullPath.Replace("::", ">").ToUpper();
                     layer.ParentLayerId = Guid.Empty;
+                    layer.CommitChanges();
                 }
                 else
                 {
@@ -78,6 +79,7 @@ namespace TELSAZO.Pack.Commands
                 return CommandLogic(doc, mode);
             } catch (Exception e)
             {
+                doc.Views.RedrawEnabled = true;
                 EtoSupport.Show(doc, e);
                 return Result.Failure;
             }
@@ -88,10 +90,10 @@ namespace TELSAZO.Pack.Commands
             //! ANNOTATION STYLES
             string[] xref_annotation_style_options = new string[]
             {
-                xref_annotation_style,
+                "ES_CONSULTANT",
                 Strings.None
             };
-            int xref_annotation_style_option_current_list_option_index = 0;
+            int xref_annotation_style_option_current_list_option_index = xref_annotation_style == Strings.None ? 1 : 0;
 
             // Settings Selection
             while (true)
@@ -327,6 +329,7 @@ namespace TELSAZO.Pack.Commands
                     if (layer.Name.Any(char.IsLower))
                     {
                         layer.Name = layer.Name.ToUpper();
+                        layer.CommitChanges();
                     }
                 }
             }
@@ -348,6 +351,7 @@ namespace TELSAZO.Pack.Commands
                     if (!layer.FullPath.StartsWith(xref_layers_prefix) && !layer.Name.StartsWith(xref_layers_prefix))
                     {
                         layer.Name = xref_layers_prefix + "_" + layer.Name;
+                        layer.CommitChanges();
                     }
                 }
                 foreach (Rhino.DocObjects.InstanceDefinition def in doc.InstanceDefinitions)
@@ -380,7 +384,7 @@ namespace TELSAZO.Pack.Commands
 
             if (xref_objects_delete_duplicates)
             {
-                RhinoApp.RunScript("_SelDup _Delete", false);
+                RhinoApp.RunScript("_SelNone _SelDup _Delete", false);
             }
 
             if (xref_purge)
@@ -423,6 +427,7 @@ namespace TELSAZO.Pack.Commands
                         usedLinetypeIndices.Add(curve.Attributes.LinetypeIndex);
                     }
                 }
+                foreach (Rhino.DocObjects.Layer layer in doc.Layers) { usedLinetypeIndices.Add(layer.LinetypeIndex); }
 
                 foreach (Rhino.DocObjects.Linetype instanceDefinition in doc.Linetypes)
                 {
@@ -451,6 +456,7 @@ namespace TELSAZO.Pack.Commands
                         continue;
 
                     layer.PlotColor = xref_layers_print_colour;
+                    layer.CommitChanges();
                 }
             }
 
@@ -463,6 +469,7 @@ namespace TELSAZO.Pack.Commands
                         continue;
 
                     layer.PlotWeight = 0.18;
+                    layer.CommitChanges();
                 }
             }
 
