@@ -424,7 +424,7 @@ namespace BELVOVEX.Utility
         /// Calculates and returns the maximum dimensions a table can be
         /// </summary>
         /// <param name="doc"></param>
-        /// <param name="tabe_rows"></param>
+        /// <param name="table_rows"></param>
         /// <param name="plane"></param>
         /// <param name="style"></param>
         /// <param name="wrapped"></param>
@@ -432,12 +432,12 @@ namespace BELVOVEX.Utility
         /// <param name="rotationRadians"></param>
         /// <param name="cell_padding"></param>
         /// <returns></returns>
-        private static TableDimensions CalculateMaximumTableDimensions(RhinoDoc doc, List<List<String>> tabe_rows, Plane plane, DimensionStyle style, bool wrapped, double rectWidth, double rotationRadians, CellPadding cell_padding, double min_table_width)
+        private static TableDimensions CalculateMaximumTableDimensions(RhinoDoc doc, List<List<String>> table_rows, Plane plane, DimensionStyle style, bool wrapped, double rectWidth, double rotationRadians, CellPadding cell_padding, double min_table_width)
         {
-            return CalculateMaximumTableDimensions(doc, tabe_rows, plane, style, wrapped, rectWidth, rotationRadians, cell_padding, min_table_width, style.DimensionScale);
+            return CalculateMaximumTableDimensions(doc, table_rows, plane, style, wrapped, rectWidth, rotationRadians, cell_padding, min_table_width, style.DimensionScale);
         }
 
-        private static TableDimensions CalculateMaximumTableDimensions(RhinoDoc doc, List<List<String>> tabe_rows, Plane plane, DimensionStyle style, bool wrapped, double rectWidth, double rotationRadians, CellPadding cell_padding, double min_table_width, double model_space_scale)
+        private static TableDimensions CalculateMaximumTableDimensions(RhinoDoc doc, List<List<String>> table_rows, Plane plane, DimensionStyle style, bool wrapped, double rectWidth, double rotationRadians, CellPadding cell_padding, double min_table_width, double model_space_scale)
         {
             List<double> cellHeights = new List<double>();
             List< double > rowWidths = new List<double>();
@@ -445,12 +445,12 @@ namespace BELVOVEX.Utility
             List<double> cellWidthMax = new List<double>();
             List < ColumnHeaderProperties > columnProperties = new List<ColumnHeaderProperties>();
             // Extract header
-            foreach(string header in tabe_rows[0])
+            foreach(string header in table_rows[0])
             {
                 columnProperties.Add(ColumnHeaderProperties.Parse(header));
             }
             // Get Row widths
-            foreach (List<string> row in tabe_rows)
+            foreach (List<string> row in table_rows)
             {
                 // skip header as this can dominate the table's width.
                 RowType rowType = (RowType)Enum.Parse(typeof(RowType), row[0]);

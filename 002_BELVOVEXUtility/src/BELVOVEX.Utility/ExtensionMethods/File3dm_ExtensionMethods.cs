@@ -36,14 +36,14 @@ namespace BELVOVEX.Utility.ExtensionMethods
 
                 if (DocumentStyle == null)
                 {
-                    doc.DimStyles.Add((DimensionStyle)source, false);
+                    doc.DimStyles.Add(source, false);
                 }
                 else 
                 {
                     // overwrite rather than add.
                     if (overwrite)
                     {
-                        doc.DimStyles.Modify((DimensionStyle)source, DocumentStyle.Index, true);
+                        doc.DimStyles.Modify(source, DocumentStyle.Index, true);
                     }
                     else 
                     {
