@@ -57,7 +57,7 @@ public class RulesTests
 	{
 		var date = new DateTime(2024, 5, 1);
 		DrawingRevisionRow Row(string rev, string drawn) => new() { Revision = rev, Date = date, Drawn = drawn, Checked = "CK", Approved = "AP", Comment = "Issue" };
-		var merged = DrawingRevisionRow.CalculateEquitySet(new[] { new[] { Row("B", "JS"), Row("A", "JS") }, new[] { Row("B", "MK") } }).ToList();
+		var merged = DrawingRevisionRow.CalculateEqualitySet(new[] { new[] { Row("B", "JS"), Row("A", "JS") }, new[] { Row("B", "MK") } }).ToList();
 
 		Assert.Equal(2, merged.Count);
 		Assert.Equal(("B", SettingDefaults.VARIES, (DateTime?)date, false), (merged[0].InferredRevision, merged[0].InferredDrawn, merged[0].InferredDate, merged[0].RowsAreEqual));
@@ -66,7 +66,7 @@ public class RulesTests
 		Assert.True(merged[0].DrawnAreEqual);
 
 		// a row all layouts share is deleted from each layout's list by value
-		var shared = DrawingRevisionRow.CalculateEquitySet(new[] { new[] { Row("C", "JS") }, new[] { Row("C", "JS") } }).Single();
+		var shared = DrawingRevisionRow.CalculateEqualitySet(new[] { new[] { Row("C", "JS") }, new[] { Row("C", "JS") } }).Single();
 		Assert.True(shared.RowsAreEqual);
 		var list = new List<DrawingRevisionRow> { Row("C", "JS") };
 		Assert.True(list.Remove(shared));

@@ -68,7 +68,7 @@ namespace TELSAZO.Pack.Data
             set { Comment = value; CommentAreEqual = true; }
         }
 
-        public void ResetPropertyEquity()
+        public void ResetPropertyEquality()
         {
             RowsAreEqual = RevisionAreEqual = DateAreEqual = DrawnAreEqual = CheckedAreEqual = ApprovedAreEqual = CommentAreEqual = true;
         }
@@ -77,7 +77,7 @@ namespace TELSAZO.Pack.Data
         /// Merges the registers of several layouts row by row: row i of the result holds the values
         /// all layouts share at row i and flags each field that differs (or is missing somewhere).
         /// </summary>
-        public static IEnumerable<DrawingRevisionRow> CalculateEquitySet(DrawingRevisionRow[][] registries)
+        public static IEnumerable<DrawingRevisionRow> CalculateEqualitySet(DrawingRevisionRow[][] registries)
         {
             int count = registries.Length == 0 ? 0 : registries.Max(r => r.Length);
 

@@ -36,7 +36,7 @@ internal class SettingDefaults
 
 	internal static string VARIES => $"({TELSAZO.Pack.Language.Strings.Varies.ToLower().Trim()})";
 
-	internal static bool LOCK_DETAIL_VIEWS_ON_OPEN_KEY => true;
+	internal static bool LOCK_DETAIL_VIEWS_ON_OPEN => true;
 
 	internal static UnitScheme UNIT_SCHEME => UnitScheme.Metric;
 
@@ -127,7 +127,7 @@ internal class SettingDefaults
 
 	internal static Guid DEFAULT_NORTH_ARROW_INSTANCE_DEFINITION_ID => Guid.Empty;
 
-	internal static Guid DEFAULT_STAMP_INSTANCE_DEFINITION_ID_KEY => Guid.Empty;
+	internal static Guid DEFAULT_STAMP_INSTANCE_DEFINITION_ID => Guid.Empty;
 
 	internal static string TITLE_BLOCK_LAYER_NAME => TELSAZO.Pack.Language.Strings.TitleBlock;
 
@@ -139,11 +139,11 @@ internal class SettingDefaults
 
 	internal static string DETAIL_LAYER_NAME => TELSAZO.Pack.Language.Strings.DetailLayerName;
 
-	internal static string TEMPLATE_TOC_TEXT_LAYER_NAME_KEY => TELSAZO.Pack.Language.Strings.TOCTextLayerName;
+	internal static string TOC_TEXT_LAYER_NAME => TELSAZO.Pack.Language.Strings.TOCTextLayerName;
 
-	internal static string TEMPLATE_TOC_BORDER_LAYER_NAME_KEY => TELSAZO.Pack.Language.Strings.TOCBorderLayerName;
+	internal static string TOC_BORDER_LAYER_NAME => TELSAZO.Pack.Language.Strings.TOCBorderLayerName;
 
-	internal static string TEMPLATE_TOC_UNDERLINE_LAYER_NAME_KEY => TELSAZO.Pack.Language.Strings.TOCUnderlineLayerName;
+	internal static string TOC_UNDERLINE_LAYER_NAME => TELSAZO.Pack.Language.Strings.TOCUnderlineLayerName;
 
 	internal static bool PREVENT_TEMPLATE_INSTANCE_DEFINITION_PURGE => true;
 

@@ -219,7 +219,7 @@ namespace TELSAZO.Pack.Extensions
         {
             dict.Set(Data.SettingKeys.DETAIL_TYPES_KEY, JsonConvert.SerializeObject(value));
         }
-        public static void SetDetailType(this ArchivableDictionary dict, IEnumerable<Data.StringWrapper> value)
+        public static void SetDetailTypes(this ArchivableDictionary dict, IEnumerable<Data.StringWrapper> value)
         {
             var list = new List<string>();
             foreach(var item in value)
@@ -952,7 +952,7 @@ namespace TELSAZO.Pack.Extensions
         }
         public static Guid GetDefaultStampInstanceDefinitionId(this ArchivableDictionary dict)
         {
-            return dict.GetGuid(Data.SettingKeys.DEFAULT_STAMP_INSTANCE_DEFINITION_ID_KEY, Data.SettingDefaults.DEFAULT_STAMP_INSTANCE_DEFINITION_ID_KEY);
+            return dict.GetGuid(Data.SettingKeys.DEFAULT_STAMP_INSTANCE_DEFINITION_ID_KEY, Data.SettingDefaults.DEFAULT_STAMP_INSTANCE_DEFINITION_ID);
         }
         public static void SetDefaultStampInstanceDefinitionId(this ArchivableDictionary dict, Guid value)
         {

@@ -21,7 +21,7 @@ namespace TELSAZO.Pack.Extensions
     /// <summary>
     /// The values contained in these dictionaries become assigned to any references of the instance definition.
     /// </summary>
-    public static class InstanceDefinitionGeometryExtension
+    public static class InstanceDefinition_Extensions
     {
         // Set an InstanceDefinition's UnitSystem through reflection. The property is looked up once at static init
         // and the cached setter is called (or skipped silently if missing or not writable).

@@ -2,7 +2,7 @@ using System;
 
 namespace TELSAZO.Pack.Extensions
 {
-    public static class Double
+    public static class Double_Extensions
     {
         public static double Round(this double value, int roundTo)
         {

@@ -3,7 +3,7 @@ using System;
 
 namespace TELSAZO.Pack.Extensions;
 
-public static class EtoTextBox
+public static class EtoTextBox_Extensions
 {
     public static void ForceUppercase(this TextBox box)
     {

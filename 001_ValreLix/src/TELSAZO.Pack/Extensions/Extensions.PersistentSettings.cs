@@ -12,7 +12,7 @@ namespace TELSAZO.Pack.Extensions
     {
         public static bool GetLockDetailViewsOnOpen(this PersistentSettings settings)
         {
-            return settings.GetBool(SettingKeys.LOCK_DETAIL_VIEWS_ON_OPEN_KEY, SettingDefaults.LOCK_DETAIL_VIEWS_ON_OPEN_KEY);
+            return settings.GetBool(SettingKeys.LOCK_DETAIL_VIEWS_ON_OPEN_KEY, SettingDefaults.LOCK_DETAIL_VIEWS_ON_OPEN);
         }
 
         public static void SetLockDetailViewsOnOpen(this PersistentSettings settings, bool value)
@@ -127,7 +127,7 @@ namespace TELSAZO.Pack.Extensions
             settings.SetDrawingCategories(list.ToArray());
         }
 
-        public static ObservableCollection<KVP> GetObservableDocumentCategories(this PersistentSettings settings)
+        public static ObservableCollection<KVP> GetObservableDrawingCategories(this PersistentSettings settings)
         {
             var observablelist = new ObservableCollection<KVP>();
 

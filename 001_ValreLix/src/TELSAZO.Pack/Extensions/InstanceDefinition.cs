@@ -154,7 +154,7 @@ namespace TELSAZO.Pack.Extensions
           renderResult.Attributes[i].DisplayOrder = 1;
       }
 
-      string newSignature = TELSAZO.Pack.Extensions.InstanceDefinitionGeometryExtension.ComputeGeometrySignature(renderResult.Geometry, renderResult.Attributes);
+      string newSignature = TELSAZO.Pack.Extensions.InstanceDefinition_Extensions.ComputeGeometrySignature(renderResult.Geometry, renderResult.Attributes);
       if (idef.UserDictionary.TryGetString(ObjectStringKeys.GENERATED_GEOMETRY_SIGNATURE, out string currentSignature) &&
           currentSignature == newSignature)
       {

@@ -27,7 +27,7 @@ namespace TELSAZO.Pack.Extensions
             double ratio)
         {
             return ($"{definitionNamePrefix}_{scalebarStyle}_{modelUnits}_1:{ratio}_W{targetPaperWidth}_S{targetStops}_F{textHeightPaper}_H{barHeightPaper}")
-                .ApplyAplhaPrefix(
+                .ApplyAlphaPrefix(
                     ValreLixPlugIn.Instance.DocumentSettings.GetInstanceDefinitionNamePrefix(),
                     '_'
                 );

@@ -38,7 +38,7 @@ namespace TELSAZO.Pack.Extensions
                 string name = archiveDefinition.Name;
 
                 // Apply the prefix if we need to.
-                name = name.ApplyAplhaPrefix(documentSettings.GetInstanceDefinitionNamePrefix(), '_');
+                name = name.ApplyAlphaPrefix(documentSettings.GetInstanceDefinitionNamePrefix(), '_');
 
                 if (table.Find(name) != null)
                     name = table.GetUnusedInstanceDefinitionName(name);

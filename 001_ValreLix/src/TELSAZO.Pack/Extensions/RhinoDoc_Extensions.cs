@@ -63,7 +63,7 @@ namespace TELSAZO.Pack.Extensions
         public struct KeyplanData : IEquatable<KeyplanData>
         {
             public Guid RhinoPageViewId;
-            public Guid DataViewObjectId;
+            public Guid DetailViewObjectId;
             public String Tag;
             public Polyline Polyline;
 
@@ -80,13 +80,13 @@ namespace TELSAZO.Pack.Extensions
             public bool Equals(KeyplanData other)
             {
                 return RhinoPageViewId.Equals(other.RhinoPageViewId) &&
-                       DataViewObjectId.Equals(other.DataViewObjectId) &&
+                       DetailViewObjectId.Equals(other.DetailViewObjectId) &&
                        EqualityComparer<Polyline>.Default.Equals(Polyline, other.Polyline);
             }
 
             public override int GetHashCode()
             {
-                return HashCode.Combine(RhinoPageViewId, DataViewObjectId, Tag, Polyline);
+                return HashCode.Combine(RhinoPageViewId, DetailViewObjectId, Tag, Polyline);
             }
 
             public static bool operator ==(KeyplanData left, KeyplanData right)
@@ -200,7 +200,7 @@ namespace TELSAZO.Pack.Extensions
                         keyplan_data.Add(new KeyplanData()
                         {
                             RhinoPageViewId = item.MainViewport.Id,
-                            DataViewObjectId = dv_obj.Id,
+                            DetailViewObjectId = dv_obj.Id,
                             Tag = item.GetTag(),
                             Polyline = dv_obj.GenerateModelSpaceOutlinePolyline(),
                         });

@@ -25,7 +25,7 @@ namespace TELSAZO.Pack.Extensions
             {
                 bool found = false;
 
-                string seekey = key.ApplyAplhaPrefix(prefix, separator);
+                string seekey = key.ApplyAlphaPrefix(prefix, separator);
 
                 // Find the key in user strings
                 foreach (string ukey in robj.Attributes.GetUserStrings())

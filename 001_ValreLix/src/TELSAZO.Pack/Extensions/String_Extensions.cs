@@ -12,7 +12,7 @@ namespace TELSAZO.Pack.Extensions
         }
 
         /// <summary>Puts prefix and separator in front of the value, unless the prefix is empty or already there.</summary>
-        public static string ApplyAplhaPrefix(this string value, string prefix, char separator)
+        public static string ApplyAlphaPrefix(this string value, string prefix, char separator)
         {
             if (string.IsNullOrEmpty(prefix) || value.StartsWith(prefix + separator))
                 return value;
@@ -23,7 +23,7 @@ namespace TELSAZO.Pack.Extensions
         /// <summary>Applies the document's block name prefix.</summary>
         public static string ApplyDefaultPrefix(this string value)
         {
-            return value.ApplyAplhaPrefix(ValreLixPlugIn.Instance.DocumentSettings.GetInstanceDefinitionNamePrefix(), '_');
+            return value.ApplyAlphaPrefix(ValreLixPlugIn.Instance.DocumentSettings.GetInstanceDefinitionNamePrefix(), '_');
         }
 
         /// <summary>

@@ -992,7 +992,7 @@ namespace TELSAZO.Pack.UI
                     if (mod_row.DrawnAreEqual) ref_row.Drawn = mod_row.Drawn;
                     if (mod_row.RevisionAreEqual) ref_row.Revision = mod_row.Revision;
 
-                    ref_row.ResetPropertyEquity();
+                    ref_row.ResetPropertyEquality();
                 }
 
                 page_data.SetDrawingRevisionRegistry(registry.ToArray());
@@ -1143,7 +1143,7 @@ namespace TELSAZO.Pack.UI
                 registries[i] = kv_pair_array[i].Value.ToArray();
             }
 
-            grdDrawingRegister.DataStore = new List<DrawingRevisionRow>(DrawingRevisionRow.CalculateEquitySet(registries));
+            grdDrawingRegister.DataStore = new List<DrawingRevisionRow>(DrawingRevisionRow.CalculateEqualitySet(registries));
         }
 
         static void Click(object sender, EventArgs btnArgs)
@@ -1180,13 +1180,13 @@ namespace TELSAZO.Pack.UI
 
                 foreach (DrawingRevisionRow row in kv.Value)
                 {
-                    row.ResetPropertyEquity();
+                    row.ResetPropertyEquality();
                 }
 
                 registries[i] = kv.Value.ToArray();
             }
 
-            (a.Grid as GridView).DataStore = new List<DrawingRevisionRow>(DrawingRevisionRow.CalculateEquitySet(registries));
+            (a.Grid as GridView).DataStore = new List<DrawingRevisionRow>(DrawingRevisionRow.CalculateEqualitySet(registries));
         }
 
         private void TbxRevisionOverride_MouseDoubleClick(object sender, MouseEventArgs e)
@@ -1358,7 +1358,7 @@ namespace TELSAZO.Pack.UI
                 registries[i] = layouts[i].GetDrawingRevisionRegistry().ToArray();
             }
 
-            List<DrawingRevisionRow> display_registry_entries = new List<DrawingRevisionRow>(DrawingRevisionRow.CalculateEquitySet(registries));
+            List<DrawingRevisionRow> display_registry_entries = new List<DrawingRevisionRow>(DrawingRevisionRow.CalculateEqualitySet(registries));
             grdDrawingRegister.DataStore = display_registry_entries;
             grdDrawingRegister.BackgroundColor = SettingDefaults.COLOUR_ACTIVE;
             grdDrawingRegister.Enabled = true;

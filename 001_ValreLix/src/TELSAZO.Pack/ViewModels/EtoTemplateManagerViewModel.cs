@@ -102,9 +102,9 @@ namespace TELSAZO.Pack.ViewModels
             return null;
         }
 
-        public TemplateObjectGroupVisibilityV2 GetVisibleGroups(TemplateObjectCategory category)
+        public TemplateObjectGroupVisibility GetVisibleGroups(TemplateObjectCategory category)
         {
-            var result = new TemplateObjectGroupVisibilityV2();
+            var result = new TemplateObjectGroupVisibility();
             switch (category)
             {
                 case TemplateObjectCategory.NorthArrow:   result.Identity = true; break;
@@ -138,10 +138,10 @@ namespace TELSAZO.Pack.ViewModels
             return cleaned.Substring(0, Math.Min(maxLength, cleaned.Length)).ToUpper();
         }
 
-        public InstanceDefinitionFieldValuesV2 ReadInstanceDefinitionValues(InstanceDefinition idef)
+        public InstanceDefinitionFieldValues ReadInstanceDefinitionValues(InstanceDefinition idef)
         {
             if (idef == null) return null;
-            return new InstanceDefinitionFieldValuesV2
+            return new InstanceDefinitionFieldValues
             {
                 TemplateObjectCategory = idef.GetTemplateObjectCategory(),
                 NorthArrowInstanceDefinitionId = idef.GetNorthArrowInstanceDefinitionId(),
@@ -314,7 +314,7 @@ namespace TELSAZO.Pack.ViewModels
             dict.SetDocumentationPhases(documentationPhases);
             dict.SetDrawingCategories(drawingCategories);
             dict.SetDrawingRegisterComments(drawingRegisterComments);
-            dict.SetDetailType(detailTypes);
+            dict.SetDetailTypes(detailTypes);
         }
 
         public bool IsValidValreLixTemplate(out string validationMessage)

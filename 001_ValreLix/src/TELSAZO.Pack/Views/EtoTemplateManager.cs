@@ -1057,7 +1057,7 @@ public class EtoTemplateManager : Dialog
     ValreLixPlugIn.Instance!.DocumentSettings.SetDocumentationPhases(grdDocumentationPhases.DataStore!);
     ValreLixPlugIn.Instance!.DocumentSettings.SetDrawingCategories(grdDrawingCategories.DataStore!);
     ValreLixPlugIn.Instance!.DocumentSettings.SetDrawingRegisterComments(grdDrawingRegisterComment.DataStore!);
-    ValreLixPlugIn.Instance!.DocumentSettings.SetDetailType(grdDetailType.DataStore!);
+    ValreLixPlugIn.Instance!.DocumentSettings.SetDetailTypes(grdDetailType.DataStore!);
 
     _doc.EndUndoRecord(recordId);
     UpdateDataStores();

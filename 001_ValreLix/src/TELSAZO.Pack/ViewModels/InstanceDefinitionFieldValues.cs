@@ -4,7 +4,7 @@ using TELSAZO.Core.Domain.Enums;
 
 namespace TELSAZO.Pack.ViewModels
 {
-    public class InstanceDefinitionFieldValuesV2
+    public class InstanceDefinitionFieldValues
     {
         // “Template Type” (e.g. Template, EmbeddedTemplate, etc.)
         public TemplateObjectCategory TemplateObjectCategory;

@@ -3,7 +3,7 @@ namespace TELSAZO.Pack.ViewModels
     /// <summary>
     /// Which group boxes of the template manager are visible for a template object category.
     /// </summary>
-    public class TemplateObjectGroupVisibilityV2
+    public class TemplateObjectGroupVisibility
     {
         public bool Identity { get; set; }
         public bool PaperSize { get; set; }
