@@ -157,8 +157,8 @@ namespace TELSAZO.Pack
 							return null;
 						}
 
-						var default_valid=template_file.GetAreValreLixTemplateUnitsValid(RhinoDoc.ActiveDoc, out var error_message_units);
-						if(!default_valid)
+						var units_valid=template_file.GetAreValreLixTemplateUnitsValid(RhinoDoc.ActiveDoc, out var error_message_units);
+						if(!units_valid)
 						{
 							var do_switch = MessageBox.Show(RhinoEtoApp.MainWindow, error_message_units ?? "", MessageBoxButtons.YesNo, MessageBoxType.Error, MessageBoxDefaultButton.No);
 
@@ -732,9 +732,7 @@ namespace TELSAZO.Pack
 			if (!InitialisedForValreLix) return;
 			if (!TELSAZO.Pack.Licensing.LicenseSpringLicensing.IsValid) return;
 
-			var page_view = (RhinoPageView)e.View;
-
-			EnqueueUnique(page_view, QueueAction.Add);
+			EnqueueUnique(e.View, QueueAction.Add);
 		}
 
 		private void RhinoApp_Idle(object sender, EventArgs e)
@@ -831,7 +829,7 @@ namespace TELSAZO.Pack
 								var previous_active_view = document.Views.ActiveView;
 
 								//capture an existing tb
-								InstanceDefinition detail_from_existing_viewport = null;
+								InstanceDefinition title_block_definition = null;
 								RhinoPageView source_page = null;
 								if (Guid.TryParse(view.MainViewport.GetUserString(ObjectStringKeys.ASSOCIATED_LAYOUT_ID), out var previous_view_id))
 								{
@@ -853,12 +851,12 @@ namespace TELSAZO.Pack
 									view.PageName = source_page.PageName.IncrementAlphaNumeric();
 									view.PageNumber = source_page.PageNumber + 1;
 
-									detail_from_existing_viewport = view.GetTitleBlockInstanceDefinition();
+									title_block_definition = view.GetTitleBlockInstanceDefinition();
 
 									//we need to clean up foreign instances that were present on the child page view;
 									foreach (var child_instance_object in view.FindAllForeignTitleBlockObjectInstances())
 									{
-										view.Document.Objects.ReplaceInstanceObject(child_instance_object.Id, detail_from_existing_viewport.Index);
+										view.Document.Objects.ReplaceInstanceObject(child_instance_object.Id, title_block_definition.Index);
 									}
 
 									//clean up orphaned labels - if the label is for a detail other than the one on the current viewport, replace it with the version that it is referring to, and alter the user string to reference the correct detial
@@ -888,7 +886,7 @@ namespace TELSAZO.Pack
 								}
 								else
 								{
-									detail_from_existing_viewport = view.GetTitleBlockInstanceDefinition();
+									title_block_definition = view.GetTitleBlockInstanceDefinition();
 									var instance_attr = view.Document.CreateDefaultAttributes();
 									instance_attr.ViewportId = view.ActiveViewportID;
 									instance_attr.LayerIndex = view.Document.Layers.GetTitleBlockLayer().Index;
@@ -896,7 +894,7 @@ namespace TELSAZO.Pack
 									page_view_data.SetStampArchiveInstanceDefinitionId(Instance.DocumentSettings.GetDefaultStampInstanceDefinitionId());
 									view.SetPageViewUserData(page_view_data);
 									view.Document.Views.ActiveView = view;
-									view.Document.Objects.AddInstanceObject(detail_from_existing_viewport.Index, Transform.Identity, instance_attr);
+									view.Document.Objects.AddInstanceObject(title_block_definition.Index, Transform.Identity, instance_attr);
 								}
 
 								//remember this page so that duplicates of it can be traced back
@@ -935,16 +933,16 @@ namespace TELSAZO.Pack
 
 								switch (obj.Object)
 								{
-									case RhinoDoc c:
-									document = c;
+									case RhinoDoc doc:
+									document = doc;
 									break;
 
-									case RhinoPageView d:
-									document = d.Document;
+									case RhinoPageView page:
+									document = page.Document;
 									break;
 
-									case DetailViewObject f:
-									document = f.Document;
+									case DetailViewObject detail:
+									document = detail.Document;
 									break;
 								}
 
@@ -1165,8 +1163,8 @@ namespace TELSAZO.Pack
 		protected override void DocumentPropertiesDialogPages(RhinoDoc doc, List<OptionsDialogPage> pages)
 		{
 			#region Document Options
-			var page_view_options = new EtoDocumentProperties();
-			pages.Add(page_view_options);
+			var document_properties = new EtoDocumentProperties();
+			pages.Add(document_properties);
 			#endregion
 
 			base.DocumentPropertiesDialogPages(doc, pages);

@@ -58,7 +58,7 @@ namespace TELSAZO.Pack.Commands
 
         protected Rhino.Commands.Result CommandLogic(Rhino.RhinoDoc doc, Rhino.Commands.RunMode mode)
         {
-            int previous = 0;
+            int already_locked = 0;
             int count = 0;
             foreach (var pageView in doc.Views.GetPageViews())
                 foreach (var detailView in pageView.GetDetailViews())
@@ -70,10 +70,10 @@ namespace TELSAZO.Pack.Commands
                         detailView.CommitChanges();
                         detailView.CommitViewportChanges();
                     }
-                    else previous += 1;
+                    else already_locked += 1;
                 }
 
-            Rhino.RhinoApp.WriteLine(String.Format(Strings.LockedDetailViews, count, previous));
+            Rhino.RhinoApp.WriteLine(String.Format(Strings.LockedDetailViews, count, already_locked));
 
             return Rhino.Commands.Result.Success;
         }

@@ -429,11 +429,11 @@ namespace TELSAZO.Pack.Commands
                 }
                 foreach (Rhino.DocObjects.Layer layer in doc.Layers) { usedLinetypeIndices.Add(layer.LinetypeIndex); }
 
-                foreach (Rhino.DocObjects.Linetype instanceDefinition in doc.Linetypes)
+                foreach (Rhino.DocObjects.Linetype linetype in doc.Linetypes)
                 {
-                    if (!usedLinetypeIndices.Contains(instanceDefinition.Index))
+                    if (!usedLinetypeIndices.Contains(linetype.Index))
                     {
-                        doc.Linetypes.Delete(instanceDefinition);
+                        doc.Linetypes.Delete(linetype);
                     }
                 }
 

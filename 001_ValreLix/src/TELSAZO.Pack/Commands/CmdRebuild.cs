@@ -52,9 +52,9 @@ namespace TELSAZO.Pack.Commands
             }
 
             // Remove old definitions.
-            Rhino.DocObjects.InstanceDefinition[] titleBlockDefinition = doc.InstanceDefinitions.FindTemplateObjectCategory(TemplateObjectCategory.TitleBlock);
+            Rhino.DocObjects.InstanceDefinition[] titleBlockDefinitions = doc.InstanceDefinitions.FindTemplateObjectCategory(TemplateObjectCategory.TitleBlock);
             ValreLixPlugIn.Instance.ReplacingTemplateBlocks = true;
-            foreach (Rhino.DocObjects.InstanceDefinition instanceDefinition in titleBlockDefinition) { doc.InstanceDefinitions.Delete(instanceDefinition.Index, true, true); }
+            foreach (Rhino.DocObjects.InstanceDefinition instanceDefinition in titleBlockDefinitions) { doc.InstanceDefinitions.Delete(instanceDefinition.Index, true, true); }
             ValreLixPlugIn.Instance.ReplacingTemplateBlocks = false;
 
             // Insert new definitions
@@ -71,7 +71,7 @@ namespace TELSAZO.Pack.Commands
 
             doc.Views.Redraw();
 
-            RhinoApp.WriteLine($"{Strings.Scalebar}: {titleBlockDefinition.Length} rebuilt across {pageViews.Length} layouts.");
+            RhinoApp.WriteLine($"{Strings.Scalebar}: {titleBlockDefinitions.Length} rebuilt across {pageViews.Length} layouts.");
 
             return Result.Success;
         }

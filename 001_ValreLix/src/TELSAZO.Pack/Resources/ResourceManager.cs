@@ -12,8 +12,8 @@ namespace TELSAZO.Pack.Resources
         {
             get
             {
-                string resourceStream = "TELSAZO.Pack.Resources.default_r8_template_metric.3dm";
-                using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceStream))
+                string manifestResourceName = "TELSAZO.Pack.Resources.default_r8_template_metric.3dm";
+                using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(manifestResourceName))
                 {
                     byte[] file = new byte[stream.Length];
                     stream.Read(file, 0, file.Length);
@@ -26,8 +26,8 @@ namespace TELSAZO.Pack.Resources
         {
             get
             {
-                string resourceStream = "TELSAZO.Pack.Resources.default_r8_template_imperial.3dm";
-                using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceStream))
+                string manifestResourceName = "TELSAZO.Pack.Resources.default_r8_template_imperial.3dm";
+                using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(manifestResourceName))
                 {
                     byte[] file = new byte[stream.Length];
                     stream.Read(file, 0, file.Length);
@@ -195,8 +195,8 @@ namespace TELSAZO.Pack.Resources
 
         private static System.Drawing.Image LoadAssemblyResourceImage(string resource_name)
         {
-            string resourceStream = "TELSAZO.Pack.Resources." + resource_name;
-            using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceStream))
+            string manifestResourceName = "TELSAZO.Pack.Resources." + resource_name;
+            using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(manifestResourceName))
             using (System.Drawing.Image image = System.Drawing.Image.FromStream(stream))
             {
               return new System.Drawing.Bitmap(image);
@@ -220,12 +220,12 @@ namespace TELSAZO.Pack.Resources
 
         private static System.Drawing.Icon LoadAssemblyResourceIcon(string resource_name)
         {
-            string resourceStream = "TELSAZO.Pack.Resources." + resource_name;
+            string manifestResourceName = "TELSAZO.Pack.Resources." + resource_name;
             
             Assembly the_assembly = Assembly.GetExecutingAssembly();
             string[] names = the_assembly.GetManifestResourceNames();
             
-            using (Stream stream = the_assembly.GetManifestResourceStream(resourceStream))
+            using (Stream stream = the_assembly.GetManifestResourceStream(manifestResourceName))
             {
                 return new System.Drawing.Icon(stream);
             }
@@ -233,8 +233,8 @@ namespace TELSAZO.Pack.Resources
         
         private static string LoadAssemblyResourceString(string resource_name)
         {
-            string resourceStream = "TELSAZO.Pack.Resources." + resource_name;
-            using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceStream))
+            string manifestResourceName = "TELSAZO.Pack.Resources." + resource_name;
+            using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(manifestResourceName))
             {
                 StreamReader reader = new StreamReader(stream);
                 return reader.ReadToEnd();
