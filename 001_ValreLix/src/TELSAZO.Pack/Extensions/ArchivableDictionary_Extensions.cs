@@ -242,11 +242,11 @@ namespace TELSAZO.Pack.Extensions
         {
             var result = new ObservableCollection<Data.StringWrapper>();
 
-            var types = dict.GetDrawingRegisterComments();
+            var comments = dict.GetDrawingRegisterComments();
 
-            foreach (var type in types)
+            foreach (var comment in comments)
             {
-                result.Add(new Data.StringWrapper(type));
+                result.Add(new Data.StringWrapper(comment));
             }
 
             return result;
@@ -451,7 +451,7 @@ namespace TELSAZO.Pack.Extensions
         {
             if (dict.ContainsKey(Data.SettingKeys.TEMPLATE_FILE_PATH_KEY))
             {
-                return dict.GetString(Data.SettingKeys.TEMPLATE_FILE_PATH_KEY, (string)null);
+                return dict.GetString(Data.SettingKeys.TEMPLATE_FILE_PATH_KEY, null);
             }
             return null;
         }
@@ -809,8 +809,7 @@ namespace TELSAZO.Pack.Extensions
         }
         public static Guid GetTOCInstanceDefinitionId(this ArchivableDictionary dict)
         {
-            Guid tocInstanceDefinitionId = dict.GetGuid(Data.SettingKeys.TOC_INSTANCE_DEFINITION_ID_KEY, Guid.Empty);
-            return tocInstanceDefinitionId;
+            return dict.GetGuid(Data.SettingKeys.TOC_INSTANCE_DEFINITION_ID_KEY, Guid.Empty);
         }
         public static void SetTOCInstanceDefinitionId(this ArchivableDictionary dict, Guid value)
         {
@@ -960,8 +959,7 @@ namespace TELSAZO.Pack.Extensions
         }
         public static Guid GetTitleblockArchiveInstanceDefinitionId(this ArchivableDictionary dict)
         {
-            var id = dict.GetGuid(Data.SettingKeys.TITLEBLOCK_ARCHIVE_INSTANCE_DEFINITION_ID_KEY, ValreLixPlugIn.Instance.DocumentSettings.GetDefaultTitleBlockInstanceDefinitionId());
-            return id;
+            return dict.GetGuid(Data.SettingKeys.TITLEBLOCK_ARCHIVE_INSTANCE_DEFINITION_ID_KEY, ValreLixPlugIn.Instance.DocumentSettings.GetDefaultTitleBlockInstanceDefinitionId());
         }
         public static void SetTitleblockArchiveInstanceDefinitionId(this ArchivableDictionary dict, Guid value)
         {
@@ -1173,7 +1171,7 @@ namespace TELSAZO.Pack.Extensions
         }
         public static string GetTemplateCreatedByPluginVersion(this ArchivableDictionary dict)
         {
-            return dict.GetString(Data.SettingKeys.TEMPLATE_CREATED_BY_PLUGIN_VERSION_KEY, (string)null);
+            return dict.GetString(Data.SettingKeys.TEMPLATE_CREATED_BY_PLUGIN_VERSION_KEY, null);
         }
         public static void SetTemplateCreatedByPluginVersion(this ArchivableDictionary dict, string value)
         {

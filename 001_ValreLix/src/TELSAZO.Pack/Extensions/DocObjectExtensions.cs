@@ -57,11 +57,11 @@ namespace TELSAZO.Pack.Extensions
             if (dvoRO is not DetailViewObject) return;
 
             // Iterate from inside to find target geometries (and part of their bounding boxes)
-            var rhinoObject = idef.GetObjects();
+            var rhinoObjects = idef.GetObjects();
             var geometry = new List<GeometryBase>();
             var attributes = new List<ObjectAttributes>();
             BoundingBox contentBB = BoundingBox.Empty;
-            foreach (var child in rhinoObject)
+            foreach (var child in rhinoObjects)
             {
                 // Union the scope of the visible project's contents into the running bounding box.
                 if (child.ObjectType == ObjectType.Annotation)
@@ -83,7 +83,7 @@ namespace TELSAZO.Pack.Extensions
             }
 
             // Process target geometries
-            foreach (var child in rhinoObject)
+            foreach (var child in rhinoObjects)
             {
                 if (child.GetDynamicGeometryType() != DynamicGeometryType.ExtendToBoundingBox)
                 {
@@ -121,10 +121,10 @@ namespace TELSAZO.Pack.Extensions
                     }
                 );
 
-                Curve? curveToExtend;
+                Curve? extendedCurve;
 
                 // Ensure EXTEND at END only
-                curveToExtend = childGeometry.ExtendByLine(
+                extendedCurve = childGeometry.ExtendByLine(
                     CurveEnd.End,
                     new List<GeometryBase>
                     {
@@ -132,14 +132,14 @@ namespace TELSAZO.Pack.Extensions
                     }
                 );
 
-                if (curveToExtend == null)
+                if (extendedCurve == null)
                 {
                     geometry.Add(child.Geometry);
                     attributes.Add(child.Attributes);
                     continue;
                 }
 
-                geometry.Add(curveToExtend);
+                geometry.Add(extendedCurve);
                 attributes.Add(child.Attributes);
             }
 

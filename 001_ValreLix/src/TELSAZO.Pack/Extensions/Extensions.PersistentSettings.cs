@@ -182,9 +182,9 @@ namespace TELSAZO.Pack.Extensions
         {
             var observablelist = new ObservableCollection<StringWrapper>();
 
-            foreach (var kvp in settings.GetDrawingRegisterComments())
+            foreach (var comment in settings.GetDrawingRegisterComments())
             {
-                observablelist.Add(new StringWrapper(kvp));
+                observablelist.Add(new StringWrapper(comment));
             }
 
             return observablelist;
@@ -216,9 +216,9 @@ namespace TELSAZO.Pack.Extensions
         {
             var observablelist = new ObservableCollection<StringWrapper>();
 
-            foreach (var kvp in settings.GetDetailTypes())
+            foreach (var type in settings.GetDetailTypes())
             {
-                observablelist.Add(new StringWrapper(kvp));
+                observablelist.Add(new StringWrapper(type));
             }
 
             return observablelist;

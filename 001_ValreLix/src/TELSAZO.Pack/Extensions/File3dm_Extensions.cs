@@ -217,23 +217,23 @@ namespace TELSAZO.Pack.Extensions
                             case TemplateObjectCategory.NorthArrowPlaceholder:
                                 {
                                     if (!rhino_page_view.GetShowNorth()) break;
-                                    var arrow_id_code = rhino_page_view.GetTitleblockArchiveInstanceDefinition().UserDictionary.GetNorthArrowArchiveInstanceDefinition();
-                                    if (!arrow_id_code.HasId) break;
+                                    var north_arrow_idef = rhino_page_view.GetTitleblockArchiveInstanceDefinition().UserDictionary.GetNorthArrowArchiveInstanceDefinition();
+                                    if (!north_arrow_idef.HasId) break;
 
                                     // Rotate around z axis origin to northangle
                                     instanceRef.Xform.DecomposeRigid(out Vector3d t, out Transform rOnly, doc.ModelAbsoluteTolerance);
                                     var rNorth = Transform.Rotation(-RhinoMath.ToRadians(rhino_page_view.GetNorthAngle()), new Point3d(t));
                                     instanceRef.Transform(rNorth);
 
-                                    var northArrowDef = doc.InstanceDefinitions.FindBySourceTemplateInstanceDefinitionId(arrow_id_code.Id);
+                                    var northArrowDef = doc.InstanceDefinitions.FindBySourceTemplateInstanceDefinitionId(north_arrow_idef.Id);
                                     if (northArrowDef == null)
                                     {
-                                        var instDefObjects = arrow_id_code.GetInstanceDefinitionObjects(archive);
+                                        var instDefObjects = north_arrow_idef.GetInstanceDefinitionObjects(archive);
                                         var result = archive.ImportInstanceDefinitionGeometryRecursive(rhino_page_view, instDefObjects);
-                                        var new_unique_name = doc.InstanceDefinitions.GenerateUniqueName(arrow_id_code.Name.ApplyDefaultPrefix());
+                                        var new_unique_name = doc.InstanceDefinitions.GenerateUniqueName(north_arrow_idef.Name.ApplyDefaultPrefix());
                                         var temp = doc.InstanceDefinitions[doc.InstanceDefinitions.Add(new_unique_name, TELSAZO.Pack.Language.Strings.GeneratedObjectWarning, Point3d.Origin, result.Item1, result.Item2)];
-                                        temp.UserDictionary.AddContentsFrom(arrow_id_code.UserDictionary);
-                                        temp.SetSourceTemplateInstanceDefinitionId(arrow_id_code.Id);
+                                        temp.UserDictionary.AddContentsFrom(north_arrow_idef.UserDictionary);
+                                        temp.SetSourceTemplateInstanceDefinitionId(north_arrow_idef.Id);
                                         geometry.Add(new InstanceReferenceGeometry(temp.Id, instanceRef.Xform));
                                         attributes.Add(new_attributes);
                                     }
@@ -246,18 +246,18 @@ namespace TELSAZO.Pack.Extensions
                                 }
                             case TemplateObjectCategory.StampPlaceholder:
                                 {
-                                    var stamp_id_code = rhino_page_view.GetStampArchiveInstanceDefinition();
-                                    if (!stamp_id_code.HasId) break;
+                                    var stamp_idef = rhino_page_view.GetStampArchiveInstanceDefinition();
+                                    if (!stamp_idef.HasId) break;
 
-                                    var stampDef = doc.InstanceDefinitions.FindBySourceTemplateInstanceDefinitionId(stamp_id_code.Id);
+                                    var stampDef = doc.InstanceDefinitions.FindBySourceTemplateInstanceDefinitionId(stamp_idef.Id);
                                     if (stampDef == null)
                                     {
-                                        var instDefObjects = stamp_id_code.GetInstanceDefinitionObjects(archive);
+                                        var instDefObjects = stamp_idef.GetInstanceDefinitionObjects(archive);
                                         var result = ImportInstanceDefinitionGeometryRecursive(archive, rhino_page_view, instDefObjects);
-                                        var new_unique_name = doc.InstanceDefinitions.GenerateUniqueName(stamp_id_code.Name.ApplyDefaultPrefix());
+                                        var new_unique_name = doc.InstanceDefinitions.GenerateUniqueName(stamp_idef.Name.ApplyDefaultPrefix());
                                         var temp = doc.InstanceDefinitions[doc.InstanceDefinitions.Add(new_unique_name, TELSAZO.Pack.Language.Strings.GeneratedObjectWarning, Point3d.Origin, result.Item1, result.Item2)];
-                                        temp.UserDictionary.AddContentsFrom(stamp_id_code.UserDictionary);
-                                        temp.SetSourceTemplateInstanceDefinitionId(stamp_id_code.Id);
+                                        temp.UserDictionary.AddContentsFrom(stamp_idef.UserDictionary);
+                                        temp.SetSourceTemplateInstanceDefinitionId(stamp_idef.Id);
                                         geometry.Add(new InstanceReferenceGeometry(temp.Id, instanceRef.Xform));
                                         attributes.Add(new_attributes);
                                     }
@@ -270,10 +270,10 @@ namespace TELSAZO.Pack.Extensions
                                 }
                             case TemplateObjectCategory.TableOfContentsPlaceholder:
                                 {
-                                    var layoutNames = ValreLixPlugIn.Instance.DocumentSettings.GetDrawingCategories();
+                                    var drawingCategories = ValreLixPlugIn.Instance.DocumentSettings.GetDrawingCategories();
                                     var placeholderFilter = instanceDef.UserDictionary.GetTOCPlaceholderFilter();
                                     var resolvedFilter = TELSAZO.Pack.RhinoTables.Builders.TOCBuilder
-                                        .ResolveFilterKey(placeholderFilter, rhino_page_view.PageName, layoutNames);
+                                        .ResolveFilterKey(placeholderFilter, rhino_page_view.PageName, drawingCategories);
                                     var tocDef = doc.InstanceDefinitions.GetOrCreateTOCForPlaceholder(
                                         instanceDef.Id, instanceDef.Name, resolvedFilter);
 
@@ -334,7 +334,7 @@ namespace TELSAZO.Pack.Extensions
                         var hatch = (Hatch)new_geometry;
                         var hatch_pattern_index = doc.HatchPatterns.FindOrCreateByCachedIndex(archive, hatch.PatternIndex);
                         hatch.PatternIndex = hatch_pattern_index;
-                        geometry.Add((GeometryBase)hatch);
+                        geometry.Add(hatch);
                         attributes.Add(new_attributes);
                         break;
                     default:

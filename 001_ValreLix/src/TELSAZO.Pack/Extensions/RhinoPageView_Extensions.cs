@@ -473,13 +473,13 @@ namespace TELSAZO.Pack.Extensions
             if (doc.InstanceDefinitions.Find(tbid_name) != null)
                 tbid_name = doc.InstanceDefinitions.GetUnusedInstanceDefinitionName(tbid_name);
 
-            int rhinoId = doc.InstanceDefinitions.Add(
+            int idef_index = doc.InstanceDefinitions.Add(
                 tbid_name,
                 Strings.GeneratedObjectWarning,
                 Plane.WorldXY.Origin,
                 new List<GeometryBase> { new Circle(new Point3d(0, 0, 0), 2.0d).ToNurbsCurve() });
 
-            instance_def = doc.InstanceDefinitions[rhinoId];
+            instance_def = doc.InstanceDefinitions[idef_index];
             instance_def.SetAssociatedRhinoPageViewId(rpv.MainViewport.Id);
             instance_def.SetTemplateObjectCategory(TemplateObjectCategory.TitleBlock);
             page_view_dict.AddContentsFrom(instance_def.UserDictionary);
@@ -600,11 +600,11 @@ namespace TELSAZO.Pack.Extensions
                 if (properties[RhinoPageViewObjectFields.LabelArchiveInstanceDefinitionId])
                 {
                     // Check label archive instance definition.
-                    var tai_a = rpv.GetLabelArchiveInstanceDefinition();
-                    var tai_b = view.GetLabelArchiveInstanceDefinition();
+                    var lai_a = rpv.GetLabelArchiveInstanceDefinition();
+                    var lai_b = view.GetLabelArchiveInstanceDefinition();
 
                     properties[RhinoPageViewObjectFields.LabelArchiveInstanceDefinitionId] =
-                        (tai_a is null ? Guid.Empty : tai_a.Id) == (tai_b is null ? Guid.Empty : tai_b.Id);
+                        (lai_a is null ? Guid.Empty : lai_a.Id) == (lai_b is null ? Guid.Empty : lai_b.Id);
                 }
 
                 if (properties[RhinoPageViewObjectFields.DrawingRevisionRegistry])
