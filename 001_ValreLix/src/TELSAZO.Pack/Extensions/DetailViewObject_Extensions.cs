@@ -133,14 +133,14 @@ internal static class DetailViewObject_Extensions
     {
         RhinoDoc doc = dvo.Document;
 
-        const double DOCT_MINIMUM_DETAIL_SCALE = 0.000000001;
+        const double DETAIL_SCALE_TOLERANCE = 0.000000001;
 
         double model_to_real_scale =
             Rhino.RhinoMath.UnitScale(doc.PageUnitSystem, doc.ModelUnitSystem);
 
         double real_to_model_scale = value * model_to_real_scale;
 
-        if (Math.Abs(GetDetailScale(dvo) - value) < DOCT_MINIMUM_DETAIL_SCALE)
+        if (Math.Abs(GetDetailScale(dvo) - value) < DETAIL_SCALE_TOLERANCE)
         {
             // Don't bother if the scale is the same
             return;

@@ -18,16 +18,16 @@ namespace TELSAZO.Pack.Extensions
 
             if (filter == null)
             {
-                foreach (HatchPattern patern in archive.AllHatchPatterns)
+                foreach (HatchPattern pattern in archive.AllHatchPatterns)
                 {
-                    FindOrCreate(table, archive, patern.Name);
+                    FindOrCreate(table, archive, pattern.Name);
                 }
             }
             else if (filter.Trim().Length == 0)
             {
-                foreach (HatchPattern patern in archive.AllHatchPatterns)
+                foreach (HatchPattern pattern in archive.AllHatchPatterns)
                 {
-                    FindOrCreate(table, archive, patern.Name);
+                    FindOrCreate(table, archive, pattern.Name);
                 }
             }
             else

@@ -107,9 +107,9 @@ namespace TELSAZO.Pack.Extensions
         () => doc?.Path);
       var tableAssetWorkspace = new ProjectAssetWorkspace (string.Empty);
 
-      string darkestColor = doc.Layers.GetTOCBorderLayer()?.FullPath;
-      string lightestColor = doc.Layers.GetTOCTextLayer()?.FullPath;
-      string dividerLinetype = doc.Layers.GetTOCUnderlineLayer()?.FullPath;
+      string borderLayerPath = doc.Layers.GetTOCBorderLayer()?.FullPath;
+      string textLayerPath = doc.Layers.GetTOCTextLayer()?.FullPath;
+      string underlineLayerPath = doc.Layers.GetTOCUnderlineLayer()?.FullPath;
 
       var layerOptions = new RhinoTableLayerOptions
       {
@@ -117,18 +117,18 @@ namespace TELSAZO.Pack.Extensions
         RootLayerPath = string.Empty,
         RoleLayerPaths = new Dictionary<RhinoTableGraphicRole, string>
         {
-          [RhinoTableGraphicRole.Header] = lightestColor,
-          [RhinoTableGraphicRole.ColumnHeadingText] = lightestColor,
-          [RhinoTableGraphicRole.RowCellText] = lightestColor,
-          [RhinoTableGraphicRole.HeaderDivider] = lightestColor,
-          [RhinoTableGraphicRole.RowDivider] = lightestColor,
-          [RhinoTableGraphicRole.CellDivider] = lightestColor,
-          [RhinoTableGraphicRole.Underline] = dividerLinetype,
-          [RhinoTableGraphicRole.OutsideBorder] = darkestColor,
-          [RhinoTableGraphicRole.InsideBorder] = darkestColor,
-          [RhinoTableGraphicRole.RowDivider] = darkestColor,
-          [RhinoTableGraphicRole.CellDivider] = darkestColor,
-          [RhinoTableGraphicRole.Title] = darkestColor
+          [RhinoTableGraphicRole.Header] = textLayerPath,
+          [RhinoTableGraphicRole.ColumnHeadingText] = textLayerPath,
+          [RhinoTableGraphicRole.RowCellText] = textLayerPath,
+          [RhinoTableGraphicRole.HeaderDivider] = textLayerPath,
+          [RhinoTableGraphicRole.RowDivider] = textLayerPath,
+          [RhinoTableGraphicRole.CellDivider] = textLayerPath,
+          [RhinoTableGraphicRole.Underline] = underlineLayerPath,
+          [RhinoTableGraphicRole.OutsideBorder] = borderLayerPath,
+          [RhinoTableGraphicRole.InsideBorder] = borderLayerPath,
+          [RhinoTableGraphicRole.RowDivider] = borderLayerPath,
+          [RhinoTableGraphicRole.CellDivider] = borderLayerPath,
+          [RhinoTableGraphicRole.Title] = borderLayerPath
         }
       };
 

@@ -166,7 +166,6 @@ namespace TELSAZO.Pack.Extensions
             string definitionNamePrefix)
         {
             RhinoDoc doc = table.Document;
-            double scale = ratio;
 
             string preferredName = PreferredScalebarInstanceDefinitionName(
                 modelUnits,
@@ -176,7 +175,7 @@ namespace TELSAZO.Pack.Extensions
                 barHeightPaper,
                 scalebarStyle,
                 definitionNamePrefix,
-                scale);
+                ratio);
 
             string definitionName = preferredName;
             if (doc.InstanceDefinitions.Find(preferredName) != null)
@@ -184,7 +183,7 @@ namespace TELSAZO.Pack.Extensions
 
             var scalebarGeometry = table.GenerateScaleBarGeometry(
                 modelUnits,
-                scale,
+                ratio,
                 targetPaperWidth,
                 targetStops,
                 modelToPaperScale,
@@ -207,7 +206,7 @@ namespace TELSAZO.Pack.Extensions
 
             InstanceDefinition definition = doc.InstanceDefinitions[index];
             definition.TrySetUnitSystem(doc.ModelUnitSystem);
-            definition.SetScale(scale);
+            definition.SetScale(ratio);
             definition.SetTemplateObjectCategory(TemplateObjectCategory.Scalebar);
 
             return definition;
@@ -351,8 +350,8 @@ namespace TELSAZO.Pack.Extensions
                     return (new MetricUnitsPolicy(), new MetricLabelFormatter());
                 case ScalebarUnitMode.Auto:
                     return ScalebarHelpers.IsImperialUnit(opt.TargetUnits)
-                        ? ((IScalebarUnitsPolicy)new ImperialUnitsPolicy(), (IScalebarLabelFormatter)new ImperialLabelFormatter())
-                        : ((IScalebarUnitsPolicy)new MetricUnitsPolicy(), (IScalebarLabelFormatter)new MetricLabelFormatter());
+                        ? (new ImperialUnitsPolicy(), new ImperialLabelFormatter())
+                        : (new MetricUnitsPolicy(), new MetricLabelFormatter());
                 default:
                     throw new NotSupportedException();
             }

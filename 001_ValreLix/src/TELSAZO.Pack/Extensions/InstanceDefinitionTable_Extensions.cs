@@ -129,10 +129,10 @@ namespace TELSAZO.Pack.Extensions
         {
             resolvedFilter = resolvedFilter ?? string.Empty;
             // Check if we need to place, because table is up to date, we can simply check the list.
-            foreach (InstanceDefinition idef2 in table.GetList(true))
+            foreach (InstanceDefinition idef in table.GetList(true))
             {
-                if (idef2.GetGeneratedTOCSourcePlaceholderId() == archivePlaceholderIdefId && string.Equals(idef2.GetGeneratedTOCResolvedFilter(), resolvedFilter, StringComparison.OrdinalIgnoreCase))
-                    return idef2; // found
+                if (idef.GetGeneratedTOCSourcePlaceholderId() == archivePlaceholderIdefId && string.Equals(idef.GetGeneratedTOCResolvedFilter(), resolvedFilter, StringComparison.OrdinalIgnoreCase))
+                    return idef; // found
             }
 
             string name = string.IsNullOrEmpty(resolvedFilter) ? ("TOC " + placeholderName).Trim().ApplyDefaultPrefix() : ($"TOC {placeholderName} ({resolvedFilter})".Trim()).ApplyDefaultPrefix();
@@ -149,10 +149,10 @@ namespace TELSAZO.Pack.Extensions
 
         public static IEnumerable<InstanceDefinition> GetAllGeneratedTOCs(this InstanceDefinitionTable table)
         {
-            foreach (InstanceDefinition idef2 in table.GetList(true))
+            foreach (InstanceDefinition idef in table.GetList(true))
             {
-                if (idef2.GetGeneratedTOCSourcePlaceholderId() != Guid.Empty)
-                    yield return idef2;
+                if (idef.GetGeneratedTOCSourcePlaceholderId() != Guid.Empty)
+                    yield return idef;
             }
         }
 
@@ -178,12 +178,12 @@ namespace TELSAZO.Pack.Extensions
             return null;
         }
 
-        public static InstanceDefinition[] FindTemplateObjectCategory(this InstanceDefinitionTable table, TELSAZO.Core.Domain.Enums.TemplateObjectCategory toc)
+        public static InstanceDefinition[] FindTemplateObjectCategory(this InstanceDefinitionTable table, TELSAZO.Core.Domain.Enums.TemplateObjectCategory category)
         {
             List<InstanceDefinition> defs = new List<InstanceDefinition>();
             foreach (InstanceDefinition instance in table.GetList(true))
             {
-                if (instance.UserDictionary.GetTemplateObjectCategory() == toc)
+                if (instance.UserDictionary.GetTemplateObjectCategory() == category)
                     defs.Add(instance);
             }
 

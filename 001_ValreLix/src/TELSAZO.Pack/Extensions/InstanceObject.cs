@@ -25,14 +25,14 @@ namespace TELSAZO.Pack.Extensions
 
     public static bool IsValreLixLabel(this InstanceObject iobj)
     {
-      var documentType = iobj.InstanceDefinition.GetTemplateObjectCategory();
-      return (documentType == TemplateObjectCategory.ReportLabel);
+      var category = iobj.InstanceDefinition.GetTemplateObjectCategory();
+      return (category == TemplateObjectCategory.ReportLabel);
     }
 
     public static bool IsValreLixTitleBlock(this InstanceObject iobj)
     {
-      var documentType = iobj.InstanceDefinition.GetTemplateObjectCategory();
-      return (documentType == TemplateObjectCategory.TitleBlock);
+      var category = iobj.InstanceDefinition.GetTemplateObjectCategory();
+      return (category == TemplateObjectCategory.TitleBlock);
     }
 
     public static bool GetIsAssociatedWithDetailView(this InstanceObject iobj)

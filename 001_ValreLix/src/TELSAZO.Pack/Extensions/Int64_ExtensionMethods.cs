@@ -11,7 +11,7 @@ namespace TELSAZO.Pack.Extensions
 
     public static string ToMemorySize(this Int64 value, SizeUnits unit)
     {
-      return $"{(value / (double)Math.Pow(1024, (Int64)unit)).ToString("0.00")} {unit.ToString()}";
+      return $"{(value / Math.Pow(1024, (Int64)unit)).ToString("0.00")} {unit.ToString()}";
     }
   }
 }

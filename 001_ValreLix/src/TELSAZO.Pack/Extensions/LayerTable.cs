@@ -116,15 +116,15 @@ namespace TELSAZO.Pack.Extensions
         archive_layers = archive.AllLayers.ToArray();
 
       var layer_paths = new List<string>();
-      string s2 = full_path.Trim();
-      layer_paths.Add(s2);
+      string ancestor_path = full_path.Trim();
+      layer_paths.Add(ancestor_path);
       do
       {
-        s2 = Layer.GetParentName(s2);
-        if (!string.IsNullOrEmpty(s2))
-          layer_paths.Add(s2);
+        ancestor_path = Layer.GetParentName(ancestor_path);
+        if (!string.IsNullOrEmpty(ancestor_path))
+          layer_paths.Add(ancestor_path);
       }
-      while (!string.IsNullOrEmpty(s2));
+      while (!string.IsNullOrEmpty(ancestor_path));
       layer_paths.Reverse();
       bool redraw_enabled = table.Document.Views.RedrawEnabled;
       table.Document.Views.RedrawEnabled = false;
@@ -134,7 +134,7 @@ namespace TELSAZO.Pack.Extensions
       {
         layer = null;
         string leaf_name = Layer.GetLeafName(path);
-        string s3 = Layer.GetParentName(path);
+        string parent_name = Layer.GetParentName(path);
         int idx = table.FindByFullPath(path, -1);
         if (idx == -1)
         {
@@ -157,10 +157,9 @@ namespace TELSAZO.Pack.Extensions
 
           if (layer == null)
           {
-            Layer layer2 = new Layer();
-            layer2.Name = leaf_name;
-            Layer item = layer2;
-            layer = table[table.Add(item)];
+            Layer new_layer = new Layer();
+            new_layer.Name = leaf_name;
+            layer = table[table.Add(new_layer)];
           }
 
           if (parentLayer != null)

@@ -21,8 +21,7 @@ namespace TELSAZO.Pack.Extensions
 
       foreach (var item in list)
       {
-        object itemAsObject = item;
-        newlist.Add(itemAsObject);
+        newlist.Add(item);
       }
 
       return newlist;
@@ -40,30 +39,30 @@ namespace TELSAZO.Pack.Extensions
       if (list.Count == 0)
         return comparisonResults;
 
-      T su0 = list[0];
-      foreach(T su in list)
+      T first = list[0];
+      foreach(T item in list)
       {
         foreach (var property in properties)
         {
-          object pos0 = type.GetProperty(property.Name).GetValue(su0);
-          object pos = type.GetProperty(property.Name).GetValue(su);
-          if (pos0 == null && pos != null || pos0 != null && pos == null)
+          object firstValue = type.GetProperty(property.Name).GetValue(first);
+          object value = type.GetProperty(property.Name).GetValue(item);
+          if (firstValue == null && value != null || firstValue != null && value == null)
           {
             comparisonResults[property.Name] = false;
             continue;
           }
 
-          if (pos0 == null && pos == null)
+          if (firstValue == null && value == null)
             continue;
 
-          if (typeof(IEnumerable<DrawingRevisionRow>).IsAssignableFrom(pos0.GetType()))
+          if (typeof(IEnumerable<DrawingRevisionRow>).IsAssignableFrom(firstValue.GetType()))
           {
-            if (!((IEnumerable<DrawingRevisionRow>)pos0).SequenceEqual((IEnumerable<DrawingRevisionRow>)pos))
+            if (!((IEnumerable<DrawingRevisionRow>)firstValue).SequenceEqual((IEnumerable<DrawingRevisionRow>)value))
               comparisonResults[property.Name] = false;
             continue;
           }
 
-          if (!pos0.Equals(pos))
+          if (!firstValue.Equals(value))
             comparisonResults[property.Name] = false;
         }
       }

@@ -31,9 +31,8 @@ namespace TELSAZO.Pack.Extensions
         }
         public static Layer GetTitleBlockLayer(this RhinoDoc doc)
         {
-            var _titleblock_layer = ValreLixPlugIn.Instance.DocumentSettings.GetTitleblockLayerId();
-            Layer titleblock_layer = doc.Layers.FindOrCreateArchiveLayer(ValreLixPlugIn.Instance.TemplateFileCache, _titleblock_layer);
-            return titleblock_layer;
+            var titleblock_layer_id = ValreLixPlugIn.Instance.DocumentSettings.GetTitleblockLayerId();
+            return doc.Layers.FindOrCreateArchiveLayer(ValreLixPlugIn.Instance.TemplateFileCache, titleblock_layer_id);
         }
 
         public static DirectoryInfo GetPackExportFolder(this RhinoDoc doc)
@@ -397,43 +396,42 @@ namespace TELSAZO.Pack.Extensions
         }
         public static Layer GetKeyplanMatchlineLayer(this RhinoDoc doc)
         {
-            Layer title_block_layer = doc.Layers.FindOrCreateArchiveLayer(ValreLixPlugIn.Instance.TemplateFileCache,ValreLixPlugIn.Instance.DocumentSettings.GetKeyplanMatchlineLayerId());
-            if (title_block_layer == null)
+            Layer matchline_layer = doc.Layers.FindOrCreateArchiveLayer(ValreLixPlugIn.Instance.TemplateFileCache,ValreLixPlugIn.Instance.DocumentSettings.GetKeyplanMatchlineLayerId());
+            if (matchline_layer == null)
                 return null;
-            if (!title_block_layer.UserDictionary.ContainsKey("generated"))
-                title_block_layer.UserDictionary.Set("generated", true);
-            if (!title_block_layer.UserDictionary.ContainsKey("generated_type"))
-                title_block_layer.UserDictionary.Set("generated_type", "keyplan");
-            return title_block_layer;
+            if (!matchline_layer.UserDictionary.ContainsKey("generated"))
+                matchline_layer.UserDictionary.Set("generated", true);
+            if (!matchline_layer.UserDictionary.ContainsKey("generated_type"))
+                matchline_layer.UserDictionary.Set("generated_type", "keyplan");
+            return matchline_layer;
         }
 
         public static Layer GetKeyplanOutlineLayer(this RhinoDoc doc)
         {
-            Layer title_block_layer = doc.Layers.FindOrCreateArchiveLayer(ValreLixPlugIn.Instance.TemplateFileCache, ValreLixPlugIn.Instance.DocumentSettings.GetKeyplanOutlineLayerId());
-            if (title_block_layer == null)
+            Layer outline_layer = doc.Layers.FindOrCreateArchiveLayer(ValreLixPlugIn.Instance.TemplateFileCache, ValreLixPlugIn.Instance.DocumentSettings.GetKeyplanOutlineLayerId());
+            if (outline_layer == null)
                 return null;
-            if (!title_block_layer.UserDictionary.ContainsKey("generated"))
-                title_block_layer.UserDictionary.Set("generated", true);
-            if (!title_block_layer.UserDictionary.ContainsKey("generated_type"))
-                title_block_layer.UserDictionary.Set("generated_type", "keyplan");
-            return title_block_layer;
+            if (!outline_layer.UserDictionary.ContainsKey("generated"))
+                outline_layer.UserDictionary.Set("generated", true);
+            if (!outline_layer.UserDictionary.ContainsKey("generated_type"))
+                outline_layer.UserDictionary.Set("generated_type", "keyplan");
+            return outline_layer;
         }
 
         public static Layer GetKeyplanLabelLayer(this RhinoDoc doc)
         {
-            Layer title_block_layer = doc.Layers.FindOrCreateArchiveLayer(ValreLixPlugIn.Instance.TemplateFileCache, ValreLixPlugIn.Instance.DocumentSettings.GetKeyplanLabelLayerId());
-            if (title_block_layer == null)
+            Layer label_layer = doc.Layers.FindOrCreateArchiveLayer(ValreLixPlugIn.Instance.TemplateFileCache, ValreLixPlugIn.Instance.DocumentSettings.GetKeyplanLabelLayerId());
+            if (label_layer == null)
                 return null;
-            if (!title_block_layer.UserDictionary.ContainsKey("generated"))
-                title_block_layer.UserDictionary.Set("generated", true);
-            if (!title_block_layer.UserDictionary.ContainsKey("generated_type"))
-                title_block_layer.UserDictionary.Set("generated_type", "keyplan");
-            return title_block_layer;
+            if (!label_layer.UserDictionary.ContainsKey("generated"))
+                label_layer.UserDictionary.Set("generated", true);
+            if (!label_layer.UserDictionary.ContainsKey("generated_type"))
+                label_layer.UserDictionary.Set("generated_type", "keyplan");
+            return label_layer;
         }
         public static Layer GetDetailLayer(this RhinoDoc doc)
         {
-            Layer detail_layer = doc.Layers.FindOrCreateArchiveLayer(ValreLixPlugIn.Instance.TemplateFileCache,ValreLixPlugIn.Instance.DocumentSettings.GetDetailLayerId());
-            return detail_layer;
+            return doc.Layers.FindOrCreateArchiveLayer(ValreLixPlugIn.Instance.TemplateFileCache,ValreLixPlugIn.Instance.DocumentSettings.GetDetailLayerId());
         }
 
         public static void SetProjectTag(this RhinoDoc doc, string value)

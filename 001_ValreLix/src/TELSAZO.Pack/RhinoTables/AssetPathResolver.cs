@@ -49,14 +49,14 @@ namespace TELSAZO.Pack.RhinoTables
 
         public string ResolveProjectRoot()
         {
-            string? dbPath = Normalize(_getProjectBasePath());
-            if (!string.IsNullOrWhiteSpace(dbPath))
-                return EnsureDirectory(dbPath);
+            string? projectBasePath = Normalize(_getProjectBasePath());
+            if (!string.IsNullOrWhiteSpace(projectBasePath))
+                return EnsureDirectory(projectBasePath);
 
-            string? filePath = _getDbFilePath();
-            if (!string.IsNullOrWhiteSpace(filePath))
+            string? dbFilePath = _getDbFilePath();
+            if (!string.IsNullOrWhiteSpace(dbFilePath))
             {
-                string? directory = Normalize(Path.GetDirectoryName(filePath));
+                string? directory = Normalize(Path.GetDirectoryName(dbFilePath));
                 if (!string.IsNullOrWhiteSpace(directory))
                     return EnsureDirectory(directory);
             }

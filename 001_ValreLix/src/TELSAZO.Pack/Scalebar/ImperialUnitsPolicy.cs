@@ -32,8 +32,8 @@ namespace TELSAZO.Pack.Scalebar
                 scaleFactor <= 5.0 ? UnitSystem.Inches : UnitSystem.Feet;
 
             double stepDisp = ComputeStep(displayUnits, scaleFactor);
-            double toDisp = RhinoMath.UnitScale(displayUnits, targetUnits);
-            double stepInTarget = stepDisp * toDisp;
+            double displayToTarget = RhinoMath.UnitScale(displayUnits, targetUnits);
+            double stepInTarget = stepDisp * displayToTarget;
 
             if (stepInTarget <= 0.0)
                 return fitRawInTargetUnits;

@@ -73,11 +73,11 @@ namespace TELSAZO.Pack.Scalebar
 
         public static string FormatFeetInches(double totalInches)
         {
-            double de16 = Math.Round(totalInches * 16.0) / 16.0;
-            int feet = (int)Math.Floor(de16 / 12.0);
-            int ins = (int)Math.Round(de16 - feet * 12.0);
-            if (ins == 12) { feet++; ins = 0; }
-            return $"{feet}'-{ins}\"";
+            double roundedInches = Math.Round(totalInches * 16.0) / 16.0;
+            int feet = (int)Math.Floor(roundedInches / 12.0);
+            int inches = (int)Math.Round(roundedInches - feet * 12.0);
+            if (inches == 12) { feet++; inches = 0; }
+            return $"{feet}'-{inches}\"";
         }
 
         /// <summary>

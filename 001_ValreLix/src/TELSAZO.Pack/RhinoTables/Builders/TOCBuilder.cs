@@ -1,5 +1,6 @@
 using TELSAZO.Common.RhinoTables;
 using TELSAZO.Core.Domain;
+using TELSAZO.Pack.Data;
 using TELSAZO.Pack.Extensions;
 using Rhino;
 using Rhino.Collections;
@@ -277,10 +278,10 @@ namespace TELSAZO.Pack.RhinoTables.Builders
             string hostPageName,
             KeyValuePair<string, string>[] categories)
         {
-            if (string.IsNullOrEmpty(rawFilter) || rawFilter == "<All>")
+            if (string.IsNullOrEmpty(rawFilter) || rawFilter == SettingDefaults.TOC_FILTER_ALL)
                 return string.Empty;
 
-            if (rawFilter == "<Auto Section>")
+            if (rawFilter == SettingDefaults.TOC_FILTER_AUTO_SECTION)
                 return GetCategoryKey(hostPageName, categories);
 
             return rawFilter;
