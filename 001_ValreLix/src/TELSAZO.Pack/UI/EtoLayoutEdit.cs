@@ -123,7 +123,7 @@ namespace TELSAZO.Pack.UI
                         Binding.Property<DrawingRevisionRow, bool>(m => m.RowsAreEqual),
                         Binding.Property<DrawingRevisionRow, Color>(m => m.RowsAreEqual ? SettingDefaults.COLOUR_ACTIVE : SettingDefaults.COLOUR_DISABLED),
                         CTL_WIDTH_MEDIUM,
-                        new Command(Click)),
+                        new Command(DeleteRevisionRow_Click)),
                     Editable = false
                 },
                 new GridColumn
@@ -285,16 +285,16 @@ namespace TELSAZO.Pack.UI
         {
             dlAECIdentity = BuildAECIdentityLayout();
 
-            DynamicLayout dlStampSheetColumn = new DynamicLayout { DefaultSpacing = new Size(5, 5) };
-            dlStampSheetColumn.AddRow(new Label { Text = Strings.LayoutNumber }, new Label { Text = Strings.LayoutCategory }, null);
-            dlStampSheetColumn.AddRow(tbxPageName, lblLayoutCategory, null);
+            DynamicLayout dlLayoutNumberColumn = new DynamicLayout { DefaultSpacing = new Size(5, 5) };
+            dlLayoutNumberColumn.AddRow(new Label { Text = Strings.LayoutNumber }, new Label { Text = Strings.LayoutCategory }, null);
+            dlLayoutNumberColumn.AddRow(tbxPageName, lblLayoutCategory, null);
 
             TableLayout tlTitleColumn = new TableLayout { Spacing = new Size(5, 5) };
             tlTitleColumn.Rows.Add(new TableRow(new TableCell(new Label { Text = Strings.LayoutTitle }, false), new TableCell(new Label { Text = Strings.LayoutTag }, false), new TableCell(null, true)));
             tlTitleColumn.Rows.Add(new TableRow(new TableCell(tbxDrawingTitle, false), new TableCell(tbxLayoutTag, false), new TableCell(null, true)));
 
             TableLayout identityStack = new TableLayout { Spacing = new Size(0, 5) };
-            identityStack.Rows.Add(new TableRow(new TableCell(dlStampSheetColumn, false)));
+            identityStack.Rows.Add(new TableRow(new TableCell(dlLayoutNumberColumn, false)));
             identityStack.Rows.Add(new TableRow(new TableCell(dlAECIdentity, false)));
             identityStack.Rows.Add(new TableRow(new TableCell(tlTitleColumn, false)));
             identityStack.Rows.Add(new TableRow { ScaleHeight = true });
@@ -786,9 +786,9 @@ namespace TELSAZO.Pack.UI
 
         private void TbxPageName_TextChanged(object sender, EventArgs e)
         {
-            var tbxText = sender as TextBox;
+            var tbx = sender as TextBox;
 
-            lblLayoutCategory.Text = ValreLixPlugIn.Instance.DocumentSettings.FindDrawingCategory(tbxText.Text, Strings.UnknownCategory);
+            lblLayoutCategory.Text = ValreLixPlugIn.Instance.DocumentSettings.FindDrawingCategory(tbx.Text, Strings.UnknownCategory);
         }
 
         private void DdTitleBlock_MouseDoubleClick(object sender, MouseEventArgs e)
@@ -1000,11 +1000,11 @@ namespace TELSAZO.Pack.UI
                 // Update the registry and other options.
                 p.SetPageViewUserData(page_data);
 
-                var expectedPaperSizeAssertion = p.GetTitleblockPaperSize();
-                if (expectedPaperSizeAssertion.Item1 != p.PageWidth)
-                    p.PageWidth = expectedPaperSizeAssertion.Item1;
-                if (expectedPaperSizeAssertion.Item2 != p.PageHeight)
-                    p.PageHeight = expectedPaperSizeAssertion.Item2;
+                var titleblockPaperSize = p.GetTitleblockPaperSize();
+                if (titleblockPaperSize.Item1 != p.PageWidth)
+                    p.PageWidth = titleblockPaperSize.Item1;
+                if (titleblockPaperSize.Item2 != p.PageHeight)
+                    p.PageHeight = titleblockPaperSize.Item2;
             }
 
             // Enqueue the layouts to be updated.
@@ -1146,17 +1146,17 @@ namespace TELSAZO.Pack.UI
             grdDrawingRegister.DataStore = new List<DrawingRevisionRow>(DrawingRevisionRow.CalculateEqualitySet(registries));
         }
 
-        static void Click(object sender, EventArgs btnArgs)
+        static void DeleteRevisionRow_Click(object sender, EventArgs e)
         {
-            CellEventArgs a = ((Command)sender).CommandParameter as CellEventArgs;
-            DrawingRevisionRow revisionRow = (DrawingRevisionRow)(a).Item;
+            CellEventArgs cellArgs = ((Command)sender).CommandParameter as CellEventArgs;
+            DrawingRevisionRow revisionRow = (DrawingRevisionRow)(cellArgs).Item;
 
             DialogResult result = DialogResult.Abort;
 
             if (revisionRow.RowsAreEqual)
             {
                 result = MessageBox.Show(
-                    parent: a.Grid.ParentWindow,
+                    parent: cellArgs.Grid.ParentWindow,
                     text: Strings.RevisionRowDeleteWarning,
                     caption: Strings.Warning,
                     buttons: MessageBoxButtons.YesNo,
@@ -1186,7 +1186,7 @@ namespace TELSAZO.Pack.UI
                 registries[i] = kv.Value.ToArray();
             }
 
-            (a.Grid as GridView).DataStore = new List<DrawingRevisionRow>(DrawingRevisionRow.CalculateEqualitySet(registries));
+            (cellArgs.Grid as GridView).DataStore = new List<DrawingRevisionRow>(DrawingRevisionRow.CalculateEqualitySet(registries));
         }
 
         private void TbxRevisionOverride_MouseDoubleClick(object sender, MouseEventArgs e)

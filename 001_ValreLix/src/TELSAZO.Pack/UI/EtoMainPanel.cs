@@ -328,7 +328,6 @@ public class EtoMainPanel : Panel, IPanel
 
                 if (view is RhinoPageView rpv)
                 {
-                    string pageName = rpv.PageName;
                     if (rpv.PageIsActive)
                         ValreLixPlugIn.Instance.EnqueueUnique(rpv, Data.ObjectQueueAction.QueueAction.Update);
                 }  
@@ -380,9 +379,9 @@ public class EtoMainPanel : Panel, IPanel
         if (ValreLixPlugIn.Instance.BlockTemplateAttachmentIfTELSAZOTemplate())
             return;
 
-        PersistentSettings doc_settings = ValreLixPlugIn.Instance.Settings;
+        PersistentSettings plugin_settings = ValreLixPlugIn.Instance.Settings;
         var document_settings = ValreLixPlugIn.Instance.DocumentSettings;
-        var current_template_path =  doc_settings.GetTemplateFilePath();
+        var current_template_path =  plugin_settings.GetTemplateFilePath();
         string modified_template_file_path = null;
 
         var result = new EtoProjectTemplateDialog().ShowModal(this);
@@ -452,15 +451,15 @@ public class EtoMainPanel : Panel, IPanel
 
         else if (result == TemplateFileDialogResult.Open)
         {
-            OpenFileDialog saveFileDialog = new()
+            OpenFileDialog openFileDialog = new()
             {
                 Title = Language.Strings.ChooseTemplateToBind
             };
-            saveFileDialog.Filters.Add(new FileFilter(Language.Strings.ValreLix + " " + Language.Strings.Template, new[] { ".3dm" }));
-            if (saveFileDialog.ShowDialog(this) != DialogResult.Ok)
+            openFileDialog.Filters.Add(new FileFilter(Language.Strings.ValreLix + " " + Language.Strings.Template, new[] { ".3dm" }));
+            if (openFileDialog.ShowDialog(this) != DialogResult.Ok)
                 return;
 
-            modified_template_file_path = saveFileDialog.FileName;
+            modified_template_file_path = openFileDialog.FileName;
         }
 
         else if (result == TemplateFileDialogResult.Edit)
@@ -842,10 +841,10 @@ public class EtoMainPanel : Panel, IPanel
             rhinoPageViews[i] = pageViews[i].RhinoPageView;
         }
 
-        using EtoLayoutEdit evt = new(doc, rhinoPageViews);
+        using EtoLayoutEdit layoutEdit = new(doc, rhinoPageViews);
         try
         {
-            evt.ShowModal(this);
+            layoutEdit.ShowModal(this);
         }
         catch (Exception ex)
         {
@@ -965,7 +964,6 @@ public class EtoMainPanel : Panel, IPanel
             return;
         }
 
-        _ = new List<Guid>();
 
         RhinoPageViewViewModel[] pageViews = this.grdLayout.SelectedItems.Cast<RhinoPageViewViewModel>().ToArray();
         RhinoPageView[] rhinoPageViews = new RhinoPageView[pageViews.Count()];

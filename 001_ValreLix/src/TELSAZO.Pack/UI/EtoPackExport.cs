@@ -132,7 +132,7 @@ namespace TELSAZO.Pack.UI
 
             // Use the stored export folder if it exists, otherwise the Desktop.
             var folder = _doc.GetPackExportFolder();
-            fpExportFolder.FilePath = folder.Exists ? folder.ToString() : Environment.GetFolderPath(Environment.SpecialFolder.Desktop).ToString();
+            fpExportFolder.FilePath = folder.Exists ? folder.ToString() : Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
 
             // Create bindings so that values change in the UI update the underlying View Model
             tbxTag.BindDataContext<string>("Text", "Tag", DualBindingMode.TwoWay, string.Empty, string.Empty);
@@ -442,10 +442,10 @@ namespace TELSAZO.Pack.UI
                 }
 
                 //PDF Export
-                var view_port = item.Layout;
+                var layout = item.Layout;
 
                 if (pdf_export_mode == PdfExportMode.Pack 
-                    && view_port.GetPrint() == false)
+                    && layout.GetPrint() == false)
                 {
                     continue;
                 }
@@ -455,12 +455,12 @@ namespace TELSAZO.Pack.UI
                     continue;
                 }
 
-                transmittal_rows.Add(TransmittalMetadataWriter.BuildRow(view_port, item.UniqueFileNameWithExtension));
+                transmittal_rows.Add(TransmittalMetadataWriter.BuildRow(layout, item.UniqueFileNameWithExtension));
                 // Generate Individual PDF
                 var individual_pdf_output_file_name = Path.Combine(fpExportFolder.FilePath, item.UniqueFileNameWithExtension);
                 
                 var individual_pdf = FilePdf.Create();
-                var individual_capture = new ViewCaptureSettings(view_port, dpi)
+                var individual_capture = new ViewCaptureSettings(layout, dpi)
                 {
                     DrawBackgroundBitmap = true,
                     DrawLockedObjects = true,
@@ -479,9 +479,9 @@ namespace TELSAZO.Pack.UI
                     { 
                         combined_pdf.AddPage(individual_capture);
                     }
-                    catch (Exception exWtf)
+                    catch (Exception ex)
                     {
-                        RhinoApp.WriteLine(exWtf.Message);
+                        RhinoApp.WriteLine(ex.Message);
                     }                    
                 }                                       
 
@@ -515,20 +515,20 @@ namespace TELSAZO.Pack.UI
                             else
                             {
                                 FileInfo file_info = new FileInfo(individual_pdf_output_file_name);
-                                string read_file_name = file_info.FullName;
+                                string display_file_name = file_info.FullName;
                                 int truncator_character_position = 10;
 
                                 // A long file path doesn't fit on the dialog message. Shorten it to its first and last characters.
                                 if (file_info.DirectoryName!.Length > 25)
                                 {
-                                    read_file_name = 
+                                    display_file_name = 
                                         file_info.FullName.Substring(0, truncator_character_position) + 
                                         " ... " +
                                         file_info.FullName.Substring(file_info.FullName.Length - file_info.Name.Length - truncator_character_position, truncator_character_position) + 
                                         file_info.Name;
                                 }
 
-                                var dialog = new EtoExistingFileDialog { Message = read_file_name };
+                                var dialog = new EtoExistingFileDialog { Message = display_file_name };
                                 var result = dialog.ShowModal(this);
 
                                 apply_file_conflict_to_all = dialog.ApplyToAll;

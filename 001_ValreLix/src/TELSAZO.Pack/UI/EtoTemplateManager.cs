@@ -540,8 +540,8 @@ namespace TELSAZO.Pack.UI
                 _viewModel.ApplyInstanceDefinitionChanges(
                     selectedInstanceDefinition,
                     category: eddTemplateObjectCategory.SelectedValue,
-                    width: (double)nudWidth.Value,
-                    height: (double)nudHeight.Value,
+                    width: nudWidth.Value,
+                    height: nudHeight.Value,
                     scale: nsScale.Value,
                     paperSizeCode: tbxPaperSizeCode.Text,
                     scalebarIndex: (uint)nsScalebarIndex.Value,
@@ -577,7 +577,7 @@ namespace TELSAZO.Pack.UI
                     tocTableDescriptionHeightMultiplier: nsTOCTableDescriptionHeightMultiplier.Value,
                     tocTableDescriptionFontName: ddTOCTableDescriptionFontName.SelectedValue as string == Strings.Default ? string.Empty : ddTOCTableDescriptionFontName.SelectedValue as string,
                     tocTableDescriptionBold: cbxTOCTableDescriptionBold.Checked ?? false,
-                    tocFilter: ddTOCFilter.SelectedKey ?? "<All>",
+                    tocFilter: ddTOCFilter.SelectedKey ?? SettingDefaults.TOC_FILTER_ALL,
                     tocShowSectionRowWhenFiltered: cbxTOCShowSectionRowWhenFiltered.Checked ?? false,
                     defaultLabelInstanceDefinitionId: defaultTitleblockLabelId,
                     northArrowInstanceDefinitionId: northArrowId,
@@ -820,7 +820,7 @@ namespace TELSAZO.Pack.UI
             nsTOCTableDescriptionHeightMultiplier.Value = values.TOCTableDescriptionHeightMultiplier;
             ddTOCTableDescriptionFontName.SelectedValue = string.IsNullOrEmpty(values.TOCTableDescriptionFontName) ? Strings.Default : values.TOCTableDescriptionFontName;
             cbxTOCTableDescriptionBold.Checked = values.TOCTableDescriptionBold;
-            ddTOCFilter.SelectedKey = string.IsNullOrEmpty(values.TOCFilter) ? "<All>" : values.TOCFilter;
+            ddTOCFilter.SelectedKey = string.IsNullOrEmpty(values.TOCFilter) ? SettingDefaults.TOC_FILTER_ALL : values.TOCFilter;
             cbxTOCShowSectionRowWhenFiltered.Checked = values.TOCShowSectionRowWhenFiltered;
 
             UpdateUI();
@@ -906,8 +906,8 @@ namespace TELSAZO.Pack.UI
             // paired with "{code} — {name}" as the display text
             var filterEntries = new List<KeyValuePair<string, string>>
             {
-                new KeyValuePair<string, string>("<All>", Strings.TOCFilterAll),
-                new KeyValuePair<string, string>("<Auto Section>", Strings.TOCFilterAutoSection)
+                new KeyValuePair<string, string>(SettingDefaults.TOC_FILTER_ALL, Strings.TOCFilterAll),
+                new KeyValuePair<string, string>(SettingDefaults.TOC_FILTER_AUTO_SECTION, Strings.TOCFilterAutoSection)
             };
             filterEntries.AddRange(
                 _viewModel.DocumentSettings.GetDrawingCategories()

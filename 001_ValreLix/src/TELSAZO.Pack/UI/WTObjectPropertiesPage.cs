@@ -141,7 +141,7 @@ namespace TELSAZO.Pack.UI
             PersistChanges();
         }
 
-        void DdDetailInstanceDefinitionId_SelectedValueChanged(object sender, EventArgs e)
+        void DdSourceArchiveInstanceDefinition_SelectedValueChanged(object sender, EventArgs e)
         {
             PersistChanges();
         }
@@ -219,7 +219,7 @@ namespace TELSAZO.Pack.UI
         {
             if (!EULAManagement.EnsureUserHasAcceptedEULA(ValreLixPlugIn.Instance)) { return; }
 
-            var redo_record_serial = doc.BeginUndoRecord(Strings.UpdatingObjectUserData);
+            var undo_record_serial = doc.BeginUndoRecord(Strings.UpdatingObjectUserData);
             foreach (DetailViewObject dv in data)
             {
 
@@ -243,9 +243,9 @@ namespace TELSAZO.Pack.UI
                 {
                     if (ddSourceArchiveInstanceDefinition.SelectedValue != null)
                     {
-                        Guid update_id = dv.GetLabelArchiveInstanceDefinitionId();
+                        Guid current_id = dv.GetLabelArchiveInstanceDefinitionId();
                         Guid desired_id = ((InstanceDefinitionGeometry)ddSourceArchiveInstanceDefinition.SelectedValue).Id;
-                        if (update_id != desired_id)
+                        if (current_id != desired_id)
                         {
                             dv.SetLabelArchiveInstanceDefinitionId(desired_id);
                             ValreLixPlugIn.Instance.EnqueueUnique(dv, ObjectQueueAction.QueueAction.Update);
@@ -261,8 +261,8 @@ namespace TELSAZO.Pack.UI
                     double scale;
                     if (double.TryParse(tbDetailScale.Text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out scale))
                     {
-                        double target = dv.GetDetailScale();
-                        if (scale != target)
+                        double current_scale = dv.GetDetailScale();
+                        if (scale != current_scale)
                         {
 
 
@@ -275,7 +275,7 @@ namespace TELSAZO.Pack.UI
                 dv.CommitChanges();
 
             }
-            doc.EndUndoRecord(redo_record_serial);
+            doc.EndUndoRecord(undo_record_serial);
         }
 
 
@@ -411,7 +411,7 @@ namespace TELSAZO.Pack.UI
             tbTitle.LostFocus -= TbTitle_LostFocus;
             tbTitle.MouseDoubleClick -= TbTitle_MouseDoubleClick;
             tbTitle.KeyUp -= TbTitle_KeyUp;
-            ddSourceArchiveInstanceDefinition.SelectedValueChanged -= DdDetailInstanceDefinitionId_SelectedValueChanged;
+            ddSourceArchiveInstanceDefinition.SelectedValueChanged -= DdSourceArchiveInstanceDefinition_SelectedValueChanged;
             ddSourceArchiveInstanceDefinition.MouseDoubleClick -= ddSourceArchiveInstanceDefinition_MouseDoubleClick;
             cbIgnoreScale.CheckedChanged -= CbIgnoreScale_CheckedChanged;
             tbDetailIdentifier.LostFocus -= TbDetailIdentifier_LostFocus;
@@ -437,7 +437,7 @@ namespace TELSAZO.Pack.UI
             tbTitle.LostFocus += TbTitle_LostFocus;
             tbTitle.MouseDoubleClick += TbTitle_MouseDoubleClick;
             tbTitle.KeyUp += TbTitle_KeyUp;
-            ddSourceArchiveInstanceDefinition.SelectedValueChanged += DdDetailInstanceDefinitionId_SelectedValueChanged;
+            ddSourceArchiveInstanceDefinition.SelectedValueChanged += DdSourceArchiveInstanceDefinition_SelectedValueChanged;
             ddSourceArchiveInstanceDefinition.MouseDoubleClick += ddSourceArchiveInstanceDefinition_MouseDoubleClick;
             cbIgnoreScale.CheckedChanged += CbIgnoreScale_CheckedChanged;
             cbType.MouseDoubleClick += cbType_MouseDoubleClick;
