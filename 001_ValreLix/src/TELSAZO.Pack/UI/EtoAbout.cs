@@ -35,8 +35,7 @@ Rhino {Rhino.RhinoApp.Version} ({RuntimeInformation.FrameworkDescription})
             License = LicenseSpringLicensing.LicenseStatusUserDescription;
             if (Handler is Eto.Forms.ThemedControls.ThemedAboutDialogHandler handle)
             {
-                Icon eto_icon = ResourceManager.appicon_eto;
-                ((Dialog)handle.Control).Icon = eto_icon;
+                handle.Control.Icon = ResourceManager.appicon_eto;
 
             }
         }

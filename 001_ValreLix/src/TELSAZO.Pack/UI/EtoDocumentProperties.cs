@@ -222,12 +222,11 @@ namespace TELSAZO.Pack.UI
           /*
             Template Edit
             =============
-            1) Copy default template file
-            2) Have user save the location of the saved template file
-            3) Open copy.
+            Copy default template file
+            Have user save the location of the saved template file
+            Open copy.
           */
 
-          // 1) 
           // If user tries to edit the default template, give the opportunity to create a new one and connect it to the plugin AND this doc.
           if (is_default_template)
           {
@@ -278,9 +277,9 @@ namespace TELSAZO.Pack.UI
           }
 
           // At this point
-          // [A] We've saved the user's chosen project template
-          // [B] The default template does not have pending changes
-          // [C] We know if we have already edited the project's template file 
+          // We've saved the user's chosen project template
+          // The default template does not have pending changes
+          // We know if we have already edited the project's template file 
           //
           // Determine the path of the project template to open
           default_path = pending_plugin_default_template_path ?? modified_template_file_path ?? plugin_settings.GetTemplateFilePath();
@@ -288,7 +287,7 @@ namespace TELSAZO.Pack.UI
           // If the template doesn't exist, copy it from the old source
           if (!File.Exists(default_path))
           {
-            // [B1] If the template is currently linked to the plugin, then
+            // If the template is currently linked to the plugin, then
             // we must copy the plugin's internal template to disk
             if (template_attached)
             {

@@ -30,17 +30,17 @@ namespace TELSAZO.Pack.ViewModels
         private readonly ObservableCollection<PrintQueueRow> _pqr;
         public void UpdateUniqueFileNameList()
         {
-            var lay_outs = _pqr.ToList();
-            string[] unique_names = new string[lay_outs.Count];
+            var rows = _pqr.ToList();
+            string[] unique_names = new string[rows.Count];
             var timeStamp = IncludeTimestamp ? timestamp : null;
             //get filename (unique)
-            for (int i = 0; i < lay_outs.Count; i++)
-                unique_names[i] = lay_outs[i].UniqueFileName = lay_outs[i].Layout.GetFileNameWithoutExtension(Tag, timeStamp, TextCaseOverride, ExportFileNameComposure, SettingDefaults.FILE_NAME_PART_SEPARATOR);
+            for (int i = 0; i < rows.Count; i++)
+                unique_names[i] = rows[i].UniqueFileName = rows[i].Layout.GetFileNameWithoutExtension(Tag, timeStamp, TextCaseOverride, ExportFileNameComposure, SettingDefaults.FILE_NAME_PART_SEPARATOR);
             
             //if not unique add number suffix
             unique_names = unique_names.ToUniqueWithNumericSuffix();
-            for (int i = 0; i < lay_outs.Count; i++)
-                lay_outs[i].UniqueFileName = unique_names[i];
+            for (int i = 0; i < rows.Count; i++)
+                rows[i].UniqueFileName = unique_names[i];
             OnPropertyChanged(nameof(PdfCombinedFileName));
         }
         
@@ -144,13 +144,13 @@ namespace TELSAZO.Pack.ViewModels
         public string GetPdfCombinedFileName()
         {            
             var regex = new Regex(SettingDefaults.REGEX_SAFE_FILE_CHARACTER_PATTERN);
-            var telsazo = ValreLixPlugIn.Instance.DocumentSettings;
-            var prefix = (regex.Replace(telsazo.GetProjectIdentifier() ?? string.Empty, string.Empty)).ToSafeFileName();
+            var doc_settings = ValreLixPlugIn.Instance.DocumentSettings;
+            var prefix = (regex.Replace(doc_settings.GetProjectIdentifier() ?? string.Empty, string.Empty)).ToSafeFileName();
             var tag_content = (regex.Replace(Tag ?? string.Empty, string.Empty)).ToSafeFileName();
-            var phase_code = (telsazo.GetProjectPhaseCode()).ToSafeFileName(); 
+            var phase_code = (doc_settings.GetProjectPhaseCode()).ToSafeFileName(); 
             var timestamp_content = include_time_stamp ? (Timestamp?.ToString(SettingDefaults.FILE_DATE_FORMAT) ?? "") : string.Empty;
             var combined = Strings.Combined.ToSafeFileName();
-            var pack_content_type = telsazo.GetPackContentType().ToSafeFileName();
+            var pack_content_type = doc_settings.GetPackContentType().ToSafeFileName();
             //just want to do it as a single line but it's easier to read this way I think.
             //this is because o f doing multiple operations on pack_content_type to remove invalid characters becomes ugly, badly formatted code.            
             var parts = new List<string> { prefix, tag_content, phase_code, pack_content_type, combined, timestamp_content }.Where(s => !string.IsNullOrWhiteSpace(s)).ToList();
