@@ -195,7 +195,7 @@ namespace TELSAZO.Pack.Views
       {
         var plugin_archive = ValreLixPlugIn.Instance.Settings;
         var archive = ValreLixPlugIn.Instance.DocumentSettings;
-        string original_miscellaneous_detail_template_file_path = plugin_archive.GetTemplateFilePath();
+        string default_template_file_path = plugin_archive.GetTemplateFilePath();
 
         var choose_dialog = new EtoProjectTemplateDialog();
         var choice = choose_dialog.ShowModal(this);
@@ -243,7 +243,7 @@ namespace TELSAZO.Pack.Views
           {
             try
             {
-              File.Copy(original_miscellaneous_detail_template_file_path, dialog.FileName, true);
+              File.Copy(default_template_file_path, dialog.FileName, true);
               modified_template_file_path = dialog.FileName;
             }
             catch { MessageBox.Show(Strings.CouldNotCopyTemplateFile, MessageBoxType.Error); }
@@ -301,11 +301,11 @@ namespace TELSAZO.Pack.Views
 
         // Miscellaneous Components
         {
-          bool updated_miscellaneous_detail_template_path = archive.GetTemplateFilePath() != modified_template_file_path;
+          bool template_path_changed = archive.GetTemplateFilePath() != modified_template_file_path;
 
           archive.SetTemplateFilePath(modified_template_file_path);
 
-          if (updated_miscellaneous_detail_template_path)
+          if (template_path_changed)
           {
             if (modified_template_file_path != null)
             {

@@ -212,10 +212,9 @@ namespace TELSAZO.Pack.Views
                         return;
                     }
 
-                    var telsazoRes = testFile.GetIsValidValreLixTemplate(out string telsazoError);
-                    if (!telsazoRes)
+                    if (!testFile.GetIsValidValreLixTemplate(out string validationError))
                     {
-                        MessageBox.Show(Language.Strings.InvalidTemplate + "\n\n" + telsazoError, Language.Strings.Warning, MessageBoxType.Warning);
+                        MessageBox.Show(Language.Strings.InvalidTemplate + "\n\n" + validationError, Language.Strings.Warning, MessageBoxType.Warning);
                         return;
                     }
 
@@ -281,10 +280,9 @@ namespace TELSAZO.Pack.Views
                         return;
                     }
 
-                    var telsazoRes = testFile.GetIsValidValreLixTemplate(out string telsazoError);
-                    if (!telsazoRes)
+                    if (!testFile.GetIsValidValreLixTemplate(out string validationError))
                     {
-                        MessageBox.Show(Language.Strings.InvalidTemplate + "\n\n" + telsazoError, Language.Strings.Warning, MessageBoxType.Warning);
+                        MessageBox.Show(Language.Strings.InvalidTemplate + "\n\n" + validationError, Language.Strings.Warning, MessageBoxType.Warning);
                         return;
                     }
 

@@ -587,7 +587,7 @@ public class EtoTemplateManager : Dialog
       Padding = new Eto.Drawing.Padding(10),
     };
 
-    var generalLayout = new DynamicLayout
+    var blockSettingsLayout = new DynamicLayout
     {
       DefaultSpacing = new Eto.Drawing.Size(5, 5),
       Padding = new Eto.Drawing.Padding(10),
@@ -636,7 +636,7 @@ public class EtoTemplateManager : Dialog
       Padding = new Eto.Drawing.Padding(10),
     };
 
-    generalLayout.AddRow(filterAndList, identityAndMetadata);
+    blockSettingsLayout.AddRow(filterAndList, identityAndMetadata);
 
     var tabMetadata = new Panel
     {
@@ -663,9 +663,9 @@ public class EtoTemplateManager : Dialog
       Content = customFields,
     };
 
-    var tabDebug = new Panel
+    var tabBlockSettings = new Panel
     {
-      Content = generalLayout,
+      Content = blockSettingsLayout,
     };
 
     tabs.Pages.Add(new TabPage()
@@ -696,13 +696,13 @@ public class EtoTemplateManager : Dialog
     tabs.Pages.Add(new TabPage()
     {
       Text = Language.Strings.BlockSettings,
-      Content = tabDebug,
+      Content = tabBlockSettings,
       Visible = advanced,
     });
 
     var tabsLayoutItem = new StackLayoutItem(tabs, false);
 
-    var layout2Container = new StackLayout()
+    var tabsContainer = new StackLayout()
     {
       Spacing = 5,
       HorizontalContentAlignment = HorizontalAlignment.Stretch,
@@ -711,14 +711,14 @@ public class EtoTemplateManager : Dialog
       Items = { tabsLayoutItem },
     };
 
-    var buttonPanel2 = new StackLayout()
+    var buttonPanel = new StackLayout()
     {
       Orientation = Orientation.Horizontal,
       Items = { null, btnUpdateApplyUserData },
     };
 
-    rootLayout.Add(layout2Container);
-    rootLayout.Add(buttonPanel2);
+    rootLayout.Add(tabsContainer);
+    rootLayout.Add(buttonPanel);
 
     Content = rootLayout;
 
@@ -919,22 +919,22 @@ public class EtoTemplateManager : Dialog
     InstanceDefinition? idef = (InstanceDefinition?)lbInstanceDefinitions.SelectedValue;
     if (idef is not null)
     {
-      idef.UserDictionary.SetTemplateObjectCategory((TemplateObjectCategory)eddTemplateObjectCategory.SelectedValue);
+      idef.UserDictionary.SetTemplateObjectCategory(eddTemplateObjectCategory.SelectedValue);
       idef.UserDictionary.SetPaperSize(nudWidth.Value, nudHeight.Value);
       idef.UserDictionary.SetScale(nsScale.Value);
       idef.UserDictionary.SetPaperSizeCode(tbxPaperSizeCode.Text);
 
       idef.SetScalebarPlaceholderIndex((uint)nsScalebarIndex.Value);
-      idef.SetScalebarPlaceholderTargetUnits((ScalebarTargetUnits)eddScalebarTargetUnits.SelectedValue);
+      idef.SetScalebarPlaceholderTargetUnits(eddScalebarTargetUnits.SelectedValue);
       idef.SetScalebarPlaceholderTargetPaperWidth(nsScalebarTargetPaperWidth.Value);
       idef.SetScalebarPlaceholderTargetStops((int)nsScalebarTargetStops.Value);
       idef.SetTemplateScalebarPlaceholderTextHeight(nsScalebarTextHeight.Value);
       idef.SetTemplateScalebarPlaceholderBarHeight(nsScalebarBarHeight.Value);
-      idef.SetTemplateScalebarPlaceholderStyle((ScalebarStyle)eddScalebarStyle.SelectedValue);
+      idef.SetTemplateScalebarPlaceholderStyle(eddScalebarStyle.SelectedValue);
 
       idef.SetTOCPlaceholderMinTableWidth(nsTOCMinTableWidth.Value);
       idef.SetTOCPlaceholderIncludeHeaderRow(cbxTOCIncludeHeaderRow.Checked!.GetValueOrDefault());
-      idef.SetTOCPlaceholderUnderlineStyle((TableRowUnderline)eddTOCUnderlineStyle.SelectedValue);
+      idef.SetTOCPlaceholderUnderlineStyle(eddTOCUnderlineStyle.SelectedValue);
       idef.SetTOCPlaceholderBaseFontSizePaperUnits(nsTOCBaseFontSize.Value);
       idef.SetTOCPlaceholderDrawBorder(cbxTOCDrawBorder.Checked!.GetValueOrDefault());
 
@@ -951,7 +951,7 @@ public class EtoTemplateManager : Dialog
       _doc.InstanceDefinitions.Modify(idef, tbxTemplateObjectName.Text, taTemplateObjectDescription.Text, false);
 
       eddTemplateObjectCategoryFilter.SelectedValue = eddTemplateObjectCategory.SelectedValue;
-      lbInstanceDefinitions.DataStore = _doc.InstanceDefinitions.FindTemplateObjectCategory((TemplateObjectCategory)eddTemplateObjectCategory.SelectedValue);
+      lbInstanceDefinitions.DataStore = _doc.InstanceDefinitions.FindTemplateObjectCategory(eddTemplateObjectCategory.SelectedValue);
     }
 
     _doc.Notes = taDescription.Text;
@@ -981,11 +981,11 @@ public class EtoTemplateManager : Dialog
     else
       ValreLixPlugIn.Instance!.DocumentSettings.SetReportAnnotationStyleId(style.Id);
 
-    InstanceDefinitionGeometry? idefp = (InstanceDefinitionGeometry?)cbxDefaultStamp.SelectedValue;
-    if (idefp is null)
+    InstanceDefinitionGeometry? selectedDefaultStamp = (InstanceDefinitionGeometry?)cbxDefaultStamp.SelectedValue;
+    if (selectedDefaultStamp is null)
       ValreLixPlugIn.Instance!.DocumentSettings.SetDefaultStampInstanceDefinitionId(Guid.Empty);
     else
-      ValreLixPlugIn.Instance!.DocumentSettings.SetDefaultStampInstanceDefinitionId(idefp.Id);
+      ValreLixPlugIn.Instance!.DocumentSettings.SetDefaultStampInstanceDefinitionId(selectedDefaultStamp.Id);
 
     string dc = Regex.Replace(tbxDefaultRevisionCode.Text.Trim(), "[^A-Za-z0-9]+", "");
     int maxLength = tbxDefaultRevisionCode.MaxLength > dc.Length ? dc.Length : tbxDefaultRevisionCode.MaxLength;
@@ -994,65 +994,65 @@ public class EtoTemplateManager : Dialog
 
     ValreLixPlugIn.Instance!.DocumentSettings.SetInitialLayoutName(tbxInitialLayoutName.Text.Trim());
 
-    Layer? ll = (Layer?)cbxTitleblockLayer.SelectedValue!;
-    if (ll == null)
+    Layer? selectedTitleblockLayer = (Layer?)cbxTitleblockLayer.SelectedValue!;
+    if (selectedTitleblockLayer == null)
       ValreLixPlugIn.Instance!.DocumentSettings.SetTitleblockLayerId(Guid.Empty);
     else
-      ValreLixPlugIn.Instance!.DocumentSettings.SetTitleblockLayerId(ll.Id);
+      ValreLixPlugIn.Instance!.DocumentSettings.SetTitleblockLayerId(selectedTitleblockLayer.Id);
 
-    Layer? l2 = (Layer?)cbxKeyplanOutlineLayer.SelectedValue!;
-    if (l2 == null)
+    Layer? selectedKeyplanOutlineLayer = (Layer?)cbxKeyplanOutlineLayer.SelectedValue!;
+    if (selectedKeyplanOutlineLayer == null)
       ValreLixPlugIn.Instance!.DocumentSettings.SetKeyplanOutlineLayerId(Guid.Empty);
     else
-      ValreLixPlugIn.Instance!.DocumentSettings.SetKeyplanOutlineLayerId(l2.Id);
+      ValreLixPlugIn.Instance!.DocumentSettings.SetKeyplanOutlineLayerId(selectedKeyplanOutlineLayer.Id);
 
-    Layer? l3 = (Layer?)cbxKeyplanMatchlineLayer.SelectedValue!;
-    if (l3 == null)
+    Layer? selectedKeyplanMatchlineLayer = (Layer?)cbxKeyplanMatchlineLayer.SelectedValue!;
+    if (selectedKeyplanMatchlineLayer == null)
       ValreLixPlugIn.Instance!.DocumentSettings.SetKeyplanMatchlineLayerId(Guid.Empty);
     else
-      ValreLixPlugIn.Instance!.DocumentSettings.SetKeyplanMatchlineLayerId(l3.Id);
+      ValreLixPlugIn.Instance!.DocumentSettings.SetKeyplanMatchlineLayerId(selectedKeyplanMatchlineLayer.Id);
 
-    Layer? l4 = (Layer?)cbxKeyplanLabelLayer.SelectedValue!;
-    if (l4 == null)
+    Layer? selectedKeyplanLabelLayer = (Layer?)cbxKeyplanLabelLayer.SelectedValue!;
+    if (selectedKeyplanLabelLayer == null)
       ValreLixPlugIn.Instance!.DocumentSettings.SetKeyplanLabelLayerId(Guid.Empty);
     else
-      ValreLixPlugIn.Instance!.DocumentSettings.SetKeyplanLabelLayerId(l4.Id);
+      ValreLixPlugIn.Instance!.DocumentSettings.SetKeyplanLabelLayerId(selectedKeyplanLabelLayer.Id);
 
-    Layer? l5 = (Layer?)cbxDetailLayer.SelectedValue!;
-    if (l5 == null)
+    Layer? selectedDetailLayer = (Layer?)cbxDetailLayer.SelectedValue!;
+    if (selectedDetailLayer == null)
       ValreLixPlugIn.Instance!.DocumentSettings.SetDetailLayerId(Guid.Empty);
     else
-      ValreLixPlugIn.Instance!.DocumentSettings.SetDetailLayerId(l5.Id);
+      ValreLixPlugIn.Instance!.DocumentSettings.SetDetailLayerId(selectedDetailLayer.Id);
 
-    Layer? l6 = (Layer?)cbxTOCTextLayer.SelectedValue!;
-    if (l6 == null)
+    Layer? selectedTOCTextLayer = (Layer?)cbxTOCTextLayer.SelectedValue!;
+    if (selectedTOCTextLayer == null)
       ValreLixPlugIn.Instance!.DocumentSettings.SetTOCTextLayerId(Guid.Empty);
     else
-      ValreLixPlugIn.Instance!.DocumentSettings.SetTOCTextLayerId(l6.Id);
+      ValreLixPlugIn.Instance!.DocumentSettings.SetTOCTextLayerId(selectedTOCTextLayer.Id);
 
-    Layer? l7 = (Layer?)cbxTOCBorderLayer.SelectedValue!;
-    if (l7 == null)
+    Layer? selectedTOCBorderLayer = (Layer?)cbxTOCBorderLayer.SelectedValue!;
+    if (selectedTOCBorderLayer == null)
       ValreLixPlugIn.Instance!.DocumentSettings.SetTOCBorderLayerId(Guid.Empty);
     else
-      ValreLixPlugIn.Instance!.DocumentSettings.SetTOCBorderLayerId(l7.Id);
+      ValreLixPlugIn.Instance!.DocumentSettings.SetTOCBorderLayerId(selectedTOCBorderLayer.Id);
 
-    Layer? l8 = (Layer?)cbxTOCUnderlineLayer.SelectedValue!;
-    if (l8 == null)
+    Layer? selectedTOCUnderlineLayer = (Layer?)cbxTOCUnderlineLayer.SelectedValue!;
+    if (selectedTOCUnderlineLayer == null)
       ValreLixPlugIn.Instance!.DocumentSettings.SetTOCUnderlineLayerId(Guid.Empty);
     else
-      ValreLixPlugIn.Instance!.DocumentSettings.SetTOCUnderlineLayerId(l8.Id);
+      ValreLixPlugIn.Instance!.DocumentSettings.SetTOCUnderlineLayerId(selectedTOCUnderlineLayer.Id);
 
-    InstanceDefinition? idefone = (InstanceDefinition?)cbxDefaultTitleBlock.SelectedValue;
-    if (idefone is null)
+    InstanceDefinition? selectedDefaultTitleBlockInstanceDefinition = (InstanceDefinition?)cbxDefaultTitleBlock.SelectedValue;
+    if (selectedDefaultTitleBlockInstanceDefinition is null)
       ValreLixPlugIn.Instance!.DocumentSettings.SetDefaultTitleBlockInstanceDefinitionId(Guid.Empty);
     else
-      ValreLixPlugIn.Instance!.DocumentSettings.SetDefaultTitleBlockInstanceDefinitionId(idefone.Id);
+      ValreLixPlugIn.Instance!.DocumentSettings.SetDefaultTitleBlockInstanceDefinitionId(selectedDefaultTitleBlockInstanceDefinition.Id);
 
-    InstanceDefinition? sv = (InstanceDefinition?)cbxDefaultLabel.SelectedValue;
-    if (sv is null)
+    InstanceDefinition? selectedDefaultLabelInstanceDefinition = (InstanceDefinition?)cbxDefaultLabel.SelectedValue;
+    if (selectedDefaultLabelInstanceDefinition is null)
       ValreLixPlugIn.Instance!.DocumentSettings.SetDefaultLabelInstanceDefinitionId(Guid.Empty);
     else
-      ValreLixPlugIn.Instance!.DocumentSettings.SetDefaultLabelInstanceDefinitionId(sv.Id);
+      ValreLixPlugIn.Instance!.DocumentSettings.SetDefaultLabelInstanceDefinitionId(selectedDefaultLabelInstanceDefinition.Id);
 
     ValreLixPlugIn.Instance!.DocumentSettings.SetDocumentationPhases(grdDocumentationPhases.DataStore!);
     ValreLixPlugIn.Instance!.DocumentSettings.SetDrawingCategories(grdDrawingCategories.DataStore!);
@@ -1143,7 +1143,7 @@ public class EtoTemplateManager : Dialog
     GridView<KVP> grd = (GridView<KVP>)sender!;
     if (e.Key == Keys.Delete && grd.SelectedItem != null)
     {
-      ((ObservableCollection<KVP>)grd.DataStore!).Remove((KVP)grd.SelectedItem);
+      ((ObservableCollection<KVP>)grd.DataStore!).Remove(grd.SelectedItem);
     }
   }
 
@@ -1152,7 +1152,7 @@ public class EtoTemplateManager : Dialog
     GridView<StringWrapper> grd = (GridView<StringWrapper>)sender!;
     if (e.Key == Keys.Delete && grd.SelectedItem != null)
     {
-      ((ObservableCollection<StringWrapper>)grd.DataStore!).Remove((StringWrapper)grd.SelectedItem);
+      ((ObservableCollection<StringWrapper>)grd.DataStore!).Remove(grd.SelectedItem);
     }
   }
 
@@ -1214,7 +1214,7 @@ public class EtoTemplateManager : Dialog
 
   void EddTemplateObjectCategoryFilter_SelectedIndexChanged(object? sender, EventArgs e)
   {
-    lbInstanceDefinitions.DataStore = _doc!.InstanceDefinitions.FindTemplateObjectCategory((TemplateObjectCategory)eddTemplateObjectCategoryFilter.SelectedValue);
+    lbInstanceDefinitions.DataStore = _doc!.InstanceDefinitions.FindTemplateObjectCategory(eddTemplateObjectCategoryFilter.SelectedValue);
 
     UpdateUI();
   }
@@ -1228,7 +1228,7 @@ public class EtoTemplateManager : Dialog
     cbxTOCAnnotationStyle.DataStore = _doc!.DimStyles;
     cbxDefaultTitleBlock.DataStore = _doc!.InstanceDefinitions.FindTemplateObjectCategory(TemplateObjectCategory.TitleBlock);
     cbxDefaultLabel.DataStore = _doc!.InstanceDefinitions.FindTemplateObjectCategory(TemplateObjectCategory.Label);
-    lbInstanceDefinitions.DataStore = _doc!.InstanceDefinitions.FindTemplateObjectCategory((TemplateObjectCategory)eddTemplateObjectCategoryFilter.SelectedValue);
+    lbInstanceDefinitions.DataStore = _doc!.InstanceDefinitions.FindTemplateObjectCategory(eddTemplateObjectCategoryFilter.SelectedValue);
 
     ddDefaultTitleblockLabelInstanceDefinition.DataStore = _doc!.InstanceDefinitions.FindTemplateObjectCategory(TemplateObjectCategory.Label);
     cbxTitleblockLayer.DataStore = _doc!.Layers;
@@ -1246,9 +1246,8 @@ public class EtoTemplateManager : Dialog
     {
       stamps.Add(stamp);
     }
-    List<InstanceDefinitionGeometry> stampList = stamps;
-    stampList.Insert(0, new InstanceDefinitionGeometry { Name = Language.Strings.NoStamp });
-    cbxDefaultStamp.DataStore = stampList;
+    stamps.Insert(0, new InstanceDefinitionGeometry { Name = Language.Strings.NoStamp });
+    cbxDefaultStamp.DataStore = stamps;
   }
 
   protected override void OnClosing(CancelEventArgs e)
