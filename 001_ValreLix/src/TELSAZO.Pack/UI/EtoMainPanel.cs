@@ -964,7 +964,6 @@ public class EtoMainPanel : Panel, IPanel
             return;
         }
 
-
         RhinoPageViewViewModel[] pageViews = this.grdLayout.SelectedItems.Cast<RhinoPageViewViewModel>().ToArray();
         RhinoPageView[] rhinoPageViews = new RhinoPageView[pageViews.Count()];
         for (int i = 0; i < rhinoPageViews.Length; i++)
